@@ -1,0 +1,13 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// The default value is Dev, the first member.
+    /// </summary>
+    public enum Environment
+    {
+        Dev,
+        Staging,
+        Live,
+        OnDemand
+    }
+}

@@ -1,0 +1,12 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// The default value is First.
+    /// </summary>
+    public enum InlineOptionSelection
+    {
+        First,
+        Second,
+        Third
+    }
+}

@@ -1,0 +1,11 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// The default value is Normal.
+    /// </summary>
+    public enum NavigationStyle
+    {
+        Normal,
+        Inline
+    }
+}

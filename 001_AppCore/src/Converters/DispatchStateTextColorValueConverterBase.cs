@@ -1,0 +1,75 @@
+using AppCore.ViewModels.User;
+using MvvmCross.Platform.UI;
+using MibeRex.Entities;
+
+namespace AppCore.Converters
+{
+    /// <summary>
+    /// Colours a step label. Prepare is always active, and later steps turn active once the
+    /// delivery reaches them. With no delivery, every later step is inactive.
+    /// </summary>
+    public abstract class DispatchStateTextColorValueConverterBase : DispatchStateValueConverterBase
+    {
+        public abstract object InactiveColor { get; }
+        public abstract object ActiveColor { get; }
+
+        protected override object ConvertForPrepareStep(DispatchStatusViewModel viewModel)
+        {
+            return ActiveColor;
+        }
+
+        /// <summary>
+        /// Pickup is active from ItemsInPickup onward. Ready, Error and unlisted states stay
+        /// inactive.
+        /// </summary>
+        protected override object ConvertForPickupStep(DispatchStatusViewModel viewModel)
+        {
+            if (viewModel.Delivery == null)
+                return InactiveColor;
+
+            switch (viewModel.Delivery.Status)
+            {
+                case DeliveryState.Ready:
+                case DeliveryState.Error:
+                    return InactiveColor;
+                case DeliveryState.ItemsInPickup:
+                case DeliveryState.ItemsInProgress:
+                case DeliveryState.Complete:
+                    return ActiveColor;
+            }
+
+            return InactiveColor;
+        }
+
+        /// <summary>
+        /// Delivery is active only for ItemsInProgress and Complete, one stage after pickup lights
+        /// up.
+        /// </summary>
+        protected override object ConvertForDeliveryStep(DispatchStatusViewModel viewModel)
+        {
+            if (viewModel.Delivery == null)
+                return InactiveColor;
+
+            switch (viewModel.Delivery.Status)
+            {
+                case DeliveryState.Ready:
+                case DeliveryState.ItemsInPickup:
+                case DeliveryState.Error:
+                    return InactiveColor;
+                case DeliveryState.ItemsInProgress:
+                case DeliveryState.Complete:
+                    return ActiveColor;
+            }
+
+            return InactiveColor;
+        }
+
+        /// <summary>
+        /// Invalid binding parameters render the label inactive.
+        /// </summary>
+        protected override object GetValidationErrorValue()
+        {
+            return InactiveColor;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace AppCore.Converters
+{
+    public class OptionCostVisibilityValueConverter
+    {
+    }
+}

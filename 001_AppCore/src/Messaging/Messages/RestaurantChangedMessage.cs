@@ -1,0 +1,19 @@
+using MvvmCross.Plugins.Messenger;
+using MibeRex.Entities;
+using MibeRex.Entities.Contracts; 
+
+namespace AppCore.Messaging.Messages
+{
+    /// <summary>
+    /// Published when the selected restaurant changes, carrying the new restaurant.
+    /// </summary>
+    public class RestaurantChangedMessage : MvxMessage
+    {       
+        public Restaurant Restaurant { get; private set; }
+        
+        public RestaurantChangedMessage(object sender, Restaurant restaurant) : base(sender)
+        {            
+            Restaurant = restaurant;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace AppCore.Messaging.Messages
+{
+    public enum UserMessageType
+    {
+        /// <summary>
+        /// Distinguishes informational messages from errors.
+        /// </summary>
+        Info,
+        Error
+    }
+}

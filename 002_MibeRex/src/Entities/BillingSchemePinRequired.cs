@@ -1,0 +1,10 @@
+namespace MibeRex.Entities
+{
+    /// <summary>
+    /// Tells whether a pin must be sent.
+    /// </summary>
+    public class BillingSchemePinRequired
+    {
+        public bool PinRequired { get; set; }
+    }
+}
