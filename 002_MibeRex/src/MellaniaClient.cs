@@ -432,7 +432,7 @@ namespace MibeRex {
                 {"checkupsell", checkUpsell.ToString().ToLowerInvariant()}
             });
             // Posts with no body; the options travel only in the query string.
-            return MellaniaPolicy.Retry.ExecuteAsync(() => _client.PostAsync<BasketValidation>(url).Process());
+            return MellaniaPolicy.Retry.ExecuteAsync(() => _client.PostAsync<BasketValidation>(url, null).Process());
         }
 
 

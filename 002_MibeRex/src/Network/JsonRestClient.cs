@@ -121,7 +121,7 @@ namespace MibeRex.Network
             if (response.IsSuccessStatusCode)
             {
                 var result = JsonConvert.DeserializeObject<TResponsePayload>(responseString,
-                    new MellaniaDateTimeConverter(),
+                    new OloDateTimeConverter(),
                     new DayOfWeekConverter(),
                     new OrderStateConverter(),
                     new ArrivalStateConverter(),
