@@ -3,8 +3,6 @@ using AppCore.Data.Entities;
 using AppCore.Data.Repositories;
 using MvvmCross.Core.ViewModels;
 using System.Resources;
-using AppCore.Resources;
-using AppCore.Utilities;
 
 namespace AppCore.Configuration
 {

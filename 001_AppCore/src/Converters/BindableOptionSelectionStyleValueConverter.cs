@@ -11,7 +11,7 @@ namespace AppCore.Converters
         {
             // A null option falls back to Multiple; only options flagged as single-selection get
             // Single.
-            return value == null || !value.IsSingleSelection ? SelectionStyle.Multiple : SelectionStyle.Single;
+            return value == null || !value.IsSingleSelection ? SelectionStyle.CheckBox : SelectionStyle.RadioButton;
         }
     }
 }

@@ -20,15 +20,15 @@ namespace AppCore.Converters
         {
             switch (value)
             {
-                case DeliveryState.Error:
+                case DeliveryState.Canceled:
                     return Language.GetText("DispatchStep_Error_Title");
-                case DeliveryState.Complete:
+                case DeliveryState.Delivered:
                     return Language.GetText("DispatchStep_DeliveryFinished_Title");
-                case DeliveryState.Ready:
+                case DeliveryState.Pending:
                     return Language.GetText("DispatchStep_Prepare_Title");
-                case DeliveryState.ItemsInProgress:
+                case DeliveryState.DeliveryInProgress:
                     return Language.GetText("DispatchStep_DeliveryInProgress_Title");
-                case DeliveryState.ItemsInPickup:
+                case DeliveryState.PickupInProgress:
                     return Language.GetText("DispatchStep_Pickup_Title");
                 // Any state not listed falls back to the in-progress title, the same text
                 // ItemsInProgress gets.

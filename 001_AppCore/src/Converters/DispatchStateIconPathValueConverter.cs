@@ -23,12 +23,12 @@ namespace AppCore.Converters
             switch (viewModel.Delivery.Status)
             {
                 // Undispatched shows the prepare step as cancelled whatever IsCanceled says.
-                case DeliveryState.Undispatched:    return CANCEL_IMAGE;
-                case DeliveryState.NotApplicable:
+                case DeliveryState.Canceled:    return CANCEL_IMAGE;
+                case DeliveryState.Pending:
                     // NotApplicable is cancelled only if the order itself is cancelled.
                     return (viewModel.IsCanceled) ? CANCEL_IMAGE : COMPLETED_IMAGE;
-                case DeliveryState.Awaiting:
-                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress:
+                case DeliveryState.DeliveryInProgress:
                 case DeliveryState.Delivered:   return COMPLETED_IMAGE;
                 // Any status not listed falls back to inactive, as in the other steps.
                 default:                        return INACTIVE_IMAGE;
@@ -41,11 +41,11 @@ namespace AppCore.Converters
                 return INACTIVE_IMAGE;
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.NotApplicable:
-                case DeliveryState.Undispatched:    return INACTIVE_IMAGE;
-                // Awaiting makes pickup the current step.
-                case DeliveryState.Awaiting:        return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
                 case DeliveryState.Pending:
+                case DeliveryState.Canceled:        return INACTIVE_IMAGE;
+                // Awaiting makes pickup the current step.
+                case DeliveryState.PickupInProgress: return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
+                case DeliveryState.DeliveryInProgress:
                 case DeliveryState.Delivered:       return COMPLETED_IMAGE;
                 default:                            return INACTIVE_IMAGE;
             }
@@ -57,11 +57,11 @@ namespace AppCore.Converters
                 return INACTIVE_IMAGE;
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Undispatched:
-                case DeliveryState.NotApplicable:
-                case DeliveryState.Awaiting:        return INACTIVE_IMAGE;
+                case DeliveryState.Canceled:
+                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress: return INACTIVE_IMAGE;
                 // Pending makes delivery the current step.
-                case DeliveryState.Pending:         return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
+                case DeliveryState.DeliveryInProgress: return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
                 case DeliveryState.Delivered:       return COMPLETED_IMAGE;
                 default:                            return INACTIVE_IMAGE;
             }

@@ -25,18 +25,18 @@ namespace AppCore.Converters
         {
             var timeMode = viewModel.Order.TimeMode;
             // A missing delivery is treated as NotApplicable, so the prepare step still gets text.
-            var status = DeliveryState.NotApplicable;
+            var status = DeliveryState.Pending;
             if (viewModel.Delivery != null)
                 status = viewModel.Delivery.Status;
             switch (status)
             {
-                case DeliveryState.Undispatched:
+                case DeliveryState.Canceled:
                     return viewModel.Language.GetText(ERROR_KEY);
-                case DeliveryState.NotApplicable:
+                case DeliveryState.Pending:
                     // Cancellation wins over a scheduled ready time.
                     if (viewModel.IsCanceled)
                         return viewModel.Language.GetText(ERROR_KEY);
-                    else if (timeMode.HasValue && timeMode.Value == TimeMode.Scheduled)
+                    else if (timeMode.HasValue && timeMode.Value == TimeMode.Advance)
                         return FormatAdvanceOrderScheduledDescription(viewModel.Order, viewModel.Language);
                     return FormatPrepareDescription(viewModel.Language);
                 default:
@@ -50,15 +50,15 @@ namespace AppCore.Converters
                 return "";
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.NotApplicable:
-                case DeliveryState.Undispatched:
+                case DeliveryState.Pending:
+                case DeliveryState.Canceled:
                     return "";
-                case DeliveryState.Awaiting:
+                case DeliveryState.PickupInProgress:
                     // The error text replaces the pickup text only while pickup is the current
                     // step.
                     return (viewModel.IsCanceled) ? viewModel.Language.GetText(ERROR_KEY)
                         : FormatPickupDescription(PICKUP_IN_PROGRESS_KEY, viewModel.Delivery.DeliveryService, viewModel.Language);
-                case DeliveryState.Pending:
+                case DeliveryState.DeliveryInProgress:
                 case DeliveryState.Delivered:
                     return FormatPickupDescription(PICKUP_FINISHED_KEY, viewModel.Delivery.DeliveryService, viewModel.Language);
                 default:
@@ -72,11 +72,11 @@ namespace AppCore.Converters
                 return "";
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Undispatched:
-                case DeliveryState.Awaiting:
-                case DeliveryState.NotApplicable:
-                    return "";
+                case DeliveryState.Canceled:
+                case DeliveryState.PickupInProgress:
                 case DeliveryState.Pending:
+                    return "";
+                case DeliveryState.DeliveryInProgress:
                     return viewModel.Language.GetText((viewModel.IsCanceled) ? ERROR_KEY : DELIVERY_IN_PROGRESS_KEY);
                 case DeliveryState.Delivered:
                     return viewModel.Language.GetText(DELIVERY_FINISHED_KEY);

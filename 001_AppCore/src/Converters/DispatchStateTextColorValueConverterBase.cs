@@ -29,12 +29,12 @@ namespace AppCore.Converters
 
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Ready:
-                case DeliveryState.Error:
+                case DeliveryState.Pending:
+                case DeliveryState.Canceled:
                     return InactiveColor;
-                case DeliveryState.ItemsInPickup:
-                case DeliveryState.ItemsInProgress:
-                case DeliveryState.Complete:
+                case DeliveryState.PickupInProgress:
+                case DeliveryState.DeliveryInProgress:
+                case DeliveryState.Delivered:
                     return ActiveColor;
             }
 
@@ -52,12 +52,12 @@ namespace AppCore.Converters
 
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Ready:
-                case DeliveryState.ItemsInPickup:
-                case DeliveryState.Error:
+                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress:
+                case DeliveryState.Canceled:
                     return InactiveColor;
-                case DeliveryState.ItemsInProgress:
-                case DeliveryState.Complete:
+                case DeliveryState.DeliveryInProgress:
+                case DeliveryState.Delivered:
                     return ActiveColor;
             }
 

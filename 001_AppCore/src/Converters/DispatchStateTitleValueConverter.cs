@@ -29,9 +29,9 @@ namespace AppCore.Converters
             {
                 // An Error status puts the error title only on this first step; the later steps
                 // keep their normal titles.
-                case DeliveryState.Error:
+                case DeliveryState.Canceled:
                     return viewModel.Language.GetText(ERROR_KEY);
-                case DeliveryState.Ready:
+                case DeliveryState.Pending:
                     return viewModel.IsCanceled ? viewModel.Language.GetText(ERROR_KEY) : viewModel.Language.GetText(PREPARE_KEY);
                 default:
                     return viewModel.Language.GetText(PREPARE_KEY);
@@ -45,10 +45,10 @@ namespace AppCore.Converters
 
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Error:
-                case DeliveryState.Ready:
+                case DeliveryState.Canceled:
+                case DeliveryState.Pending:
                     return viewModel.Language.GetText(PICKUP_KEY);
-                case DeliveryState.ItemsInPickup:
+                case DeliveryState.PickupInProgress:
                     return viewModel.IsCanceled ? viewModel.Language.GetText(ERROR_KEY) : viewModel.Language.GetText(PICKUP_KEY);
                 default:
                     return viewModel.Language.GetText(PICKUP_KEY);
@@ -62,14 +62,14 @@ namespace AppCore.Converters
 
             switch (viewModel.Delivery.Status)
             {
-                case DeliveryState.Error:
-                case DeliveryState.Ready:
-                case DeliveryState.ItemsInPickup:
+                case DeliveryState.Canceled:
+                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress:
                     return viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
-                case DeliveryState.ItemsInProgress:
+                case DeliveryState.DeliveryInProgress:
                     return viewModel.IsCanceled ? viewModel.Language.GetText(ERROR_KEY) : viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
                 // Complete ignores cancellation and always reads as finished.
-                case DeliveryState.Complete:
+                case DeliveryState.Delivered:
                     return viewModel.Language.GetText(DELIVERY_FINISHED_KEY);
                 default:
                     return viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);

@@ -43,8 +43,8 @@ namespace AppCore.Converters
         {
             switch (delivery.Status)
             {
-                case DeliveryState.Ready:
-                case DeliveryState.Error:
+                case DeliveryState.Pending:
+                case DeliveryState.Canceled:
                     return IncompleteColor;
                 default:
                     return CompleteColor;
@@ -59,12 +59,12 @@ namespace AppCore.Converters
         {
             switch (delivery.Status)
             {
-                case DeliveryState.Ready:
-                case DeliveryState.ItemsInPickup:
-                case DeliveryState.Error:
+                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress:
+                case DeliveryState.Canceled:
                     return IncompleteColor;
-                case DeliveryState.ItemsInProgress:
-                case DeliveryState.Complete:
+                case DeliveryState.DeliveryInProgress:
+                case DeliveryState.Delivered:
                     return CompleteColor;
                 default:
                     return IncompleteColor;

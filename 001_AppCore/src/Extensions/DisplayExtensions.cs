@@ -29,7 +29,7 @@ namespace AppCore.Extensions
             {
                 case TimeMode.ASAP:
                     return language.GetText("DisplayExtension_ASAP");
-                case TimeMode.Advanced:
+                case TimeMode.Advance:
                     return language.GetText("DisplayExtension_AdvanceMode");
                 case TimeMode.ManualFire:
                     // The restaurant may be null here because GetManualFireLabel checks for it.
@@ -56,7 +56,7 @@ namespace AppCore.Extensions
                         return language.GetText("DisplayExtensions_ASAP_Estimated", timeEstimate, time);
                     }
                     return language.GetText("DisplayExtension_ASAP");
-                case TimeMode.Advanced:
+                case TimeMode.Advance:
                     // Uses the current culture, e.g. "Mar 5 @ 6:30 PM". The '@' is not a format
                     // character, so it is copied as is. A null time gives the default advance
                     // text.
@@ -73,7 +73,7 @@ namespace AppCore.Extensions
         {
             switch (timeMode)
             {             
-                case TimeMode.Advanced:
+                case TimeMode.Advance:
                     return timeWanted?.ToString("MMM d @ h:mm tt") ?? language.GetText("DisplayExtension_Advance_Default");
                 default:
                     return GetFriendlyDescription(timeMode, language, restaurant);
@@ -186,7 +186,7 @@ namespace AppCore.Extensions
                     return language.GetText("DisplayExtension_OrderState_Completed");
                 case OrderState.Canceled:
                     return language.GetText("DisplayExtension_OrderState_Canceled");
-                case OrderState.Saved:
+                case OrderState.PendingManualFire:
 					// Saved orders are shown under the manual fire label. A null prefix counts as
 					// empty, and the space is added only after a non-empty prefix.
 					var prefix = language.GetText("ManualFire_NamePrefix") ?? string.Empty;

@@ -57,9 +57,9 @@ namespace AppCore.Extensions
             // so MultiDelivery and Dispatch get only basket fields. A null input gives an empty
             // sequence.
             return customFields?.Where(field =>
-                    field.Scope == CustomFieldScope.Basket || (field.Scope == CustomFieldScope.Delivery && mode == DeliveryMode.Delivery) ||
-                    (field.Scope == CustomFieldScope.Curbside && mode == DeliveryMode.Curbside) ||
-                    (field.Scope == CustomFieldScope.DineIn && mode == DeliveryMode.DineIn))
+                    field.Scope == CustomFieldScope.AllOrders || (field.Scope == CustomFieldScope.DeliveryOrdersOnly && mode == DeliveryMode.Delivery) ||
+                    (field.Scope == CustomFieldScope.CurbsidePickupOrdersOnly && mode == DeliveryMode.Curbside) ||
+                    (field.Scope == CustomFieldScope.DineInOrdersOnly && mode == DeliveryMode.DineIn))
                 ?? Enumerable.Empty<CustomField>();
         }
 
@@ -157,17 +157,17 @@ namespace AppCore.Extensions
             switch (mode)
             {
                 case DeliveryMode.Curbside:
-                    return CalendarType.Curbside;
+                    return CalendarType.CurbsidePickup;
                 case DeliveryMode.DriveThru:
                     return CalendarType.DriveThru;
                 // The case order matters here. Curbside and DriveThru are matched before the mask
                 // test, but DineIn comes after it. Everything else maps to Pickup.
                 case var multi when mode.InMultiDelivery():
-                    return CalendarType.Dispatch;
+                    return CalendarType.Delivery;
                 case DeliveryMode.DineIn:
                     return CalendarType.DineIn;
                 default:
-                    return CalendarType.Pickup;
+                    return CalendarType.Business;
             }
         }
 
@@ -177,9 +177,9 @@ namespace AppCore.Extensions
             {
                 case AuthenticationProvider.Olo:
                     return LoginProviderType.Olo;
-                case AuthenticationProvider.NativeGoogle:
-                case AuthenticationProvider.NativeApple:
-                case AuthenticationProvider.NativeFacebook:
+                case AuthenticationProvider.Google:
+                case AuthenticationProvider.Apple:
+                case AuthenticationProvider.Facebook:
                     return LoginProviderType.NativeAuth;
                 // Any provider not listed, including new enum values, is treated as external.
                 default:

@@ -14,7 +14,7 @@ namespace AppCore.Extensions
     /// </summary>
     public static class MetricsExtensions
     {
-        private static readonly string OloClientAssemblyFullName = typeof(OloClient).GetTypeInfo().Assembly.FullName;
+        private static readonly string OloClientAssemblyFullName = typeof(MellaniaClient).GetTypeInfo().Assembly.FullName;
 
         public static void PublishMetric(
             this HttpMessageHandler handler,

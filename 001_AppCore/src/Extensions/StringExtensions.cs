@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using MvvmCross.Binding.Extensions;
 using MibeRex;
 using PCLCrypto;
 

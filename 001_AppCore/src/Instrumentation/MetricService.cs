@@ -28,7 +28,7 @@ namespace AppCore.Instrumentation
 
         private readonly IClock _clock;
         private readonly ILogger _logger;
-        private readonly IOloClient _oloClient;
+        private readonly IMellaniaClient _oloClient;
 
         private ConcurrentQueue<TimedMetricBase> _timedMetrics = new ConcurrentQueue<TimedMetricBase>();
         /// <summary>
@@ -36,7 +36,7 @@ namespace AppCore.Instrumentation
         /// </summary>
         private bool _isSyncing = true;
 
-        public MetricService(IClock clock, ILogger logger, IOloClient oloClient)
+        public MetricService(IClock clock, ILogger logger, IMellaniaClient oloClient)
         {
             _clock = clock;
             _logger = logger;

@@ -35,7 +35,7 @@ namespace AppCore.Logging
                 customData = customData ?? new Dictionary<string, string>();
                 if(_stateManager.CurrentBasket != null)
                     customData.Add("Basket", _stateManager.CurrentBasket.Id);
-                var oloException = ex as OloApiException;
+                var oloException = ex as MellaniaApiException;
                 if(oloException != null)
                 {
                     customData.Add("API Error Code", oloException.Error.Code.ToString());
@@ -56,7 +56,7 @@ namespace AppCore.Logging
             if(ex is TaskCanceledException || ex is UserFacingException || ex is NetworkCircuitBreakerException)
                 return false;
 
-            var oloEx = ex as OloApiException;
+            var oloEx = ex as MellaniaApiException;
             // Only API error codes of 100 or below are stored; higher codes are skipped.
             if(oloEx != null)
                 return (int)oloEx.Error.Code <= 100;

@@ -24,7 +24,7 @@ namespace AppCore.Services
 	/// </summary>
 	public class BasketService : IBasketService
 	{
-		private readonly IOloClient _client;
+		private readonly IMellaniaClient _client;
         private readonly IStateManager _stateManager;
 		private readonly IMvxMessenger _messenger;
 		private readonly ILogger _logger;
@@ -47,7 +47,7 @@ namespace AppCore.Services
 			get { return _warningSemaphore; }
 		}
 
-		public BasketService(IOloClient client, IStateManager stateManager, IMvxMessenger messenger, ILogger logger)
+		public BasketService(IMellaniaClient client, IStateManager stateManager, IMvxMessenger messenger, ILogger logger)
 		{
 			_client = client;
             _stateManager = stateManager;
@@ -115,7 +115,7 @@ namespace AppCore.Services
 			// selections.
 			if (_stateManager.CurrentBasket == null)
 			{
-				await CreateBasketWithHandOff(restaurantId, OrderMode.Order).ConfigureAwait(false);
+				await CreateBasketWithHandOff(restaurantId, OrderMode.OrderAhead).ConfigureAwait(false);
 			}
 
 			// A null options list sends null. Duplicate option Ids make ToDictionary throw.
@@ -167,13 +167,13 @@ namespace AppCore.Services
 		{
 			// Returns before touching the semaphore when there are no BasketItem messages, so
 			// calls without item warnings never wait on a pending warning.
-			if (_stateManager.CurrentBasket.ValidationMessages == null || !_stateManager.CurrentBasket.ValidationMessages.Any(vm => vm.Category == ValidationCategory.BasketItem))
+			if (_stateManager.CurrentBasket.ValidationMessages == null || !_stateManager.CurrentBasket.ValidationMessages.Any(vm => vm.Category == ValidationCategory.Warning))
 				return;
 
 			// Joins only the BasketItem messages, with a blank line between each. For example, two
 			// warnings become "A\n\nB".
 			var message = string.Join("\n\n", (_stateManager.CurrentBasket.ValidationMessages
-					.Where(vm => vm.Category == ValidationCategory.BasketItem)
+					.Where(vm => vm.Category == ValidationCategory.Warning)
                     .Select(vm => vm.Message)).ToArray());
 
 			// The semaphore is taken here and released only when a subscriber invokes the callback
@@ -197,7 +197,7 @@ namespace AppCore.Services
 				throw new Exception("This is not a valid code");
 
 			if (_stateManager.CurrentBasket == null)
-				await CreateBasketWithHandOff(restaurantId, OrderMode.ScanAndGo);
+				await CreateBasketWithHandOff(restaurantId, OrderMode.ScanAndPay);
 
 			_stateManager.CurrentBasket = await _client.AddProductByExternalReferenceAsync(_stateManager.CurrentBasket.Id, code);
 
@@ -429,7 +429,7 @@ namespace AppCore.Services
 		{
 			if (_stateManager.CurrentBasket == null)
 			{
-				await CreateBasketWithHandOff(restaurantId, OrderMode.Order).ConfigureAwait(false);
+				await CreateBasketWithHandOff(restaurantId, OrderMode.OrderAhead).ConfigureAwait(false);
 			}
 
 			_stateManager.CurrentBasket = await _client.ApplyRewards(_stateManager.CurrentBasket.Id, offer.MembershipId, new List<string> { offer.Reference } ).ConfigureAwait(false);
@@ -523,7 +523,7 @@ namespace AppCore.Services
 				return;
 			}
 
-			if (mode == DeliveryMode.Multiple)
+			if (mode == DeliveryMode.MultiDelivery)
 			{
 				var restaurant = await Mvx.Resolve<ISearchService>().GetRestaurant(restaurantId);
 				// Multiple is resolved to the restaurant's first supported mode that
@@ -573,7 +573,7 @@ namespace AppCore.Services
 
 					await SetWantedTime(handoffDetails.TimeWanted.Value);
 					break;
-				case TimeMode.Asap:
+				case TimeMode.ASAP:
 					await SetWantedAsap();
 					break;
 				case TimeMode.ManualFire:

@@ -11,7 +11,7 @@ namespace AppCore.Services
     /// </summary>
     public interface IStateManager
     {
-        User CurrentUser { get; set; }
+        Data.Entities.User CurrentUser { get; set; }
 
         Basket CurrentBasket { get; set; }
 

@@ -14,14 +14,14 @@ namespace AppCore.Services
     /// </summary>
     public interface IUserService
     {
-        User CurrentUser { get; }
+        Data.Entities.User CurrentUser { get; }
 
         /// <summary>
         /// Email and password sign-in; NativeLogin and ExternalLogin are the other ways in.
         /// </summary>
         Task Login(string emailAddress, string password);
 
-        Task NativeLogin(User userInfo);
+        Task NativeLogin(Data.Entities.User userInfo);
 
         Task Logout();
 

@@ -619,14 +619,14 @@ namespace AppCore.Services
 
             if (nonAutoContinueAttempted == true)
             {
-                if (viewModel.ContinueCommand.CanExecute())
+                if (viewModel.ContinueCommand.CanExecute(null))
                 {
                     viewModel.ContinueCommand?.Execute(null);
                     return;
                 }
             }
 
-            if (viewModel.AutoContinueCommand != null && viewModel.AutoContinueCommand.CanExecute())
+            if (viewModel.AutoContinueCommand != null && viewModel.AutoContinueCommand.CanExecute(null))
             {
                 viewModel.AutoContinueCommand.Execute(null);
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Logging;
 using MvvmCross.Platform;
@@ -234,7 +234,7 @@ namespace AppCore.Services
         {
             // With no dispatcher no event is sent. Example name: "PermissionService-Camera" with
             // the action as value.
-            _analyticsEngine?.LogEvent($"PermissionService-{permission.ToString()}", action);
+            _analyticsEngine?.LogEvent($"PermissionService-{permission.ToString()}", action, null);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace AppCore.Services
         /// </summary>
         private const int CalendarAdvanceDays = 6;
 
-        private readonly IOloClient _client;
+        private readonly IMellaniaClient _client;
         private readonly IAppConfiguration _configuration;
         private readonly MemoryCache<long, IEnumerable<Category>> _menuCache;
         private readonly MemoryCache<long, Restaurant> _restaurantCache;
@@ -34,14 +34,14 @@ namespace AppCore.Services
         private readonly MemoryCache<long, IEnumerable<MenuItemLabelDisclaimer>> _disclaimerCache;
         private readonly MemoryCache<string, Brand> _brandCache;
 
-        public SearchService(IOloClient client, IClock clock, IAppConfiguration configuration)
+        public SearchService(IMellaniaClient client, IClock clock, IAppConfiguration configuration)
         {
             _client = client;
             _configuration = configuration;
 
             // Menus live 15 minutes with maxSize 1. The other caches take lifetime and size
             // positionally.
-            _menuCache = new MemoryCache<long, IEnumerable<Category>>(clock, TimeSpan.FromMinutes(15), maxSize:1);
+            _menuCache = new MemoryCache<long, IEnumerable<Category>>(clock, TimeSpan.FromMinutes(15), entryLimit:1);
             _restaurantCache = new MemoryCache<long, Restaurant>(clock, TimeSpan.FromMinutes(60), 25);
             _calendarCache = new MemoryCache<long, IList<RestaurantCalendar>>(clock, TimeSpan.FromMinutes(60), 1);
             _optionGroupCache = new MemoryCache<long, Task<OptionGroup>>(clock, TimeSpan.FromMinutes(5), 20);
@@ -212,8 +212,8 @@ namespace AppCore.Services
         {
             // Calendars with no ranges are dropped and the rest are ordered by type.
             Func<IList<RestaurantCalendar>, IList<RestaurantHoursSummary>> toSummary = allCalendars => allCalendars
-                .Select(calendar => new RestaurantHoursSummary(calendar))
                 .Where(calendar => calendar.Ranges != null)
+                .Select(calendar => new RestaurantHoursSummary(calendar))
                 .OrderBy(calendar => calendar.Type)
                 .ToList();
 

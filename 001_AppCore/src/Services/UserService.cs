@@ -16,7 +16,7 @@ namespace AppCore.Services
 {
     public class UserService : IUserService
     {
-        private readonly IOloClient _client;
+        private readonly IMellaniaClient _client;
         private readonly IStateManager _stateManager;
         private readonly IKeyValueStore _keyValueStore;
         private readonly IAppConfiguration _configuration;
@@ -25,7 +25,7 @@ namespace AppCore.Services
 
         public Data.Entities.User CurrentUser => _stateManager.CurrentUser;
 
-        public UserService(IOloClient client, IStateManager stateManager, IKeyValueStore keyValueStore, IClock clock, IAppConfiguration configuration, IMvxMessenger messenger)
+        public UserService(IMellaniaClient client, IStateManager stateManager, IKeyValueStore keyValueStore, IClock clock, IAppConfiguration configuration, IMvxMessenger messenger)
         {
             _client = client;
             _stateManager = stateManager;
@@ -237,7 +237,7 @@ namespace AppCore.Services
             if (_stateManager.CurrentUser != null)
                 return;
 
-            var user = await _client.CreateUserAsync(firstName, lastName, emailAddress, password);
+            var user = await _client.CreateUserAsync(firstName, lastName, emailAddress, password, null);
 
             clearUserCaches();
 

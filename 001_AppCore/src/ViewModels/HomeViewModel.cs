@@ -58,13 +58,13 @@ namespace AppCore.ViewModels
             _allMenuItems = new List<IMenuItem>
             {
                 new ViewModelCommandMenuItem(
-                    settingsParameter: () => GetMostRecentOrder(),
-                    settingsName: () =>
+                    getContext: () => GetMostRecentOrder(),
+                    getText: () =>
                         Language.GetText("Home_TrackOrder"),
-                    settingsDescription: () =>
+                    getSubtitle: () =>
                         GetMostRecentOrder().VendorName,
-                    settingsImgUrl: "home_checkin.png",
-                    settingsPredicate: () =>
+                    iconPath: "home_checkin.png",
+                    isVisible: () =>
                     {
                         // Shown only for delivery orders. After a failed status lookup the order's
                         // own status decides; otherwise the item hides once every delivery is
@@ -73,7 +73,7 @@ namespace AppCore.ViewModels
                         if (recentOrder == null || recentOrder.DeliveryMode != DeliveryMode.Delivery)
                             return false;
                         if (_deliveryStatusError)
-                            return recentOrder.Status == OrderState.Open || recentOrder.Status == OrderState.InProgress;
+                            return recentOrder.Status == OrderState.InProgress;
                         return !AreAllDeliveredOrCanceled;
                     },
                     command: new MvxCommand(() =>
@@ -85,8 +85,8 @@ namespace AppCore.ViewModels
                         ShowViewModel<DispatchSummaryViewModel>(new DispatchSummaryViewModel.NavigationParameters(order.Id));
                     })),
                 new ViewModelCommandMenuItem(
-                    settingsParameter: () => GetMostRecentOrder(),
-                    settingsName: () =>
+                    getContext: () => GetMostRecentOrder(),
+                    getText: () =>
                     {
                         var itemName = Language.GetText("Home_PendingOrder");
                         // Plural name only when more than one order is pending.
@@ -95,7 +95,7 @@ namespace AppCore.ViewModels
 
                         return itemName;
                     },
-                    settingsDescription: () =>
+                    getSubtitle: () =>
                     {
                         var order = GetMostRecentOrder();
                         var description = order.VendorName;
@@ -104,8 +104,8 @@ namespace AppCore.ViewModels
 
                         return description;
                     },
-                    settingsImgUrl: "home_checkin.png",
-                    settingsPredicate: () =>
+                    iconPath: "home_checkin.png",
+                    isVisible: () =>
                     {
                         var recentOrder = GetMostRecentOrder();
                         if (recentOrder == null)
@@ -127,10 +127,10 @@ namespace AppCore.ViewModels
                             return;
                         }
 
-                        if (order.Status == OrderState.Preparing)
-                            ShowViewModel<RecentOrdersViewModel>(new RecentOrdersViewModel.NavigationParameters(current: true, status: OrderState.Preparing));
+                        if (order.Status == OrderState.PendingManualFire)
+                            ShowViewModel<RecentOrdersViewModel>(new RecentOrdersViewModel.NavigationParameters(shouldFilter: true, filterState: OrderState.PendingManualFire));
                         else
-                            ShowViewModel<RecentOrdersViewModel>(new RecentOrdersViewModel.NavigationParameters(current: true, status: OrderState.Open, swipeToCheckIn: true));
+                            ShowViewModel<RecentOrdersViewModel>(new RecentOrdersViewModel.NavigationParameters(shouldFilter: true, filterState: OrderState.InProgress, filterByPendingCheckIn: true));
                     })),
             }.Union(configuration.HomeMenuItems);
         }
@@ -183,7 +183,7 @@ namespace AppCore.ViewModels
             {
                 // A missing status or missing delivery list counts as finished, and All is true
                 // for an empty list.
-                var areOrdersDelivered = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries == null || _recentOrderDeliveryStatus.Deliveries.All(delivery => delivery.Status.In(DeliveryState.Cancelled, DeliveryState.Delivered));
+                var areOrdersDelivered = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries == null || _recentOrderDeliveryStatus.Deliveries.All(delivery => delivery.Status.In(DeliveryState.Canceled, DeliveryState.Delivered));
 
                 return areOrdersDelivered;
             }
@@ -205,8 +205,8 @@ namespace AppCore.ViewModels
                     // Reset on every refresh so a count from an earlier refresh never keeps the
                     // pending item visible.
                     _currentPendingFireCount = 0;
-                    var recentOrdersPendingOloCurbsideCheckin = recentOrders.Where(x => x.ArrivalStatus == ArrivalStatus.ReadyToCheckIn);
-                    var recentOrdersPendingManualFire = recentOrders.Where(x => x.Status == OrderState.Preparing);
+                    var recentOrdersPendingOloCurbsideCheckin = recentOrders.Where(x => x.ArrivalStatus == ArrivalStatus.OrderPlaced);
+                    var recentOrdersPendingManualFire = recentOrders.Where(x => x.Status == OrderState.PendingManualFire);
 
                     if (!recentOrdersPendingOloCurbsideCheckin.IsNullOrEmpty())
                     {
@@ -223,7 +223,7 @@ namespace AppCore.ViewModels
                         var isPermissionDenied = Configuration.CurbsideTrackingProvider == CurbsideTrackingProvider.FlyBuy && await PermissionsService.PermissionDeniedAsync(Permission.Location);
                         if (isPermissionDenied)
                         {
-                            var recentOrdersPendingCheckIn = recentOrders.Where(order => StateManager.OrderIdsPendingCheckIn.Contains(order.OloId) && order.Status == OrderState.Open && Configuration.CurbsideSupportedHandoffModes.Contains(order.DeliveryMode));
+                            var recentOrdersPendingCheckIn = recentOrders.Where(order => StateManager.OrderIdsPendingCheckIn.Contains(order.OloId) && order.Status == OrderState.InProgress && Configuration.CurbsideSupportedHandoffModes.Contains(order.DeliveryMode));
                             if (!recentOrdersPendingCheckIn.IsNullOrEmpty())
                             {
                                 _currentPendingFireCount = recentOrdersPendingCheckIn.Count();
@@ -241,7 +241,7 @@ namespace AppCore.ViewModels
 
                     try
                     {
-                        _keyValueStore.UpdateMostRecentOrder(mostRecentOrder, Messenger, updateDb: false);
+                        _keyValueStore.UpdateMostRecentOrder(mostRecentOrder, Messenger, updateMostRecentOrder: false);
                     }
                     finally
                     {
@@ -254,7 +254,7 @@ namespace AppCore.ViewModels
                     // is why the count is at most 1. The cached order is replaced only when that
                     // order is pending.
                     var recentOrder = _keyValueStore.GetMostRecentOrder();
-                    if (recentOrder != null && ((recentOrder.Status == OrderState.Preparing || recentOrder.ArrivalStatus == ArrivalStatus.ReadyToCheckIn) || (Configuration.CurbsideTrackingProvider == CurbsideTrackingProvider.FlyBuy && recentOrder.Status == OrderState.Open && await GetPendingCheckInStatusForOrderAsync(recentOrder))))
+                    if (recentOrder != null && ((recentOrder.Status == OrderState.PendingManualFire || recentOrder.ArrivalStatus == ArrivalStatus.OrderPlaced) || (Configuration.CurbsideTrackingProvider == CurbsideTrackingProvider.FlyBuy && recentOrder.Status == OrderState.InProgress && await GetPendingCheckInStatusForOrderAsync(recentOrder))))
                     {
                         _currentPendingFireCount = 1;
                         _localCachedStatus = recentOrder;
@@ -307,9 +307,9 @@ namespace AppCore.ViewModels
             _deliveryStatusError = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries.IsNullOrEmpty();
 
             if (_deliveryStatusError)
-                _keyValueStore.UpdateMostRecentOrder(await UserService.GetOrder(recentOrder.Id), Messenger, updateDb: false);
+                _keyValueStore.UpdateMostRecentOrder(await UserService.GetOrder(recentOrder.Id), Messenger, updateMostRecentOrder: false);
             else
-                UpdateVisibleMenuItems(performSort: false);
+                UpdateVisibleMenuItems(updateMostRecentOrders: false);
         }
 
         public Restaurant ClosestLocation
@@ -420,7 +420,7 @@ namespace AppCore.ViewModels
 
                     if (ClosestLocation.SupportsOnlineOrdering)
                     {
-                        ShowViewModel<OrderSetupViewModel>(OrderSetupViewModel.NavigationParameters.CreateOrderSetup(OrderMode.Pickup, ClosestLocation.Id));
+                        ShowViewModel<OrderSetupViewModel>(OrderSetupViewModel.NavigationParameters.CreateOrderSetup(OrderMode.OrderAhead, ClosestLocation.Id));
                     }
                     else if (ClosestLocation.SupportsNationalMenu)
                     {
@@ -428,7 +428,7 @@ namespace AppCore.ViewModels
                     }
                     else
                     {
-                        ShowPopupViewModel<VendorInfoViewModel>(new VendorInfoViewModel.NavigationParameters(ClosestLocation.Id, isModal: false));
+                        ShowPopupViewModel<VendorInfoViewModel>(new VendorInfoViewModel.NavigationParameters(ClosestLocation.Id, displayShowMenuItem: false));
                     }
                 });
             }

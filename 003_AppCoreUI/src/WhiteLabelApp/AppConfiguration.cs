@@ -51,7 +51,7 @@ namespace WhiteLabelApp
         {
             return new List<IMenuItem>
             {
-                new StartOrderMenuItem("Find Locations", "menu_search.png", OrderMode.Pickup),
+                new StartOrderMenuItem("Find Locations", "menu_search.png", OrderMode.OrderAhead),
                 new StandardMenuItem("Feedback", "menu_feedback.png", typeof (FeedbackTargetViewModel)),
                 new SubMenuItem("Privacy & Agreements", "menu_info.png", new List<IMenuItem>()
                 {
@@ -71,7 +71,7 @@ namespace WhiteLabelApp
         {
             return new List<IMenuItem>
             {
-                new StartOrderMenuItem("Start new order","menu_startorder.png", OrderMode.Pickup),
+                new StartOrderMenuItem("Start new order","menu_startorder.png", OrderMode.OrderAhead),
                 new RecentOrdersMenuItem ("Your recent orders", "menu_recentorders.png"),
                 new ViewMostRecentGuestOrderMenuItem("Your recent orders","menu_recentorders.png"),
                 new FavoritesMenuItem("Your favorites","menu_favorites.png"),
@@ -87,7 +87,7 @@ namespace WhiteLabelApp
             return new List<string> { "app:QualeVel", "release:57", "commit:cc40ab10e" };
         }
 
-        public override List<AuthenticationProvider> AuthenticationProviders => new List<AuthenticationProvider>{ AuthenticationProvider.Password };
+        public override List<AuthenticationProvider> AuthenticationProviders => new List<AuthenticationProvider>{ AuthenticationProvider.Olo };
 
         public override LevelUpConfiguration LevelUpConfiguration => _levelUpConfig.Value;
 
@@ -115,7 +115,7 @@ namespace WhiteLabelApp
 
         public override EnvironmentKeys Keys => _keys.Value;
 
-        public override string OnDemandUrl { get; } = "";
+        public override string OnDemandUrl { get; } = Environment.GetEnvironmentVariable("APP_ONDEMAND_URL") ?? "";
         public override string VersionLabel => "v57 #cc40ab10e";
 
         public override string CurbsideToken { get; } = "";

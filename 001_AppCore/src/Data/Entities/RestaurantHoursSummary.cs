@@ -30,7 +30,7 @@ namespace AppCore.Data.Entities
             if (!string.IsNullOrWhiteSpace(calendar.Label)) return calendar.Label;
             switch(calendar.Type)
             {
-                case CalendarType.Curbside: return "Curbside";
+                case CalendarType.CurbsidePickup: return "Curbside";
                 case CalendarType.Delivery: return "Delivery";
                 case CalendarType.Business: return "Business";
                 case CalendarType.DriveThru: return "Drive Thru";

@@ -40,6 +40,6 @@ namespace AppCore.Instrumentation.Metrics
         /// True for the client's metrics-upload method, so the flush can ignore timings of its own
         /// uploads.
         /// </summary>
-        internal bool IsLogMetricsCall => _sourceType == typeof(OloClient) && _method.Name == nameof(IOloClient.LogMetrics);
+        internal bool IsLogMetricsCall => _sourceType == typeof(MellaniaClient) && _method.Name == nameof(IMellaniaClient.LogMetrics);
     }
 }

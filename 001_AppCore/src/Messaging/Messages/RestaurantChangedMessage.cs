@@ -1,6 +1,5 @@
 using MvvmCross.Plugins.Messenger;
 using MibeRex.Entities;
-using MibeRex.Entities.Contracts; 
 
 namespace AppCore.Messaging.Messages
 {

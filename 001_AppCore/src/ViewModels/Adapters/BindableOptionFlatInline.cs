@@ -2,12 +2,10 @@ using AppCore.Configuration;
 using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Services;
-using MvvmCross.Binding.ExtensionMethods;
 using MvvmCross.Core.ViewModels;
 using MibeRex;
 using System.Collections.Generic;
 using System.Linq;
-using static AppCore.Extensions.FunctionalExtensions;
 
 namespace AppCore.ViewModels.Adapters
 {

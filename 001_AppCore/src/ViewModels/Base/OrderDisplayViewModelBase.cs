@@ -156,7 +156,7 @@ namespace AppCore.ViewModels.Base
                 VehicleColor = parameters.VehicleColor;
                 // A Now order shows its ReadyTime, or the current time if ReadyTime is missing.
                 // Scheduled orders keep the time passed in by the caller.
-                TimeWanted = Order?.TimeMode == TimeMode.Now ? Order?.ReadyTime ?? DateTime.Now : parameters.TimeWanted;
+                TimeWanted = Order?.TimeMode == TimeMode.ASAP ? Order?.ReadyTime ?? DateTime.Now : parameters.TimeWanted;
 
                 // With FlyBuy, a guest order is recorded as the most recent order straight away,
                 // since there is no account to fetch it from later.
@@ -225,12 +225,12 @@ namespace AppCore.ViewModels.Base
         /// </summary>
         public bool ShowCustomerHandoffCharge => Order.CustomerHandoffCharge > 0;
 
-        public bool CanSaveAsFavorite => StateManager.IsUserLoggedIn && Order.Mode == OrderMode.Normal;
+        public bool CanSaveAsFavorite => StateManager.IsUserLoggedIn && Order.Mode == OrderMode.OrderAhead;
         public bool CanCreateAccount => !StateManager.IsUserLoggedIn && SupportsOloAuthentication;
         public bool CanEditCancelOrder => Order.IsEditable && StateManager.IsUserLoggedIn;
         public bool CanLeaveFeedback => Restaurant?.SupportsFeedback == true && Order?.Status != OrderState.Canceled;
         public bool CanTrackOrder => Order?.DeliveryMode == DeliveryMode.Dispatch;
-        public bool CanManualFire => Order?.Status == OrderState.Active && Order?.DeliveryMode != DeliveryMode.DriveThru;
+        public bool CanManualFire => Order?.Status == OrderState.PendingManualFire && Order?.DeliveryMode != DeliveryMode.DriveThru;
         /// <summary>
         /// Curbside support needs both a configured CurbsideToken and the order's handoff mode in
         /// the configured curbside list.
@@ -241,12 +241,12 @@ namespace AppCore.ViewModels.Base
         /// Manual-fire instructions give way to the Olo check-in flow while the arrival status is
         /// still Unknown.
         /// </summary>
-        public bool DisplayManualFireInstructions => Order?.Status == OrderState.Active && !OrderNeedsOloCheckin;
+        public bool DisplayManualFireInstructions => Order?.Status == OrderState.PendingManualFire && !OrderNeedsOloCheckin;
         /// <summary>
         /// When this is true, the Olo arrival command skips firing the order and leaves the handoff
         /// choice to the fire step.
         /// </summary>
-        public bool DeliveryModeSelectionDeferred => Restaurant?.AllowHandoffChoiceAtManualFire == true && Order?.Status == OrderState.Active;
+        public bool DeliveryModeSelectionDeferred => Restaurant?.AllowHandoffChoiceAtManualFire == true && Order?.Status == OrderState.PendingManualFire;
         public string HandoffDescription => Restaurant == null || Order == null
             ? string.Empty
             : Restaurant.GetHandoffLabel(Order.DeliveryMode);
@@ -303,7 +303,7 @@ namespace AppCore.ViewModels.Base
                 var customLabelKey = string.Empty;
                 switch (Order.DeliveryMode)
                 {
-                    case DeliveryMode.Counter: customLabelKey = "thanks_counterpickup_instructions"; break;
+                    case DeliveryMode.Pickup: customLabelKey = "thanks_counterpickup_instructions"; break;
                     case DeliveryMode.Curbside: customLabelKey = "thanks_curbsidepickup_instructions"; break;
                     case DeliveryMode.Delivery: customLabelKey = "thanks_delivery_instructions"; break;
                     case DeliveryMode.Dispatch: customLabelKey = "thanks_dispatch_instructions"; break;
@@ -449,7 +449,7 @@ namespace AppCore.ViewModels.Base
                 // result is assigned inside the task before SafeOperation calls successCallback,
                 // which reads the captured variable.
                 await SafeOperation(Task.Run(async () => { result = await BeginManualFireOrder(Order, Restaurant); return result; }),
-                    () => IsManuallyFiringOrder, successCallback: successCallback);
+                    () => IsManuallyFiringOrder, onSuccess: successCallback);
             }, 
             () => !IsManuallyFiringOrder));
 
@@ -467,7 +467,7 @@ namespace AppCore.ViewModels.Base
                     // An active order is fired before arrival is reported, unless the handoff
                     // choice is deferred. If firing fails, arrival is not reported and the error
                     // is shown.
-                    if (Order.Status == OrderState.Active && !DeliveryModeSelectionDeferred && !await UserService.ManualFireOrder(Order))
+                    if (Order.Status == OrderState.PendingManualFire && !DeliveryModeSelectionDeferred && !await UserService.ManualFireOrder(Order, null, null))
                         return OperationResult.ShowError(Language.GetText("ManualFire_ErrorMessage"));
 
                     var order = await UserService.NotifyOloCurbsideArrival(Order.Id);
@@ -479,16 +479,13 @@ namespace AppCore.ViewModels.Base
                     RaisePropertyChanged(() => VendorThankYouInstruction);
 
                     return OperationResult.NoMessage();
-                }), () => IsCheckingInOrder, endCallback: async () =>
-                {
-                    // Pending status is refreshed before HandleCheckInStatus, because its dialog
-                    // text depends on IsPendingCheckIn. Success is judged by the stored
-                    // ArrivalStatus.
-                    await UpdatePendingCheckInStatus();
-                    await HandleCheckInStatus(Order.ArrivalStatus == ArrivalStatus.CheckedIn);
+                }), () => IsCheckingInOrder);
 
-                    return OperationResult.NoMessage();
-                });
+                // Pending status is refreshed before HandleCheckInStatus, because its dialog
+                // text depends on IsPendingCheckIn. Success is judged by the stored
+                // ArrivalStatus.
+                await UpdatePendingCheckInStatus();
+                await HandleCheckInStatus(Order.ArrivalStatus == ArrivalStatus.Arrived);
             },
             () => !IsCheckingInOrder, false));
 
@@ -514,7 +511,7 @@ namespace AppCore.ViewModels.Base
                     // already chosen from its value when the command started.
                     if (!CanEditCancelOrder) return;
                     await UserService.CancelOrder(Order.Id);
-                }), () => IsCancelingOrder, successCallback: CanEditCancelOrder ? successCallback : null);
+                }), () => IsCancelingOrder, onSuccess: CanEditCancelOrder ? successCallback : null);
             },
             () => !IsCancelingOrder));
 
@@ -551,7 +548,7 @@ namespace AppCore.ViewModels.Base
                 }
 
                 await SafeOperation(Task.Run(async () => await UserService.CancelOrder(Order.Id)), () => IsCancelingOrder, 
-                    successCallback: OnCancelOrderSuccess);
+                    onSuccess: OnCancelOrderSuccess);
             }));
 
         private OperationResult OnCancelOrderSuccess()
@@ -579,7 +576,7 @@ namespace AppCore.ViewModels.Base
                     // before this task ran.
                     if (!CanEditCancelOrder) return;
                     await BasketService.EditOrder(Order.Id);
-                }), () => IsEditingOrder, successCallback: CanEditCancelOrder ? successCallback : null);
+                }), () => IsEditingOrder, onSuccess: CanEditCancelOrder ? successCallback : null);
             },
             () => !IsEditingOrder));
 
@@ -599,7 +596,7 @@ namespace AppCore.ViewModels.Base
                 {
                     if (!SupportsOloAuthentication) return;
                     await UserService.ConvertToAccount(Order.Id, Password);
-                }), () => IsCreatingAccount, successCallback: SupportsOloAuthentication ? successCallback : null);
+                }), () => IsCreatingAccount, onSuccess: SupportsOloAuthentication ? successCallback : null);
             },
         ValidatePassword,
         () => !IsCreatingAccount));
@@ -639,7 +636,7 @@ namespace AppCore.ViewModels.Base
             // The local password is sent, not the Password property. The property is used only by
             // the obsolete ConvertToAccountCommand.
             await SafeOperation(Task.Run(async () => { await UserService.ConvertToAccount(Order.Id, password); }),
-                () => IsCreatingAccount, successCallback: OnCreateAccountSuccess);
+                () => IsCreatingAccount, onSuccess: OnCreateAccountSuccess);
         }));
 
         /// <summary>
@@ -677,7 +674,7 @@ namespace AppCore.ViewModels.Base
                 {
                     if (string.IsNullOrWhiteSpace(FavoriteName)) return;
                     favorite = await BasketService.SaveOrderAsFavorite(Order.Id, FavoriteName);
-                }), () => IsSavingFavorite, successCallback: successCallback);
+                }), () => IsSavingFavorite, onSuccess: successCallback);
             },
         ValidateSaveFavorite));
 
@@ -732,7 +729,7 @@ namespace AppCore.ViewModels.Base
             {
                 favorite = await BasketService.SaveOrderAsFavorite(Order.Id, FavoriteName);
                 return favorite;
-            }), () => IsSavingFavorite, successCallback: successCallback);
+            }), () => IsSavingFavorite, onSuccess: successCallback);
         }));
 
         private ICommand _reorderCommand;
@@ -752,7 +749,7 @@ namespace AppCore.ViewModels.Base
                 // This task is passed directly rather than through Task.Run, unlike the other
                 // commands.
                 await SafeOperation(BasketService.CreateBasketFromOrder(Order.Id), () => IsCreatingOrder, 
-                    successCallback: successCallback);
+                    onSuccess: successCallback);
             },
         ValidateReOrder));
 
@@ -935,7 +932,7 @@ namespace AppCore.ViewModels.Base
         /// Unknown arrival status means the customer has not yet told Olo they arrived. A null
         /// Order gives false.
         /// </summary>
-        public bool OrderNeedsOloCheckin => Order?.ArrivalStatus == ArrivalStatus.Unknown;
+        public bool OrderNeedsOloCheckin => Order?.ArrivalStatus == ArrivalStatus.OrderPlaced;
         public bool SupportsOloAuthentication => Configuration.AuthenticationProviders.Any(x => x.GetLoginProviderType() == LoginProviderType.Olo);
 
         #endregion

@@ -140,7 +140,7 @@ namespace AppCore.ViewModels.Base
 
         public Basket CurrentBasket => BasketService.CurrentBasket;
         public bool DoesBasketExist => CurrentBasket != null;
-        public User CurrentUser => UserService.CurrentUser;
+        public Data.Entities.User CurrentUser => UserService.CurrentUser;
 
         public bool IsLoading
         {
@@ -325,7 +325,7 @@ namespace AppCore.ViewModels.Base
         private bool IsUserFriendlyException(Exception exception)
         {
             // An OloApiException counts only when the API flagged it as customer-friendly.
-            return exception is UserFacingException || exception is NetworkCircuitBreakerException || (exception as OloApiException)?.IsCustomerFriendlyError == true;
+            return exception is UserFacingException || exception is NetworkCircuitBreakerException || (exception as MellaniaApiException)?.IsCustomerFriendlyError == true;
         }
 
         private void ReportUserError(string message, Action<int> finishAction = null, bool usePresentingViewControllerForAlerts = false)
@@ -395,7 +395,7 @@ namespace AppCore.ViewModels.Base
 
                 // An expired auth token makes basket and user invalid. They are cleared and the
                 // stack is reset to home after the error is reported.
-                if (ex is OloApiException apiError && apiError.Error.Code == ErrorCode.INVALID_AUTHTOKEN)
+                if (ex is MellaniaApiException apiError && apiError.Error.Code == ErrorCode.InvalidAuthenticationToken)
                 {
                     BasketService.CloseBasket();
                     UserService.ClearUser();
@@ -528,7 +528,7 @@ namespace AppCore.ViewModels.Base
 
         protected async Task<OperationResult> BeginManualFireOrder(OrderStatus order, Restaurant vendor)
         {
-            if (order.Status != OrderState.Placed)
+            if (order.Status != OrderState.PendingManualFire)
                 return OperationResult.NoMessage();
 
             // When the vendor allows a handoff choice, firing continues from the choice screen.
@@ -546,7 +546,7 @@ namespace AppCore.ViewModels.Base
         {
             // Checked again here because this method is reachable directly, not only through
             // BeginManualFireOrder.
-            if (order.Status != OrderState.Placed)
+            if (order.Status != OrderState.PendingManualFire)
                 return OperationResult.NoMessage();
 
             if (!await UserService.ManualFireOrder(order, deliveryMode, customFields))

@@ -39,8 +39,8 @@ namespace AppCore.ViewModels.Checkout
                                                 .Select(field => new BindableCustomField(field))
                                                 .ToList();
                 }),
-                successResult: InitResultSuccess,
-                errorResult: InitResultError
+                onSuccess: InitResultSuccess,
+                errorHandler: InitResultError
             );
         }
 

@@ -10,11 +10,9 @@ using AppCore.Messaging.Messages;
 using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
-using AppCore.ViewModels.Services;
 using AppCore.ViewModels.User;
 using AppCore.ViewModels.Vendor;
 using Humanizer;
-using MonkeyCache;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform.Platform;
@@ -184,7 +182,7 @@ namespace AppCore.ViewModels.Checkout
 		protected override OperationResult InitResultSuccess()
 		{
 			if (!Restaurant.SupportsOnlineOrdering)
-				return OperationResult.ShowInfo(Language.GetText("Basket_OnlineOrderingUnsupported"), () => FinishedLoading());
+				return OperationResult.ShowInfo(Language.GetText("Basket_OnlineOrderingUnsupported"), () => FinishedLoading(true));
 
 			// The subscription is made only after the online ordering check passes. It is stored
 			// so OnDispose can unsubscribe it, and each basket change re-raises every derived
@@ -231,7 +229,7 @@ namespace AppCore.ViewModels.Checkout
 		public ICommand EditProductCommand =>
 			new MvxCommand<BasketProduct>(product =>
 			{
-				if (CurrentBasket.Mode == OrderMode.Pickup)
+				if (CurrentBasket.Mode == OrderMode.OrderAhead)
 				{
 					IsEditingBasketProduct = true;
 					ShowViewModel<EditBasketProductViewModel>(new EditBasketProductViewModel.NavigationParameters(product.Id));
@@ -309,10 +307,10 @@ namespace AppCore.ViewModels.Checkout
 			// nothing.
 			switch (CurrentBasket.Mode)
 			{
-				case OrderMode.Pickup:
+				case OrderMode.OrderAhead:
 					 ShowViewModel<VendorMenuViewModel>(new VendorMenuViewModel.NavigationParameters(Restaurant.Id), parameters);
 					break;
-				case OrderMode.Dine:
+				case OrderMode.ScanAndPay:
 					 ShowViewModel<ScanExternalProductViewModel>(new ScanExternalProductViewModel.NavigationParameters(CurrentBasket.VendorId), parameters);
 					break;
 			}
@@ -599,7 +597,7 @@ namespace AppCore.ViewModels.Checkout
 			IsValidatingBasket = true;
 			// A wanted time is required only when advance order is the restaurant's only time
 			// mode.
-			bool advanceOrderOnly = Restaurant.SupportedTimeModes.Count == 1 && Restaurant.SupportedTimeModes.Single() == TimeMode.AdvanceOrder;
+			bool advanceOrderOnly = Restaurant.SupportedTimeModes.Count == 1 && Restaurant.SupportedTimeModes.Single() == TimeMode.Advance;
 
 			if (CurrentBasket.TimeWanted == null && advanceOrderOnly)
 			{
@@ -664,14 +662,14 @@ namespace AppCore.ViewModels.Checkout
 			{
 				CurrentCommand = SetWantedAsapCommand;
 				return BasketService.SetWantedAsap();
-			}, Restaurant.SupportedTimeModes.Contains(TimeMode.Asap))
+			}, Restaurant.SupportedTimeModes.Contains(TimeMode.ASAP))
 		);
 
 		public ICommand SetWantedTimeCommand => _setWantedTimeCommand ?? (_setWantedTimeCommand = CreateBasketUpdateCommand<System.DateTime>(dateTime =>
 			{
 				CurrentCommand = SetWantedTimeCommand;
 				return BasketService.SetWantedTime(dateTime);
-			}, Restaurant.SupportedTimeModes.Contains(TimeMode.AdvanceOrder))
+			}, Restaurant.SupportedTimeModes.Contains(TimeMode.Advance))
 		);
 
 		public ICommand SetWantedManualFireCommand => _setWantedManualFireCommand ?? (_setWantedManualFireCommand = CreateBasketUpdateCommand(() =>

@@ -45,9 +45,8 @@ namespace AppCore.ViewModels.Checkout
 
                 InitSubViewModel(parameters);
             }),
-            withLock: false,
-            exceptionProcessor: InitResultError,
-            successCallback: InitResultSuccess);
+            errorHandler: InitResultError,
+            onSuccess: InitResultSuccess);
         }
 
         #region Navigation Parameters

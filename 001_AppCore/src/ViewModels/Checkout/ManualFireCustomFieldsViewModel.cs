@@ -85,9 +85,8 @@ namespace AppCore.ViewModels.Checkout
                                      .Select(field => new BindableCustomField(field))
                                      .ToList();
             }),
-            withLock: false,
-            exceptionProcessor: InitResultError,
-            successCallback: InitResultSuccess);
+            errorHandler: InitResultError,
+            onSuccess: InitResultSuccess);
         }
 
         #endregion
@@ -107,7 +106,7 @@ namespace AppCore.ViewModels.Checkout
                 // The mode passed here comes from the HandoffMode built during Init, not from the
                 // navigation parameter directly.
                 result = await FinishManualFireOrder(_order, Mode.Mode, CustomFields);
-            }), () => IsValidatingOrder, exceptionProcessor: null, successCallback: successCallback, withLock: false);
+            }), () => IsValidatingOrder, onSuccess: successCallback);
         }
 
         #endregion

@@ -67,7 +67,7 @@ namespace AppCore.ViewModels.Checkout
                 // Only curbside and pickup modes the vendor supports are offered; other delivery
                 // modes are dropped, and an empty list means no choices are shown.
                 HandoffModes = vendor.GetSupportedDeliveryModes()
-                                    .Where(mode => mode.In(DeliveryMode.DriveThroughCurbside, DeliveryMode.Pickup))
+                                    .Where(mode => mode.In(DeliveryMode.Curbside, DeliveryMode.Pickup))
                                     .Select(mode => new HandoffMode(mode, vendor))
                                     .ToList();
             }), null, false, InitResultError, InitResultSuccess);
@@ -95,7 +95,7 @@ namespace AppCore.ViewModels.Checkout
                 else
                 {
                     // Sent directly only when no custom field applies to the chosen mode.
-                    result = await FinishManualFireOrder(_order, handoffMode.Mode);
+                    result = await FinishManualFireOrder(_order, handoffMode.Mode, null);
                 }
             }), () => IsManuallyFiringOrder, false, null, () => result);
         }, _ => !IsManuallyFiringOrder);

@@ -1,14 +1,11 @@
 using System.Threading.Tasks;
 using AppCore.Constants;
 using AppCore.Data.Repositories;
-using AppCore.Helpers;
 using AppCore.Logging;
 using AppCore.ViewModels.Base;
-using AppCore.ViewModels.Checkout.Results;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Localization;
 using MvvmCross.Plugins.Messenger;
-using Olo;
 using Plugin.Permissions.Abstractions;
 using AppCore.Services;
 using AppCore.Configuration;

@@ -79,9 +79,9 @@ namespace AppCore.ViewModels.Checkout
 		/// Changing the time is allowed when there is a choice, or when the only mode is Scheduled,
 		/// because a date still has to be picked. Zero supported modes also counts as changeable.
 		/// </summary>
-		public bool SupportsTimeModeChange => SupportedTimeModes.Count != 1 || SupportedTimeModes.SingleOrDefault() == TimeMode.Scheduled;
+		public bool SupportsTimeModeChange => SupportedTimeModes.Count != 1 || SupportedTimeModes.SingleOrDefault() == TimeMode.Advance;
 
-		public bool SupportsAdvancedOrdersOnly => SupportedTimeModes.Count == 1 && SupportedTimeModes.Single() == TimeMode.Scheduled;
+		public bool SupportsAdvancedOrdersOnly => SupportedTimeModes.Count == 1 && SupportedTimeModes.Single() == TimeMode.Advance;
 
 		bool _contactlessDelivery = false;
 		public bool ContactlessDelivery
@@ -156,7 +156,7 @@ namespace AppCore.ViewModels.Checkout
 				// is preferred, then the first supported mode. This throws if the filtered list is
 				// empty.
 				if (!SupportedTimeModes.Contains(CurrentTimeMode))
-					CurrentTimeMode = SupportedTimeModes.Any(mode => mode == TimeMode.NextAvailable) ? TimeMode.NextAvailable : SupportedTimeModes.First();
+					CurrentTimeMode = SupportedTimeModes.Any(mode => mode == TimeMode.ASAP) ? TimeMode.ASAP : SupportedTimeModes.First();
 			}
 		}
 
@@ -318,10 +318,10 @@ namespace AppCore.ViewModels.Checkout
 					StateManager.CurrentHandoffSelection.ResetDetails();
 					StateManager.CurrentHandoffSelection.Vendor = Vendor;
 					StateManager.CurrentHandoffSelection.DeliveryMode = SupportedDeliveryModes.First();
-					StateManager.CurrentHandoffSelection.TimeMode = SupportedTimeModes.Any(mode => mode == TimeMode.NextAvailable) ? TimeMode.NextAvailable : SupportedTimeModes.First();
+					StateManager.CurrentHandoffSelection.TimeMode = SupportedTimeModes.Any(mode => mode == TimeMode.ASAP) ? TimeMode.ASAP : SupportedTimeModes.First();
 				}),
-				exceptionHandler: exception => InitResultError(exception), 
-				successHandler: () => InitResultSuccess());
+				errorHandler: exception => InitResultError(exception), 
+				onSuccess: () => InitResultSuccess());
 		}
 
 		public DeliveryAddressViewType AddressViewType
@@ -562,7 +562,7 @@ namespace AppCore.ViewModels.Checkout
 			}
 
 			// Only Scheduled needs an explicit date and time.
-			if (CurrentTimeMode != TimeMode.Scheduled || !continueToTimeSelection)
+			if (CurrentTimeMode != TimeMode.Advance || !continueToTimeSelection)
 			{
 				PublishCommandFinishedMessage(0);
 				return;
@@ -650,14 +650,14 @@ namespace AppCore.ViewModels.Checkout
 					await UserService.DeleteDeliveryAddress(address.Object.Id);
 				}),
 				() => IsDeletingDeliveryAddress,
-				exceptionHandler: exception =>
+				errorHandler: exception =>
 				{
 					// Returning false here means no message is shown, and the list stays
 					// unchanged.
 					PublishCommandFinishedMessage(index);
 					return false;
 				},
-				successHandler: () =>
+				onSuccess: () =>
 				{
 					DeliveryAddresses.RemoveObject(address.Object);
 
@@ -711,7 +711,7 @@ namespace AppCore.ViewModels.Checkout
 	private async Task<bool> ValidTimeAndAddress()
 	{
 		// A scheduled order without a chosen time is rejected before any server call.
-		if (CurrentTimeMode == TimeMode.Scheduled && !CurrentTimeWanted.HasValue)
+		if (CurrentTimeMode == TimeMode.Advance && !CurrentTimeWanted.HasValue)
 		{
 			var parameters = new DialogParameters
 			{
@@ -730,7 +730,7 @@ namespace AppCore.ViewModels.Checkout
 		{
 
 			// NextAvailable, or a missing time, is checked against the current time.
-			var timeToCheck = CurrentTimeMode != TimeMode.NextAvailable && CurrentTimeWanted.HasValue ? CurrentTimeWanted.Value : DateTime.Now;
+			var timeToCheck = CurrentTimeMode != TimeMode.ASAP && CurrentTimeWanted.HasValue ? CurrentTimeWanted.Value : DateTime.Now;
 
 			var isAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck);
 

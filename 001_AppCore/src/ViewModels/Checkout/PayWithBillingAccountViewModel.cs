@@ -31,7 +31,7 @@ namespace AppCore.ViewModels.Checkout
         {
             // Initialize runs inside SafeOperation so a failure is routed to InitResultError
             // instead of escaping Init; InitResultSuccess runs only after loading succeeds.
-            await SafeOperation(async () => await Initialize(parameters), null, false, InitResultError, InitResultSuccess);
+            await SafeOperation(Initialize(parameters), null, false, InitResultError, InitResultSuccess);
         }
 
         public class NavigationParameters : PaymentOptionNavigationParametersBase

@@ -31,7 +31,7 @@ namespace AppCore.ViewModels.Checkout
         {
             // Load errors go to InitResultError through SafeOperation rather than propagating out
             // of Init.
-            await SafeOperation(async () => await Initialize(parameters), null, false, InitResultError, InitResultSuccess);
+            await SafeOperation(Initialize(parameters), null, false, InitResultError, InitResultSuccess);
         }
 
         public class NavigationParameters : PaymentOptionNavigationParametersBase

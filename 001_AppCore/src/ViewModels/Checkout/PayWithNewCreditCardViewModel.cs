@@ -7,7 +7,6 @@ using AppCore.Configuration;
 using AppCore.Constants;
 using AppCore.Extensions;
 using AppCore.Logging;
-using AppCore.Messages.Navigation;
 using AppCore.ViewModels.Adapters.Checkout;
 using AppCore.ViewModels.Base;
 using MvvmCross.Core.ViewModels;

@@ -7,7 +7,6 @@ using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters.Checkout;
 using AppCore.ViewModels.Base;
-using MvvmCross.Commands;
 using MvvmCross.Localization;
 using MvvmCross.Platform.Platform;
 using MvvmCross.Plugins.Messenger;
@@ -303,7 +302,7 @@ namespace AppCore.ViewModels.Checkout
                                OnAddPaymentCommandFinished?.Invoke(this, EventArgs.Empty);
                            }),
                            () => IsAddingGiftCard,
-                           successResult: OnInitResultSuccess);
+                           onSuccess: OnInitResultSuccess);
                        },
                        ValidateForSubmission,
                        () => !IsAddingGiftCard));

@@ -4,7 +4,6 @@ using AppCore.Configuration;
 using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Base;
-using MvvmCross.Commands;
 using MvvmCross.Plugins.Messenger;
 using MibeRex.Entities;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MvvmCross.Core.Navigation;
 using AppCore.Configuration;
 using AppCore.Extensions;
 using AppCore.Logging;

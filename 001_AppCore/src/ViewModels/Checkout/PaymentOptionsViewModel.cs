@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MvvmCross.Core.Navigation;
 using MvvmCross.Platform.Platform;
 using AppCore.Configuration;
 using AppCore.Extensions;
@@ -116,7 +115,7 @@ namespace AppCore.ViewModels.Checkout
 					PaymentOptions.CollectionChanged += OnPaymentOptionsChanged;
 				}),
 				errorHandler: InitResultError,
-				successCallback: InitResultSuccess);
+				onSuccess: InitResultSuccess);
 		}
 
 		private void UpdatePaymentOptions(IList<BillingScheme> schemes)
@@ -149,7 +148,7 @@ namespace AppCore.ViewModels.Checkout
 				//creating a new set of payment options, from scratch
 				foreach (var billingScheme in schemes)
 				{
-					if (billingScheme.Type == BillingSchemeType.InStore)
+					if (billingScheme.Type == BillingSchemeType.PayInStore)
 					{
 						allOptions.Add(new PayInStoreOption(billingScheme.Name, Language));
 					}
@@ -167,13 +166,13 @@ namespace AppCore.ViewModels.Checkout
             {
                 switch (billingScheme.Type)
                 {
-                    case BillingSchemeType.NewCreditCard:
+                    case BillingSchemeType.CreditCard:
                         fixedOptions.Add(new PayWithNewCreditCardOption(Language));
                         break;
-                    case BillingSchemeType.NewGiftCard:
+                    case BillingSchemeType.GiftCard:
                         fixedOptions.Add(new PayWithNewGiftCardOption(billingScheme, Language));
                         break;
-                    case BillingSchemeType.ThirdPartyPaymentProvider:
+                    case BillingSchemeType.External:
 						// Only offered to a signed-in user, and skipped when an external option
 						// was already carried over, so it never appears twice.
 						if (CurrentUser != null && allOptions.All(o => o.GetType() != typeof(PayWithExternalOption)))
@@ -206,8 +205,8 @@ namespace AppCore.ViewModels.Checkout
 			{
 				// Each branch returns false as soon as any scheme still backs the option; true
 				// means nothing matched and the option can be discarded.
-				if (option is PayInStoreOption && scheme.Type == BillingSchemeType.InStore) return false;
-				if (option is PayWithExternalOption && scheme.Type == BillingSchemeType.ThirdPartyPaymentProvider) return false;
+				if (option is PayInStoreOption && scheme.Type == BillingSchemeType.PayInStore) return false;
+				if (option is PayWithExternalOption && scheme.Type == BillingSchemeType.External) return false;
 				foreach (var account in scheme.Accounts ?? new List<BillingAccount>())
 				{
 					// Saved accounts are matched by AccountId alone; an option whose Account is
@@ -353,7 +352,7 @@ namespace AppCore.ViewModels.Checkout
 							}
 						}),
 						() => IsDeletingBillingAccount,
-                        successCallback: successCallback);
+                        onSuccess: successCallback);
 				});
 
 		public ICommand ContinueCommand => 
@@ -382,7 +381,7 @@ namespace AppCore.ViewModels.Checkout
 
 						// The tip must be settled before navigating, as success depends on
 						// SanitizeTip completing.
-						await SafeOperation(SanitizeTip(), successCallback: successCallback);
+						await SafeOperation(SanitizeTip(), onSuccess: successCallback);
 					}, ValidateForSubmission);
 
 		/// <summary>

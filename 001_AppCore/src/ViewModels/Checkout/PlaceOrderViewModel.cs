@@ -129,7 +129,7 @@ namespace AppCore.ViewModels.Checkout
 
         public bool SupportsDispatchDeliveryChargeDescription => CurrentBasket.DeliveryMode == DeliveryMode.Dispatch;
 
-        public bool SupportsCustomerHandoffCharge => CurrentBasket.DeliveryMode.In(DeliveryMode.Dispatch, DeliveryMode.DoorDash) && CurrentBasket.CustomerHandoffCharge > 0;
+        public bool SupportsCustomerHandoffCharge => CurrentBasket.DeliveryMode.In(DeliveryMode.Dispatch, DeliveryMode.Delivery) && CurrentBasket.CustomerHandoffCharge > 0;
 
         public string HandoffDescription => _restaurant?.GetHandoffLabel(CurrentBasket.DeliveryMode);
 
@@ -185,7 +185,7 @@ namespace AppCore.ViewModels.Checkout
                         RaisePropertyChanged(() => Tip);
                         RaisePropertyChanged(() => HasTip);
                     }
-            }), null, errorCallback: InitResultError, successCallback: InitResultSuccess);
+            }), null, errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         private ICommand _placeOrderCommand;
@@ -200,7 +200,7 @@ namespace AppCore.ViewModels.Checkout
                      // IsPlacingOrder is driven by SafeOperation for the duration. Together with
                      // the CanExecute below, this blocks a second submission while one is in
                      // flight.
-                     await SafeOperation(PlaceOrder(), () => IsPlacingOrder, errorCallback: ErrorHandler);
+                     await SafeOperation(PlaceOrder(), () => IsPlacingOrder, errorHandler: ErrorHandler);
                  }, () => !IsPlacingOrder && !IsUpdatingBasket)); // do not allow multiple attempts to place an order at the same time, or while updating the basket
 
             }
@@ -267,7 +267,7 @@ namespace AppCore.ViewModels.Checkout
             if (StateManager.IsUserLoggedIn)
                 builder.ForUser(CurrentUser.AuthToken);
             else
-                builder.ForGuest(_guestUserDetails.FirstName, _guestUserDetails.LastName, _guestUserDetails.EmailAddress);
+                builder.ForGuest(_guestUserDetails.FirstName, _guestUserDetails.LastName, _guestUserDetails.EmailAddress, _guestUserDetails.ContactNumber, null);
 
             if (Restaurant.RequiresPhoneNumber)
                 builder.WithContactNumber(CurrentBasket.ContactNumber);
@@ -348,15 +348,15 @@ namespace AppCore.ViewModels.Checkout
         {
             switch (exception)
             {
-                case OloApiException loginException:
+                case MellaniaApiException loginException:
 
                     switch (loginException.Error.Code)
                     {
-                        case ErrorCode.InvalidPayment:
-                        case ErrorCode.InvalidCreditCard:
-                        case ErrorCode.InvalidCreditCardExpiration:
-                        case ErrorCode.InvalidGiftCardNumber:
-                        case ErrorCode.InvalidPin:
+                        case ErrorCode.AuthDeclined:
+                        case ErrorCode.InvalidAvs:
+                        case ErrorCode.PaymentAccountExpired:
+                        case ErrorCode.PaymentInsufficientBalance:
+                        case ErrorCode.InvalidCvv:
                             ReportError(exception, _ => ShowViewModelBackOrInPlace(typeof(PaymentOptionsViewModel)));
                             return true;
 
@@ -401,7 +401,7 @@ namespace AppCore.ViewModels.Checkout
                              return OperationResult.NoMessage();
                          }
 
-                         await SafeOperation(BasketService.SetTip(0), () => IsUpdatingBasket, successCallback: SuccessCallback);
+                         await SafeOperation(BasketService.SetTip(0), () => IsUpdatingBasket, onSuccess: SuccessCallback);
                      }
                      else // allow the user to select a tip, or clear the auto-selected tip if they change their mind
                      {

@@ -199,8 +199,8 @@ namespace AppCore.ViewModels.User
                         }
                     }),
                     () => IsCreatingAccount,
-                    showErrorMessage: false,
-                    resultSuccess: OnCreateAccountSuccess);
+                    suppressUserError: true,
+                    onSuccess: OnCreateAccountSuccess);
             },
             ValidateForm,
             () => !IsCreatingAccount));

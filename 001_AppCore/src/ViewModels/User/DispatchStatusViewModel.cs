@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using AppCore.Configuration;
 using AppCore.Extensions;
-using AppCore.Helpers;
 using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Base;
@@ -190,8 +189,8 @@ namespace AppCore.ViewModels.User
 							// terminal state starts no polling loop.
 							InitializeBackgroundUpdates();
 						}),
-				initResultError: InitResultError,
-				initResultSuccess: InitResultSuccess);
+				errorHandler: InitResultError,
+				onSuccess: InitResultSuccess);
 		}
 
 		#endregion
@@ -263,7 +262,7 @@ namespace AppCore.ViewModels.User
 		{
 			// For terminal states, UpdateDeliveryStatus has already set BackgroundUpdatesEnabled
 			// to false, which switched the action to calling the store.
-			if (Delivery != null && Delivery.Status.In(DeliveryState.Cancelled, DeliveryState.Delivered))
+			if (Delivery != null && Delivery.Status.In(DeliveryState.Canceled, DeliveryState.Delivered))
 			{
 				return;
 			}
@@ -295,12 +294,12 @@ namespace AppCore.ViewModels.User
 			var delivery = status.Deliveries.ElementAtOrDefault(_deliveryIndex);
 			if (delivery != null)
 			{
-				if (delivery.Status == DeliveryState.Cancelled)
+				if (delivery.Status == DeliveryState.Canceled)
 				{
 					IsCanceled = true;
 				}
 
-				if (delivery.Status.In(DeliveryState.Cancelled, DeliveryState.Delivered))
+				if (delivery.Status.In(DeliveryState.Canceled, DeliveryState.Delivered))
 				{
 					BackgroundUpdatesEnabled = false;
 				}
@@ -317,7 +316,7 @@ namespace AppCore.ViewModels.User
 			// Once a delivery is shown, a Cancelled result does not replace it. IsCanceled carries
 			// the cancellation instead. A cancelled delivery is stored only when nothing was shown
 			// yet.
-			if (delivery == null || Delivery == null || delivery.Status != DeliveryState.Cancelled)
+			if (delivery == null || Delivery == null || delivery.Status != DeliveryState.Canceled)
 			{
 				Delivery = delivery;
 			}

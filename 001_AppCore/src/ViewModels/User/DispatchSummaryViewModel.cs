@@ -132,8 +132,8 @@ namespace AppCore.ViewModels.User
 					Order = await UserService.GetOrder(_orderId);
 					Restaurant = await _searchService.GetRestaurant(Order.VendorId);
 				}),
-				initResultError: InitResultError,
-				initResultSuccess: InitResultSuccess);
+				errorHandler: InitResultError,
+				onSuccess: InitResultSuccess);
 		}
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace AppCore.ViewModels.User
 
 					// All() is true on an empty list, so a response with no deliveries also stops
 					// the timer.
-					if (deliveryStatus.Deliveries.All(wid => wid.Status == DeliveryState.Delivered || wid.Status == DeliveryState.Cancelled))
+					if (deliveryStatus.Deliveries.All(wid => wid.Status == DeliveryState.Delivered || wid.Status == DeliveryState.Canceled))
 						_updateTimer.Stop();
 				}
 			}

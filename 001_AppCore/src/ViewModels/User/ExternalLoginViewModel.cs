@@ -42,8 +42,7 @@ namespace AppCore.ViewModels.User
 
             // allowMultipleCalls is false, so this setup may not run more than once at a time.
             await SafeOperation(SetExternalAuthData(_authProvider), 
-                            allowMultipleCalls: false, 
-                            onError: InitResultError, 
+                            errorHandler: InitResultError, 
                             onSuccess: InitResultSuccess);
         }
 

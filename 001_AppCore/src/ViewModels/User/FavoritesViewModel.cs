@@ -41,7 +41,7 @@ namespace AppCore.ViewModels.User
                 {
                     var faves = await UserService.ListFavorites();
                     return Faves = new ObservableCollection<Fave>(faves);
-                }), onError: InitResultError, onSuccess: InitResultSuccess);
+                }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         private ObservableCollection<Fave> _faves;
@@ -106,7 +106,7 @@ namespace AppCore.ViewModels.User
             {
                 //order the favorite
                 await BasketService.CreateBasketFromFave(fave.Id);
-            }), isExecuting: () => IsOrderingFavorite, onError: error =>
+            }), operationFlag: () => IsOrderingFavorite, errorHandler: error =>
             {
                 // The finished message is sent even on failure, so the view can move focus back to
                 // the row; returning false shows no error alert.
@@ -152,7 +152,7 @@ namespace AppCore.ViewModels.User
             await SafeOperation(Task.Run(async () =>
             {
                 await UserService.DeleteFavorite(fave.Id);
-            }), isExecuting: () => IsDeletingFavorite, onError: exception =>
+            }), operationFlag: () => IsDeletingFavorite, errorHandler: exception =>
             {
                 PublishCommandFinishedMessage(index);
 

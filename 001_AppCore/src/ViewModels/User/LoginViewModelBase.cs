@@ -63,11 +63,10 @@ namespace AppCore.ViewModels.User {
 
         await SafeOperation(Task.Run(async () => {
             await UserService.NativeLogin(userInfo);
-          }), () => IsAuthenticating, successCallback: () => {
+          }), () => IsAuthenticating, onSuccess: () => {
               ReturnResult(true);
               return OperationResult.NoMessage();
-            },
-            autoHandleError: false);
+            });
       });
 
     public ICommand StartExternalLoginCommand =>
@@ -75,8 +74,7 @@ namespace AppCore.ViewModels.User {
         // Providers not in the list are ignored without feedback. This throws if the list was
         // never set.
         if (!ExternalAuthenticationProviders.Contains(provider)) return;
-        await SafeOperation(SetExternalAuthData(provider),
-          errorCallback: null, autoHandleError: false);
+        await SafeOperation(SetExternalAuthData(provider));
       });
 
     public ICommand CompleteExternalLoginCommand =>
@@ -100,8 +98,7 @@ namespace AppCore.ViewModels.User {
 
         await SafeOperation(
           UserService.ExternalLogin(data.AuthToken, data.AuthenticationProvider, data.ExternalToken),
-          () => IsAuthenticating, successCallback: SuccessCallback,
-          autoHandleError: false);
+          () => IsAuthenticating, onSuccess: SuccessCallback);
       });
 
     public async Task SetExternalAuthData(AuthenticationProvider provider) {

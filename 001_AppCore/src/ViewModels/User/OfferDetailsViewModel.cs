@@ -133,7 +133,7 @@ namespace AppCore.ViewModels.User
                         await BasketService.ApplyOffer(Offer, VendorId);
                     }
                 }
-            }),() => ApplyingOffer, showAlerts: false, successCallback: GetSuccessResult);
+            }),() => ApplyingOffer, suppressUserError: true, onSuccess: GetSuccessResult);
         }));
 
         public override LoadingIndicatorBindings GetLoadingIndicatorBindings()

@@ -79,8 +79,8 @@ namespace AppCore.ViewModels.User
                         RecentOrders = recentOrders.ToList();
                     }
                 }),
-                failureCallback: InitResultError,
-                successCallback: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
         }
         #endregion
 
@@ -114,9 +114,9 @@ namespace AppCore.ViewModels.User
                                    var vendor = await _searchService.GetRestaurant(order.VendorId);
                                    result = await BeginManualFireOrder(order, vendor);
                                }),
-                               updateExpression: () => IsManuallyFiringOrder,
-                               successCallback: successCallback);
-                           }, order => !IsManuallyFiringOrder && order?.Status == OrderState.Accepted));
+                               operationFlag: () => IsManuallyFiringOrder,
+                               onSuccess: successCallback);
+                           }, order => !IsManuallyFiringOrder && order?.Status == OrderState.PendingManualFire));
             }
         }
         #endregion

@@ -46,7 +46,7 @@ namespace AppCore.ViewModels.User
                 OptIn = options.OptIn;
                 EmailReceipts = options.EmailReceipts;
             }), 
-            errorCaughtFunc: InitResultError, successCallback: InitResultSuccess);
+            errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         #endregion
@@ -110,7 +110,7 @@ namespace AppCore.ViewModels.User
                         // the same property the loading indicator binds to.
                         await SafeOperation(UserService.UpdateContactOptions(OptIn, _followUps, _upsell, EmailReceipts),
                                             () => IsUpdatingDetails, 
-                                            successCallback: successCallback);
+                                            onSuccess: successCallback);
                     }
                     ,
                     () => !IsUpdatingDetails));

@@ -5,7 +5,6 @@ using AppCore.Configuration;
 using AppCore.Extensions;
 using AppCore.Logging;
 using AppCore.Services;
-using AppCore.Storage;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using MvvmCross.Plugins.Messenger;

@@ -4,7 +4,6 @@ using AppCore.Configuration;
 using AppCore.Extensions;
 using AppCore.Logging;
 using AppCore.Services;
-using AppCore.Storage;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using MvvmCross.Plugins.Messenger;
@@ -113,8 +112,8 @@ namespace AppCore.ViewModels.User
                     // IsUpdatingInfo is toggled by SafeOperation during the request, disabling the
                     // command until it finishes.
                     await SafeOperation(UserService.UpdateUserInfo(FirstName, LastName, EmailAddress), 
-                            updateExpression: () => IsUpdatingInfo,
-                            successCallback: successCallback);     
+                            operationFlag: () => IsUpdatingInfo,
+                            onSuccess: successCallback);     
                 }, ValidateForm, () => !IsUpdatingInfo));
             }
         }

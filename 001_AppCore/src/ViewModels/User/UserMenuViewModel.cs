@@ -3,7 +3,6 @@ using System.Windows.Input;
 using AppCore.Configuration;
 using AppCore.Logging;
 using AppCore.Services;
-using AppCore.Services.Exceptions;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Generic;
@@ -59,7 +58,7 @@ namespace AppCore.ViewModels.User
             // The command's can-execute check reads IsLoggingOut, so repeat taps are refused while
             // it is true. The menu closes only through the success callback; a failed logout
             // leaves it open.
-            await SafeOperation(_userService.Logout(), () => IsLoggingOut, errorCallback: null, successCallback: successCallback);
+            await SafeOperation(_userService.Logout(), () => IsLoggingOut, onSuccess: successCallback);
         }, () => !IsLoggingOut);
 
         public ICommand UpdateUserInfoCommand => new MvxCommand(() =>

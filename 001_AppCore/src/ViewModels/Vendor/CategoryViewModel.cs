@@ -82,8 +82,8 @@ namespace AppCore.ViewModels.Vendor
                     // which HasDisclaimers treats as none.
                     Disclaimers = disclaimerService.Result?.Where(d => d.Disclaimer != null).ToList();
                 })
-                , initResultError: InitResultError
-                , initResultSuccess: InitResultSuccess);
+                , errorHandler: InitResultError
+                , onSuccess: InitResultSuccess);
         }
 
 

@@ -1,14 +1,11 @@
-using AppCore.Data.Config;
 using AppCore.Data.Entities;
 using AppCore.ViewModels.Shared;
-using AppCore.Utilities.Extensions;
 using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 using System.Linq;
 using System.Windows.Input;
 using System;
-using AppCore.ViewModels.Main;
 using AppCore.Services;
 using AppCore.ViewModels.Checkout;
 using AppCore.Configuration;
@@ -75,7 +72,7 @@ namespace AppCore.ViewModels.Vendor
                 Quantity = basketProduct.Quantity;
                 SpecialInstructions = basketProduct.SpecialInstructions;
                 RecipientName = basketProduct.Recipient;
-                await Initialize(basketProduct.ProductId, CurrentBasket.VendorId, choices: basketProduct.Choices);
+                await Initialize(basketProduct.ProductId, CurrentBasket.VendorId, selectedChoices: basketProduct.Choices);
 
                 // A null Product after Initialize means the item can't be loaded; throwing a
                 // UserFacingException reports that to the customer.
@@ -84,7 +81,7 @@ namespace AppCore.ViewModels.Vendor
                     throw new Data.Exceptions.UserFacingException(Language.GetText("EditBasketProduct_ProductNotAvailableMessage"));
                 }
 
-            }), initResultError: InitResultError, initResultSuccess: InitResultSuccess);
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         public override ICommand ContinueCommand
@@ -139,7 +136,7 @@ namespace AppCore.ViewModels.Vendor
             await SafeOperation(
                 BasketService.UpdateBasketProduct(BasketProductId, Product.Id, Quantity, selectedOptions.Options,
                     SpecialInstructions, selectedOptions.CustomFieldValues, RecipientName),
-                () => IsUpdatingBasket, successCallback: successCallback);
+                () => IsUpdatingBasket, onSuccessAsync: successCallback);
         }
 
         public ICommand RemoveProductCommand
@@ -164,7 +161,7 @@ namespace AppCore.ViewModels.Vendor
                         await BasketService.RemoveBasketProduct(BasketProductId);
                     }),
                             () => IsUpdatingBasket,
-                            successCallback: OnRemoveProductSuccess);
+                            onSuccessAsync: OnRemoveProductSuccess);
                     }
                     else
                     {
@@ -194,7 +191,7 @@ namespace AppCore.ViewModels.Vendor
                 return validationResult;
 
             return CommandValidationResult.Failure(validationResult,
-                publishedMessageOnFailure: _ => PublishCommandFinishedMessage(NoMessageOptions.CommandInvalid));
+                onError: _ => PublishCommandFinishedMessage(NoMessageOptions.CommandInvalid));
         }
 
         public override LoadingIndicatorBindings GetLoadingIndicatorBindings()

@@ -94,7 +94,7 @@ namespace AppCore.ViewModels.Vendor
         private readonly ISearchService _searchService;
         private bool _firedFromLocationsMenu;
         private SelectedDestination _destination;
-        private OrderMode _orderMode = OrderMode.None;
+        private OrderMode _orderMode = OrderMode.OrderAhead;
 
         public FindLocationsViewModel(
             IMvxMessenger messenger,
@@ -182,7 +182,7 @@ namespace AppCore.ViewModels.Vendor
                     {
                         // Only OrderMode.None opens the regular menu. Any other order mode goes to
                         // the external product scan screen instead.
-                        if (_orderMode == OrderMode.None)
+                        if (_orderMode == OrderMode.OrderAhead)
                             ShowViewModel<VendorMenuViewModel>(new VendorMenuViewModel.NavigationParameters(restaurant.Id));
                         else
                             ShowViewModel<ScanExternalProductViewModel>(new ScanExternalProductViewModel.NavigationParameters(restaurant.Id));
@@ -223,7 +223,7 @@ namespace AppCore.ViewModels.Vendor
                     var supportedModes = restaurant.GetSupportedDeliveryModes().Where(m => m.InMultiDelivery()).ToList();
                     if(!supportedModes.IsNullOrEmpty())
                         availability = await _searchService.CheckDeliveryCoverage(restaurant.Id, handoffSelections.Address, supportedModes.First(), handoffSelections.TimeMode, handoffSelections.TimeWanted);
-                }), () => CheckingDeliveryAvailability, showErrorMessage: false, getOperationResult: () => {
+                }), () => CheckingDeliveryAvailability, suppressUserError: true, onSuccess: () => {
                     
                     // The result is only read once the operation finishes. Failure is detected by
                     // comparing errorMessage after the await, because this callback cannot return

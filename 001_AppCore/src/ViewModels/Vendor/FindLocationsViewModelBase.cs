@@ -16,12 +16,6 @@ using MibeRex.Entities;
 
 namespace AppCore.ViewModels.Vendor
 {
-	public enum LocationViewType
-	{
-		List,
-		Map
-	}
-
 	public abstract class FindLocationsViewModelBase : ViewModelBase
 	{
 		private readonly ISearchService _searchService;
@@ -260,7 +254,7 @@ namespace AppCore.ViewModels.Vendor
 			await SafeOperation(Task.Run(async () =>
 			{
 				bindableRestaurants = await SearchByAddress(Address);
-			}), () => IsSearchingByAddress, false, successCallback: successCallback);
+			}), () => IsSearchingByAddress, false, onSuccess: successCallback);
 		}, () => !IsSearching));
 
 		protected async Task SearchByAddressCache()
@@ -321,7 +315,7 @@ namespace AppCore.ViewModels.Vendor
 				return OperationResult.NoMessage();
 			};
 
-			await SafeOperation(Task.Run(async () => bindableRestaurants = await SearchByLocationAsync()), () => IsSearchingByLocation, false, successCallback: successCallback);
+			await SafeOperation(Task.Run(async () => bindableRestaurants = await SearchByLocationAsync()), () => IsSearchingByLocation, false, onSuccess: successCallback);
 		}, () => !IsSearching));
 		
 		private async Task<IEnumerable<BindableRestaurant>> SearchByLocationAsync()

@@ -1,15 +1,11 @@
 using AppCore.Data.Entities;
-using AppCore.Data.Enums;
 using AppCore.Logging;
 using AppCore.Services;
-using AppCore.ViewModels.Actions;
 using AppCore.ViewModels.Adapters;
 using AppCore.Configuration;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Checkout;
-using AppCore.ViewModels.Menu;
-using AppCore.ViewModels.OrderHistory;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 

@@ -8,8 +8,6 @@ using AppCore.ViewModels.Base;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 using System.Collections.Generic;
-using AppCore.ViewModels.Menu;
-using AppCore.ViewModels.Actions;
 using AppCore.ViewModels.Checkout;
 using AppCore.Data.Entities;
 using System.Windows.Input;

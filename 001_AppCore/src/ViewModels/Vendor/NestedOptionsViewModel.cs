@@ -6,11 +6,8 @@ using AppCore.Constants;
 using AppCore.Data.Entities;
 using AppCore.Logging;
 using AppCore.Services;
-using AppCore.ViewModels.Actions;
 using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Checkout;
-using AppCore.ViewModels.Menu;
-using AppCore.ViewModels.OrderHistory;
 using MibeRex.Entities;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
@@ -126,8 +123,8 @@ namespace AppCore.ViewModels.Vendor
             // Runs off the calling thread; a failure reports an init error instead of throwing to
             // the view.
             await SafeOperation(Task.Run(() => LoadData()),
-                                initResultCallback: InitResultError,
-                                successResultCallback: InitResultSuccess);
+                                errorHandler: InitResultError,
+                                onSuccess: InitResultSuccess);
 
         }
 
@@ -153,7 +150,7 @@ namespace AppCore.ViewModels.Vendor
 
             await SafeOperation(BasketService.AddProductToBasket(VendorId, ProductId, ProductQuantity, basketReadyOptions, ProductSpecialInstructions, optionSelection.CustomFieldValues, ProductRecipientName), 
                                () => IsAddingToBasket, 
-                               successResultCallback: successCallback);
+                               onSuccess: successCallback);
         }
 
         private async Task ModifyItemInBasket(OptionSelection optionSelection)
@@ -172,7 +169,7 @@ namespace AppCore.ViewModels.Vendor
 
             await SafeOperation(BasketService.UpdateBasketProduct(BasketProductId, ProductId, ProductQuantity, basketReadyOptions, ProductSpecialInstructions, optionSelection.CustomFieldValues, ProductRecipientName), 
                                 () => IsAddingToBasket, 
-                                successResultCallback: successCallback);
+                                onSuccess: successCallback);
         }
         
         /// <summary>

@@ -73,8 +73,8 @@ namespace AppCore.ViewModels.Vendor
                     // throws.
                     return Restaurant = await _searchService.GetRestaurant(parameters.VendorId);
                 }),  
-                initErrorHandler: InitResultError,
-                initSuccessHandler: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
         }
 
         public Restaurant Restaurant
@@ -117,8 +117,8 @@ namespace AppCore.ViewModels.Vendor
                 // Needs Restaurant from Init. The flag set while this runs drives the busy message
                 // bound in GetLoadingIndicatorBindings.
                 await SafeOperation(UserService.NotifyOrderingAvailable(Restaurant.Id, Email),
-                    updateIndicator: () => IsNotifyingOrderingAvailability,
-                    successHandler: OnNotifyOrderingAvailableSuccess);
+                    operationFlag: () => IsNotifyingOrderingAvailability,
+                    onSuccess: OnNotifyOrderingAvailableSuccess);
             },
             Validate
         ));

@@ -127,7 +127,7 @@ namespace AppCore.ViewModels.Vendor
                 BasketService.AddProductToBasket(VendorId, Product.Id, Quantity, selectedOptions.Options,
                     SpecialInstructions, selectedOptions.CustomFieldValues, RecipientName),
                 () => IsAddingToBasket,
-                successCallback: successCallback
+                onSuccessAsync: successCallback
             );
         }
 

@@ -11,7 +11,6 @@ using AppCore.Configuration;
 using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Logging;
-using AppCore.Messages;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
@@ -169,7 +168,7 @@ namespace AppCore.ViewModels.Vendor
 					return;
 				}
 
-				_optionGroupManager.SetOptionGroups(new List<OptionGroup> { optionGroup });
+				_optionGroupManager.SetOptionGroups(new List<OptionGroup> { optionGroup }, null);
 				var maxAggregatedQuantity  = _optionGroupManager.OptionGroups.First();
 				var options = maxAggregatedQuantity.Options.Where(option => _selectedIds.Contains(option.Id)).ToArray();
 				// A zero or negative increment is treated as 1 so the rounding and distribution
@@ -197,7 +196,7 @@ namespace AppCore.ViewModels.Vendor
 					.ToList();
 
 				GroupedOptions = _options.GroupWithEmptyKeysFirst(o => o.Quantifiable.DisplayGroupName);
-			}), resultFuncSuccess: InitResultSuccess, resultFuncError: InitResultError);
+			}), onSuccess: InitResultSuccess, errorHandler: InitResultError);
 		}
 
 		protected override OperationResult InitResultSuccess()

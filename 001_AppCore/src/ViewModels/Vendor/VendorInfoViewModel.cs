@@ -70,7 +70,7 @@ namespace AppCore.ViewModels.Vendor
 
             _messenger = messenger;
 
-            _selectedCalendarType = CalendarType.Pickup;
+            _selectedCalendarType = CalendarType.Business;
         }
 
         public Restaurant Restaurant
@@ -145,12 +145,13 @@ namespace AppCore.ViewModels.Vendor
             {
                 CurrentCommand = null;
                 
-                await Initialize(parameters.VendorId);
+                Restaurant = await _searchService.GetRestaurant(parameters.VendorId);
+                Hours = await _searchService.GetWeeklyHours(parameters.VendorId);
 
                 // Only the first saved favourite with this vendor id is kept; with none,
                 // FavoriteLocation stays null and the location shows as not favourite.
-                FavoriteLocation = (await UserService.GetFavoriteLocations()).FirstOrDefault(wid => wid.VendorId == parameters.VendorId);
-            }), errorCallback: InitResultError, successCallback: InitResultSuccess);
+                FavoriteLocation = CurrentUser != null ? (await UserService.ListFavoriteLocations()).FirstOrDefault(wid => wid.VendorId == parameters.VendorId) : null;
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         /// <summary>
@@ -197,7 +198,7 @@ namespace AppCore.ViewModels.Vendor
                 {
                     // The payload state is only changed, and announced, when it differs from the
                     // favourite state, so an unchanged state raises no notification.
-                    var payloadState = (IsFavorite ? AccessibilityState.Checked : AccessibilityState.Unchecked);
+                    var payloadState = (IsFavorite ? AccessibilityState.Favorite : AccessibilityState.NotFavorite);
                     if (FavoritePayload != null && FavoritePayload.State != payloadState)
                     {
                         FavoritePayload.State = payloadState;
@@ -227,7 +228,7 @@ namespace AppCore.ViewModels.Vendor
                         await UserService.DeleteFavoriteLocation(FavoriteLocation.VendorId);
                         FavoriteLocation = null;
                     }
-                }), () => IsUpdatingFavoriteLocation, successCallback: successCallback);
+                }), () => IsUpdatingFavoriteLocation, onSuccess: successCallback);
             }));
         } 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AppCore.Configuration;
 using AppCore.Logging;
-using AppCore.Responses;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
@@ -79,8 +78,8 @@ namespace AppCore.ViewModels.Vendor
                         if (Restaurant == null)
                             throw new System.IO.InvalidDataException(Language.GetText("VendorLocation_LocationException", id));
                     }),
-                InitResultError,
-                InitResultSuccess
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess
             );
         }
 

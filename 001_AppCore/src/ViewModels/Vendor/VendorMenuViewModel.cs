@@ -6,8 +6,6 @@ using System.Windows.Input;
 using AppCore.Configuration;
 using AppCore.Extensions;
 using AppCore.Logging;
-using AppCore.Navigation;
-using AppCore.Responses;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Annotations;
@@ -125,7 +123,7 @@ namespace AppCore.ViewModels.Vendor
                     this.Restaurant = await _searchService.GetRestaurantBySlug(parameters.Slug);
 
                 // fetch the display style and include category images here since we're requesting the categories anyway.
-                var categories = (await _searchService.GetMenu(Restaurant.Id)).ToList();
+                var categories = (await _searchService.GetMenu(Restaurant.Id, CurrentBasket?.Id)).ToList();
                 // Images are shown for every category if at least one category has a "mobile-app"
                 // image, so the list stays uniform; with no categories this is false.
                 IncludeCategoryImages = categories.Any(wid => wid.Images?.GetImageUrl("mobile-app") != null);
@@ -136,7 +134,7 @@ namespace AppCore.ViewModels.Vendor
                 // The option group cache is reset on each menu load so state from a previously
                 // viewed restaurant is not reused.
                 StateManager.OptionGroupManagerCache = null;
-            }), InitResultError, InitResultSuccess);
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
         #endregion
 
