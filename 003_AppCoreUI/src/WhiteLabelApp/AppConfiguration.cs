@@ -115,7 +115,7 @@ namespace WhiteLabelApp
 
         public override EnvironmentKeys Keys => _keys.Value;
 
-        public override string OnDemandUrl { get; } = Environment.GetEnvironmentVariable("APP_ONDEMAND_URL") ?? "";
+        public override string OnDemandUrl { get; } = System.Environment.GetEnvironmentVariable("APP_ONDEMAND_URL") ?? "";
         public override string VersionLabel => "v57 #cc40ab10e";
 
         public override string CurbsideToken { get; } = "";

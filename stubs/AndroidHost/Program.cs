@@ -1,0 +1,46 @@
+// Stand-in for the Android device that runs the app: creates the application context, places the device, starts the app through its Setup and, as a user would, lets the home screen find the closest restaurant.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Content.PM;
+using Android.Locations;
+using AppCore.ViewModels;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Droid.Views;
+using MvvmCross.Platform;
+
+// The data folder survives between runs, as the app's private folder does on a device.
+var dataFolder = Environment.GetEnvironmentVariable("APP_DATA_DIR")
+    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QualeVel");
+var context = new Context(Path.Combine(AppContext.BaseDirectory, "Assets"), dataFolder)
+{
+    PermissionAnswer = Permission.Granted
+};
+
+// The device's position, as an emulator sets it; by default a street away from the Downtown
+// restaurant of the stand-in server's seed.
+var position = (Environment.GetEnvironmentVariable("APP_LOCATION") ?? "40.7138,-74.0065").Split(',');
+var locationManager = (LocationManager)context.GetSystemService(Context.LocationService);
+locationManager.SetTestProviderLocation(double.Parse(position[0], CultureInfo.InvariantCulture), double.Parse(position[1], CultureInfo.InvariantCulture));
+
+new QualeVel.Droid.Setup(context).Initialize();
+Mvx.Resolve<IMvxAppStart>().Start();
+
+var presenter = Mvx.Resolve<MvxAndroidViewPresenter>();
+var home = presenter.WaitFor<HomeViewModel>(TimeSpan.FromSeconds(10));
+
+// The home screen asks for the location permission and starts the location service; the first
+// position makes it look up the closest restaurant.
+await presenter.RunCommandAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
+for (var waited = 0; home.ClosestLocation == null && waited < 100; waited++)
+    await Task.Delay(100);
+
+Console.WriteLine(MvxAndroidViewPresenter.Describe(home));
+if (home.ClosestLocation == null)
+{
+    Console.WriteLine("No closest restaurant was found.");
+    return 1;
+}
+return 0;
