@@ -48,6 +48,7 @@ namespace AppCore.ViewModels.Vendor
 			// it would end the subscription.
 			_favoriteLocationToken = Messenger.Subscribe<FavoriteLocationChangedMessage>(msg => UpdateFavoriteLocation(msg.Restaurant));
 			_locationViewType = LocationViewType.List;
+			PropertyChanged += OnPropertyChanged;
 		}
 
 		public LocationViewType LocationViewType
