@@ -71,6 +71,8 @@ namespace AppCore.ViewModels.Vendor
             _messenger = messenger;
 
             _selectedCalendarType = CalendarType.Business;
+
+            PropertyChanged += HandlePropertyChanged;
         }
 
         public Restaurant Restaurant
