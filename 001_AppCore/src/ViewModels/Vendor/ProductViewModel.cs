@@ -86,7 +86,8 @@ namespace AppCore.ViewModels.Vendor
         {
             Quantity = 1;
 
-            await SafeOperation(Initialize(parameters.Id, parameters.VendorId, categoryName: parameters.CategoryName));
+            await SafeOperation(Initialize(parameters.Id, parameters.VendorId, categoryName: parameters.CategoryName),
+                errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 
         private async Task AddToBasket()
