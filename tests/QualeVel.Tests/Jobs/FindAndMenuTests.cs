@@ -1,0 +1,392 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using AppCore.Services;
+using AppCore.ViewModels;
+using AppCore.ViewModels.Base;
+using AppCore.ViewModels.Checkout;
+using AppCore.ViewModels.Generic;
+using AppCore.ViewModels.Vendor;
+using MibeRex.Entities;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Core.Views;
+using MvvmCross.Platform;
+using Xunit;
+
+namespace QualeVel.Tests.Jobs
+{
+    /// <summary>
+    /// Starting an order, finding a restaurant, its details, notify-when-open, browsing a menu and
+    /// the legal pages (J1-J5, J24).
+    /// </summary>
+    public class FindAndMenuTests
+    {
+        [Fact]
+        public async Task J1_StartAnOrderAtTheClosestRestaurantForCurbsideLaterAndGoToItsMenu()
+        {
+            await using var app = await AppSession.StartAsync();
+            var setup = await OpenOrderSetupAtClosestAsync(app);
+            Assert.Equal(1001, setup.Vendor.Id);
+            Assert.Equal(DeliveryMode.Pickup, setup.CurrentDeliveryMode);
+            Assert.Equal(TimeMode.ASAP, setup.CurrentTimeMode);
+
+            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Curbside")));
+            await AppSession.Until(() => setup.CurrentDeliveryMode == DeliveryMode.Curbside, "curbside chosen");
+
+            var wanted = DateTime.Today.AddDays(1).AddHours(12);
+            await app.RunAsync(nameof(OrderSetupViewModel.SetTimeWantedCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Schedule for later")));
+            Answer(dialog =>
+            {
+                dialog.SetDate(wanted);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            await AppSession.Until(() => setup.CurrentTimeWanted == wanted, "the time chosen");
+
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Assert.Equal(1001, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
+
+            var handoff = Mvx.Resolve<IStateManager>().CurrentHandoffSelection;
+            Assert.Equal(DeliveryMode.Curbside, handoff.DeliveryMode);
+            Assert.Equal(TimeMode.Advance, handoff.TimeMode);
+            Assert.Equal(wanted, handoff.TimeWanted);
+        }
+
+        [Fact]
+        public async Task J2_FindARestaurantNearbyAndByAddressAndOpenItsMenu()
+        {
+            await using var app = await AppSession.StartAsync();
+            var find = await OpenFindLocationsAsync(app);
+
+            // The first search runs from the device's location (near Downtown).
+            await AppSession.Until(() => find.FilteredRestaurants?.Count > 0, "the nearby restaurants");
+            Assert.Equal(1001, find.FilteredRestaurants.First().Id);
+
+            find.Address = "75 Promenade Street, Brooklyn, NY 11201";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            await AppSession.Until(() => find.FilteredRestaurants?.Count > 0, "the restaurants near the address");
+            // Restaurants taking orders come first, then the nearest to the address.
+            Assert.Equal(new long[] { 1003, 1001, 1002 }, find.FilteredRestaurants.Select(r => r.Id));
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1002));
+            Assert.Equal("Midtown", (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Name);
+        }
+
+        [Fact]
+        public async Task J3_RestaurantDetailsCallFavouriteAndShowOnTheMap()
+        {
+            await using var app = await AppSession.StartAsync();
+            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await OpenMenuAsync(app, 1001);
+
+            await app.RunAsync(nameof(VendorMenuViewModel.ShowInfoCommand));
+            var info = await LoadedAsync(app.WaitFor<VendorInfoViewModel>());
+            Assert.Equal("Downtown", info.Restaurant.Name);
+            Assert.NotEmpty(info.Hours);
+            Assert.False(info.IsFavorite);
+
+            await app.RunAsync(nameof(VendorInfoViewModel.CallLocationCommand));
+            Assert.Equal("tel:2125550101", app.Context.StartedActivities.Last().Data);
+
+            var raised = new System.Collections.Generic.List<string>();
+            info.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+            var user = app.Server.Users.Single(u => u.EmailAddress == "jordan@example.com");
+            await app.RunAsync(nameof(VendorInfoViewModel.UpdateFavoriteLocationCommand));
+            await AppSession.Until(() => info.IsFavorite && !info.IsUpdatingFavoriteLocation, "the favourite saved");
+            Assert.Contains(user.FaveLocations, f => f.VendorId == 1001);
+            Assert.Contains(nameof(VendorInfoViewModel.IsFavorite), raised);
+
+            await app.RunAsync(nameof(VendorInfoViewModel.UpdateFavoriteLocationCommand));
+            await AppSession.Until(() => !info.IsFavorite && !info.IsUpdatingFavoriteLocation, "the favourite removed");
+            Assert.DoesNotContain(user.FaveLocations, f => f.VendorId == 1001);
+
+            await app.RunAsync(nameof(VendorInfoViewModel.ShowLocationCommand));
+            var map = await LoadedAsync(app.WaitFor<VendorLocationViewModel>());
+            Assert.Equal(1001, map.MapEntities.Single().Id);
+        }
+
+        [Fact]
+        public async Task J4_AskToBeNotifiedWhenOrderingOpens()
+        {
+            await using var app = await AppSession.StartAsync();
+            var menu = await OpenMenuAsync(app, 1003);
+            Assert.False(menu.Restaurant.IsAvailable);
+
+            await app.RunAsync(nameof(VendorMenuViewModel.ShowNotifyOrderingAvailableCommand));
+            var notify = await LoadedAsync(app.WaitFor<NotifyOrderingAvailableViewModel>());
+            Assert.Null(notify.Email);
+
+            var notified = false;
+            notify.OnNotifySuccess += (sender, e) => notified = true;
+            notify.Email = "casey@example.com";
+            await app.RunAsync(nameof(NotifyOrderingAvailableViewModel.NotifyCommand));
+            await AppSession.Until(() => notified, "the notify request");
+            var request = app.Server.OrderingAvailableRequests.Single();
+            Assert.Equal(1003, (long)request["vendorid"]);
+            Assert.Equal("casey@example.com", (string)request["emailaddress"]);
+        }
+
+        [Fact]
+        public async Task J5_BrowseAMenuCategoryAndOpenAProduct()
+        {
+            await using var app = await AppSession.StartAsync();
+            var menu = await OpenMenuAsync(app, 1001);
+            Assert.Equal(new long[] { 11, 12, 13 }, menu.Categories.Select(c => c.Id));
+
+            await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories[1]);
+            var category = await LoadedAsync(app.WaitFor<CategoryViewModel>());
+            Assert.Equal(new[] { "Build Your Own Sandwich", "Grilled Cheese" }, category.Category.Products.Select(p => p.Name));
+            Assert.True(category.HasDisclaimers);
+
+            await app.RunAsync(nameof(CategoryViewModel.SelectProductCommand), category.Category.Products[1]);
+            var product = await LoadedAsync(app.WaitFor<ProductViewModel>());
+            Assert.Equal("Grilled Cheese", product.Product.Name);
+        }
+
+        [Fact]
+        public async Task J24_ReadTheLegalPagesFromTheMainMenu()
+        {
+            await using var app = await AppSession.StartAsync();
+            app.WaitFor<HomeViewModel>();
+            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(MainMenuViewModel), null, null));
+            var mainMenu = app.WaitFor<MainMenuViewModel>();
+
+            await app.RunAsync(nameof(MainMenuViewModel.MenuItemSelectedCommand), mainMenu.MenuItems.Single(i => i.Text == "Privacy & Agreements"));
+            var subMenu = app.WaitFor<SubMenuViewModel>();
+            Assert.Equal("Privacy & Agreements", subMenu.Title);
+            Assert.Equal(new[] { "User Agreement", "Privacy Policy", "Online Tracking Opt Out Guide", "Open Source Licenses" }, subMenu.MenuItems.Select(i => i.Text));
+
+            await app.RunAsync(nameof(SubMenuViewModel.MenuItemSelectedCommand), subMenu.MenuItems.Single(i => i.Text == "Privacy Policy"));
+            var policy = app.WaitFor<WebViewModel>();
+            Assert.Equal("https://samplecafe.example/privacy-policy?restrictedFlow=true", policy.Url);
+            Assert.Null(policy.LocalContent);
+            await app.RunAsync(nameof(WebViewModel.CloseCommand));
+            app.WaitFor<SubMenuViewModel>();
+
+            await app.RunAsync(nameof(SubMenuViewModel.MenuItemSelectedCommand), subMenu.MenuItems.Single(i => i.Text == "Open Source Licenses"));
+            var licenses = app.WaitFor<WebViewModel>();
+            Assert.Equal("Open Source Licenses", licenses.Title);
+            Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "LicenseInfo.txt")), licenses.LocalContent);
+        }
+
+        [Fact]
+        public async Task OrderSetupRefusesAScheduledOrderWithoutATimeOrAtATimeTheRestaurantIsClosed()
+        {
+            // Midtown is the closest restaurant here; it is open 07:00 to 21:00.
+            await using var app = await AppSession.StartAsync(40.7549, -73.9840);
+            var setup = await OpenOrderSetupAtClosestAsync(app);
+            Assert.Equal(1002, setup.Vendor.Id);
+
+            await app.RunAsync(nameof(OrderSetupViewModel.SetTimeWantedCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Schedule for later")));
+            Answer(dialog => dialog.Click(DialogButtonType.Negative));
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("Please choose a time for your scheduled order.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+
+            await ScheduleAsync(app, DateTime.Today.AddDays(1).AddHours(22));
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("Midtown does not offer Pickup at the selected time.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            await AppSession.Until(() => !setup.IsUpdatingOrderSetup, "the refusal");
+            Assert.Same(setup, app.Presenter.CurrentViewModel);
+
+            await ScheduleAsync(app, DateTime.Today.AddDays(1).AddHours(12));
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Assert.Equal(1002, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
+        }
+
+        [Fact]
+        public async Task OrderSetupRefusesADeliveryAddressThatIsIncompleteOrOutsideTheDeliveryArea()
+        {
+            await using var app = await AppSession.StartAsync();
+            var setup = await OpenOrderSetupAtClosestAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
+            await AppSession.Until(() => setup.CurrentDeliveryMode == DeliveryMode.Delivery, "delivery chosen");
+
+            setup.City = "New York";
+            setup.ZipCode = "10018";
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("Please enter a valid street address.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+
+            setup.StreetAddress = "250 West 40th Street";
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("This address is outside the delivery area.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            await AppSession.Until(() => !setup.IsUpdatingOrderSetup, "the refusal");
+            Assert.Same(setup, app.Presenter.CurrentViewModel);
+
+            setup.StreetAddress = "20 Exchange Place";
+            setup.ZipCode = "10005";
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            await LoadedAsync(app.WaitFor<VendorMenuViewModel>());
+            var address = Mvx.Resolve<IStateManager>().CurrentHandoffSelection.Address;
+            Assert.Equal(("20 Exchange Place", "10005"), (address.StreetAddress, address.ZipCode));
+        }
+
+        [Fact]
+        public async Task FindLocationsListsOnlyRestaurantsOfferingTheHandoffAndRefusesOneClosedAtTheTime()
+        {
+            await using var app = await AppSession.StartAsync();
+            await StartNewOrderAsync(app);
+            await ScheduleAsync(app, DateTime.Today.AddDays(1).AddHours(22));
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            var find = app.WaitFor<FindLocationsViewModel>();
+
+            find.Address = "Nowhere Lane, Springfield";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("No locations were found.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+
+            // Brooklyn Heights takes no scheduled orders, so it is left out.
+            find.Address = "11201";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            Assert.Equal(new long[] { 1001, 1002 }, find.FilteredRestaurants.Select(r => r.Id));
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1002));
+            Answer(dialog =>
+            {
+                Assert.Equal("Midtown does not offer Pickup at the selected time.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            Assert.Same(find, app.Presenter.CurrentViewModel);
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1001));
+            Assert.Equal(1001, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
+        }
+
+        [Fact]
+        public async Task FindLocationsForADeliverySearchesNearTheAddressAndRefusesARestaurantNotDeliveringThere()
+        {
+            await using var app = await AppSession.StartAsync();
+            var setup = await StartNewOrderAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
+            setup.StreetAddress = "250 West 40th Street";
+            setup.City = "New York";
+            setup.ZipCode = "10018";
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+
+            var find = app.WaitFor<FindLocationsViewModel>();
+            Assert.True(find.HideSearch);
+            // Only Downtown delivers at all.
+            await AppSession.Until(() => find.FilteredRestaurants?.Count > 0, "the restaurants near the address");
+            Assert.Equal(1001, find.FilteredRestaurants.Single().Id);
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single());
+            Answer(dialog =>
+            {
+                Assert.Equal("This address is outside the delivery area. Please change your selection.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            Assert.Same(find, app.Presenter.CurrentViewModel);
+        }
+
+        [Fact]
+        public async Task NotifyWhenOrderingOpensRefusesAnInvalidEmailAndPrefillsTheSignedInUsersOne()
+        {
+            await using var app = await AppSession.StartAsync();
+            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await OpenMenuAsync(app, 1003);
+            await app.RunAsync(nameof(VendorMenuViewModel.ShowNotifyOrderingAvailableCommand));
+            var notify = await LoadedAsync(app.WaitFor<NotifyOrderingAvailableViewModel>());
+            Assert.Equal("jordan@example.com", notify.Email);
+
+            notify.Email = "jordan.example.com";
+            await app.RunAsync(nameof(NotifyOrderingAvailableViewModel.NotifyCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("Please enter a valid email address.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            Assert.Empty(app.Server.OrderingAvailableRequests);
+        }
+
+        // J25 (deep link qualevel://menu/<slug>) is not tested: UrlProcessor.HandleNavigationResult
+        // takes AppCore's IPresenter, which nothing in the project implements.
+
+        private static async Task ScheduleAsync(AppSession app, DateTime wanted)
+        {
+            await app.RunAsync(nameof(OrderSetupViewModel.SetTimeWantedCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Schedule for later")));
+            Answer(dialog =>
+            {
+                dialog.SetDate(wanted);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            var setup = (OrderSetupViewModel)app.Presenter.CurrentViewModel;
+            await AppSession.Until(() => setup.CurrentTimeWanted == wanted, "the time chosen");
+        }
+
+        private static async Task<TViewModel> LoadedAsync<TViewModel>(TViewModel viewModel) where TViewModel : ViewModelBase
+        {
+            await AppSession.Until(() => viewModel.LoadingSuccessful, typeof(TViewModel).Name + " loaded");
+            return viewModel;
+        }
+
+        private static void Answer(Action<AlertDialog> answer)
+        {
+            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
+            Assert.True(dialog != null, "No dialog was shown.");
+            answer(dialog);
+        }
+
+        private static async Task<OrderSetupViewModel> OpenOrderSetupAtClosestAsync(AppSession app)
+        {
+            var home = app.WaitFor<HomeViewModel>();
+            await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
+            await AppSession.Until(() => home.ClosestLocation != null, "the closest restaurant");
+            await app.RunAsync(nameof(HomeViewModel.ShowClosestLocationCommand));
+            return await LoadedAsync(app.WaitFor<OrderSetupViewModel>());
+        }
+
+        private static async Task<OrderSetupViewModel> StartNewOrderAsync(AppSession app)
+        {
+            var home = app.WaitFor<HomeViewModel>();
+            await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
+            await app.RunAsync(nameof(HomeViewModel.MenuItemSelectedCommand), home.MenuItems.Single(i => i.Text == "Start new order"));
+            return await LoadedAsync(app.WaitFor<OrderSetupViewModel>());
+        }
+
+        private static async Task<FindLocationsViewModel> OpenFindLocationsAsync(AppSession app)
+        {
+            await StartNewOrderAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            return app.WaitFor<FindLocationsViewModel>();
+        }
+
+        /// <summary>
+        /// The ASAP pickup path: start a new order, search near a ZIP that all three restaurants
+        /// are within reach of, and pick the restaurant.
+        /// </summary>
+        private static async Task<VendorMenuViewModel> OpenMenuAsync(AppSession app, long vendorId)
+        {
+            var find = await OpenFindLocationsAsync(app);
+            find.Address = "11201";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == vendorId));
+            return await LoadedAsync(app.WaitFor<VendorMenuViewModel>());
+        }
+    }
+}
