@@ -86,7 +86,7 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(VendorMenuViewModel.ShowInfoCommand));
             var info = await LoadedAsync(app.WaitFor<VendorInfoViewModel>());
             Assert.Equal("Downtown", info.Restaurant.Name);
-            Assert.NotEmpty(info.Hours);
+            Assert.Equal("Open all day", info.Hours.Single(hours => hours.Type == CalendarType.Business).Days[DayOfWeek.Monday].Single());
             Assert.False(info.IsFavorite);
 
             await app.RunAsync(nameof(VendorInfoViewModel.CallLocationCommand));
@@ -301,6 +301,52 @@ namespace QualeVel.Tests.Jobs
                 dialog.Click(DialogButtonType.Positive);
             });
             Assert.Same(find, app.Presenter.CurrentViewModel);
+        }
+
+        [Fact]
+        public async Task FindLocationsFilterKeepsOnlyRestaurantsWithAChosenOption()
+        {
+            await using var app = await AppSession.StartAsync();
+            var find = await OpenFindLocationsAsync(app);
+            find.Address = "11201";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            Assert.Equal(3, find.FilteredRestaurants.Count);
+
+            await app.RunAsync(nameof(FindLocationsViewModel.FilterResultsCommand));
+            var filter = app.WaitFor<LocationFilterViewModel>();
+            Assert.All(filter.FilterOptions, option => Assert.True(option.IsSelected));
+            foreach (var option in filter.FilterOptions.Where(option => option.Name != "Outdoor Seating"))
+                await app.RunAsync(nameof(LocationFilterViewModel.ToggleOptionCommand), option);
+            await app.RunAsync(nameof(LocationFilterViewModel.ContinueCommand));
+
+            Assert.Same(find, app.WaitFor<FindLocationsViewModel>());
+            Assert.True(find.IsFilterActive);
+            Assert.Equal(1001, find.FilteredRestaurants.Single().Id);
+        }
+
+        [Fact]
+        public async Task FindLocationsMarksAFavouriteFromTheDetailsAndListsItFirstForTheSignedInUser()
+        {
+            await using var app = await AppSession.StartAsync();
+            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            var find = await OpenFindLocationsAsync(app);
+            find.Address = "11201";
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            Assert.Equal(new long[] { 1003, 1001, 1002 }, find.FilteredRestaurants.Select(r => r.Id));
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1002));
+            await LoadedAsync(app.WaitFor<VendorMenuViewModel>());
+            await app.RunAsync(nameof(VendorMenuViewModel.ShowInfoCommand));
+            var info = await LoadedAsync(app.WaitFor<VendorInfoViewModel>());
+            await app.RunAsync(nameof(VendorInfoViewModel.UpdateFavoriteLocationCommand));
+            await AppSession.Until(() => info.IsFavorite && !info.IsUpdatingFavoriteLocation, "the favourite saved");
+            await app.RunAsync(nameof(VendorInfoViewModel.CloseCommand));
+            await app.RunAsync(nameof(VendorMenuViewModel.CloseCommand));
+
+            Assert.Same(find, app.WaitFor<FindLocationsViewModel>());
+            Assert.True(find.FilteredRestaurants.Single(r => r.Id == 1002).IsFavorite);
+            await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
+            Assert.Equal(new long[] { 1002, 1003, 1001 }, find.FilteredRestaurants.Select(r => r.Id));
         }
 
         [Fact]
