@@ -20,6 +20,8 @@ namespace MonkeyCache.FileStore
     public class Barrel : IBarrel
     {
         readonly string _cacheDirectory;
+        // As in MonkeyCache, one barrel is safe to use from several threads: a read never sees a half-written file.
+        readonly object _lock = new object();
 
         Barrel(string cacheDirectory)
         {
@@ -38,10 +40,15 @@ namespace MonkeyCache.FileStore
         public T Get<T>(string key)
         {
             var path = PathFor(key);
-            if (!File.Exists(path))
-                return default(T);
+            string text;
+            lock (_lock)
+            {
+                if (!File.Exists(path))
+                    return default(T);
+                text = File.ReadAllText(path);
+            }
 
-            var item = JsonConvert.DeserializeObject<Item>(File.ReadAllText(path));
+            var item = JsonConvert.DeserializeObject<Item>(text);
             if (item.ExpirationDate <= DateTime.UtcNow)
                 return default(T);
 
@@ -60,13 +67,18 @@ namespace MonkeyCache.FileStore
                 ETag = eTag,
                 Contents = JsonConvert.SerializeObject(data)
             };
-            File.WriteAllText(PathFor(key), JsonConvert.SerializeObject(item));
+            var text = JsonConvert.SerializeObject(item);
+            lock (_lock)
+                File.WriteAllText(PathFor(key), text);
         }
 
         public void Empty(params string[] key)
         {
-            foreach (var k in key)
-                File.Delete(PathFor(k));
+            lock (_lock)
+            {
+                foreach (var k in key)
+                    File.Delete(PathFor(k));
+            }
         }
 
         string PathFor(string key) => Path.Combine(_cacheDirectory, key + ".json");
