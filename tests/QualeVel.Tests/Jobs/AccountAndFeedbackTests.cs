@@ -115,6 +115,7 @@ namespace QualeVel.Tests.Jobs
             Assert.Null(Mvx.Resolve<IUserService>().CurrentUser);
             Assert.Null(StoredUser());
             Assert.Single(user.Tokens);
+            Assert.Contains("Sign in", menu.MenuItems.Select(item => item.Text));
             Assert.Equal(new[] { "Start new order" }, home.MenuItems.Select(item => item.Text));
         }
 
@@ -242,6 +243,8 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(DispatchSummaryViewModel.RefreshCommand));
             var next = summary.CurrentDeliveries.Single().CurrentState;
             Assert.True(next > first, $"The delivery stayed at {first}.");
+            // Leaving the screen ends its polling.
+            await app.RunAsync(nameof(DispatchSummaryViewModel.CloseCommand));
         }
 
         [Fact]
@@ -436,6 +439,8 @@ namespace QualeVel.Tests.Jobs
             // Once delivered, polling ends and the call to action is a call to the store.
             Assert.False(status.BackgroundUpdatesEnabled);
             Assert.Same(status.CallLocationCommand, status.CallToActionCommand);
+            await app.RunAsync(nameof(DispatchStatusViewModel.CloseCommand));
+            await app.RunAsync(nameof(DispatchSummaryViewModel.CloseCommand));
         }
 
         [Fact]
