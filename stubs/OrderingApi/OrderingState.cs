@@ -532,11 +532,16 @@ namespace OrderingApi
                 return parent == null ? 0 : 1 + Depth(parent.Value);
             }
 
-            var choices = picks.Select(p => new BasketChoice
+            // Choices are listed each followed by the ones under it, and numbered in that order.
+            IEnumerable<Pick> Under(long? parent) =>
+                picks.Where(p => _parentOfGroup[_groupOfOption[p.OptionId]] == parent).SelectMany(p => new[] { p }.Concat(Under(p.OptionId)));
+
+            var choices = Under(null).Select((p, index) => new BasketChoice
             {
                 Id = NextId(),
                 OptionId = p.OptionId,
                 Name = (string)_options[p.OptionId]["name"],
+                Metric = index,
                 Indent = Depth(p.OptionId),
                 Cost = _options[p.OptionId]["cost"]?.GetValue<decimal>() ?? 0,
                 Quantity = p.Quantity,
