@@ -240,6 +240,33 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal(3.99m, stored.CustomerHandoffCharge);
         }
 
+        // J8 rule: moving the basket to another restaurant names what that restaurant can't take
+        // and opens the moved basket.
+        [Fact]
+        public async Task MovingTheBasketToAnotherRestaurantNamesWhatStaysBehind()
+        {
+            await using var app = await AppSession.StartAsync();
+            var basket = await OpenBasketWithAsync(app, CoffeeAndTea, "Drip Coffee");
+            await app.RunAsync(nameof(BasketViewModel.ViewMenuCommand));
+            await OpenProductFromMenuAsync(app, Sandwiches, "Grilled Cheese");
+            await app.RunAsync(nameof(ProductViewModel.ContinueCommand));
+            await AppSession.Until(() => basket.CurrentBasket.Products.Count == 2, "the second line");
+
+            await app.RunAsync(nameof(VendorMenuViewModel.ViewCurrentBasketCommand));
+            await WaitForBasketAsync(app);
+            await app.RunAsync(nameof(BasketViewModel.TransferCommand));
+            var locations = app.WaitFor<GetLocationResultViewModel>();
+            await AppSession.Until(() => locations.Restaurants != null, "the nearby restaurants");
+            await app.RunAsync(nameof(GetLocationResultViewModel.SelectRestaurantCommand), locations.Restaurants.Single(r => r.Id == 1002));
+            Assert.Contains("Grilled Cheese", AnswerDialog());
+
+            basket = await WaitForBasketAsync(app);
+            Assert.Single(app.Presenter.Stack);
+            Assert.Equal(1002, basket.Restaurant.Id);
+            Assert.Equal("Drip Coffee", basket.CurrentBasket.Products.Single().Name);
+            Assert.Equal(1002, app.Server.Baskets[basket.CurrentBasket.Id].VendorId);
+        }
+
         // J14 rule: a coupon and a reward exclude each other, each way round.
         [Fact]
         public async Task RewardsReplaceACouponAndACouponReplacesRewards()
@@ -296,6 +323,9 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal("jordan@example.com", app.Server.Memberships.Single(m => m.Id == 802).Owner);
         }
 
+        /// <summary>
+        /// Home's closest restaurant, its order setup as it comes, and its menu.
+        /// </summary>
         private static async Task<ProductViewModel> OpenProductAsync(AppSession app, long categoryId, string productName)
         {
             var home = app.WaitFor<HomeViewModel>();
@@ -305,6 +335,11 @@ namespace QualeVel.Tests.Jobs
             var setup = app.WaitFor<OrderSetupViewModel>();
             await AppSession.Until(() => !setup.IsLoading, "the order setup");
             await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            return await OpenProductFromMenuAsync(app, categoryId, productName);
+        }
+
+        private static async Task<ProductViewModel> OpenProductFromMenuAsync(AppSession app, long categoryId, string productName)
+        {
             var menu = app.WaitFor<VendorMenuViewModel>();
             await AppSession.Until(() => !menu.IsLoading, "the menu");
             await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories.Single(c => c.Id == categoryId));
