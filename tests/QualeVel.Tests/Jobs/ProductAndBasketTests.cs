@@ -14,6 +14,11 @@ using Xunit;
 
 namespace QualeVel.Tests.Jobs
 {
+    /// <summary>
+    /// J6 customise a product, J8 the basket, J14 loyalty rewards. J7 (scan a product code) has no
+    /// way in here: the configured order mode opens the menu, not the scanner, and only a basket
+    /// the scanner made (scan and pay) leads back to it.
+    /// </summary>
     public class ProductAndBasketTests
     {
         private const long CoffeeAndTea = 11;
@@ -124,6 +129,19 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal("RWD-2OFF", (string)Assert.Single(stored.AppliedRewards)["reference"]);
             Assert.Equal(2.00m, stored.Discount);
             Assert.Equal("$2 Off", basket.RewardsAppliedDescription);
+            Assert.StartsWith("Change rewards", basket.LoyaltyLabel);
+
+            // Picking the other reward swaps the applied one for it.
+            await AppSession.Until(() => !basket.BasketUpdateInProgress, "the reward update");
+            await app.RunAsync(nameof(BasketViewModel.LoyaltyCommand));
+            rewards = app.WaitFor<LoyaltyRewardsViewModel>();
+            await AppSession.Until(() => !rewards.IsLoading, "the qualifying rewards");
+            Assert.True(rewards.LoyaltyRewards.Single(r => r.Reward.Reference == "RWD-2OFF").IsSelected);
+            await app.RunAsync(nameof(LoyaltyRewardsViewModel.SelectLoyaltyRewardCommand), rewards.LoyaltyRewards.Single(r => r.Reward.Reference == "RWD-5OFF"));
+            await app.RunAsync(nameof(LoyaltyRewardsViewModel.ApplyRewardsCommand));
+            await AppSession.Until(() => basket.RewardsAppliedDescription == "$5 Off", "the swapped reward");
+            Assert.Equal("RWD-5OFF", (string)Assert.Single(stored.AppliedRewards)["reference"]);
+            Assert.Equal(5.00m, stored.Discount);
         }
 
         // J6 rules: the product screen refuses an incomplete choice, and a refusal by the server is
