@@ -1,0 +1,308 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using AppCore.Data.Entities;
+using AppCore.Data.Repositories;
+using AppCore.Services;
+using AppCore.ViewModels;
+using AppCore.ViewModels.Adapters.Checkout;
+using AppCore.ViewModels.Base;
+using AppCore.ViewModels.Checkout;
+using AppCore.ViewModels.User;
+using AppCore.ViewModels.Vendor;
+using MibeRex.Entities;
+using MvvmCross.Platform;
+using Xunit;
+
+namespace QualeVel.Tests.Jobs
+{
+    public class CheckoutAndOrdersTests
+    {
+        // Downtown's menu categories (seed.json).
+        private const long CoffeeAndTea = 11;
+        private const long Sandwiches = 12;
+
+        [Fact]
+        public async Task AGuestChecksOutThroughTheUpsellAndTheirDetailsToThePaymentOptions()
+        {
+            await using var app = await AppSession.StartAsync();
+            await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
+
+            await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
+            var upsell = await Loaded<UpsellViewModel>(app);
+            upsell.UpsellGroups.SelectMany(group => group.Items).First(item => item.Name == "Chocolate Chip Cookie").Quantity = 1;
+            await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
+
+            var guest = await Loaded<GuestUserInfoViewModel>(app);
+            guest.FirstName = "Riley";
+            guest.LastName = "Guest";
+            guest.EmailAddress = "riley@example.com";
+            guest.ContactNumber = "(212) 555-0142";
+            await app.RunAsync(nameof(GuestUserInfoViewModel.ContinueCommand));
+
+            var payment = await Loaded<PaymentOptionsViewModel>(app);
+            var basket = app.Server.Baskets[payment.CurrentBasket.Id];
+            Assert.Equal(new[] { "Iced Tea", "Chocolate Chip Cookie" }, basket.Products.Select(line => line.Name));
+            Assert.Equal(basket.Total, payment.RemainingBalance);
+            Assert.Equal("riley@example.com", Mvx.Resolve<IKeyValueStore>().Get<GuestUserDetails>(KeyValuePair.StoreKey.GuestUserDetails).EmailAddress);
+        }
+
+        [Fact]
+        public async Task ASignedInCurbsideCheckoutAsksForTheCarAndStoresItOnTheBasket()
+        {
+            await using var app = await AppSession.StartAsync();
+            await SignInAsync();
+            await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
+            await app.RunAsync(nameof(BasketViewModel.SetCurbsideCommand));
+            await AppSession.Until(() => app.Server.Baskets.Values.Single().DeliveryMode == "curbside", "the curbside handoff");
+
+            await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
+            await Loaded<UpsellViewModel>(app);
+            await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
+            var fields = await Loaded<BasketCustomFieldsViewModel>(app);
+            Assert.Equal(new[] { "Make", "Model", "Color", "License Plate" }, fields.CustomFields.Select(field => field.Label));
+            fields.CustomFields[0].Value = "Honda";
+            fields.CustomFields[1].Value = "Civic";
+            fields.CustomFields[2].Value = "Blue";
+            fields.CustomFields[3].Value = "ABC 123";
+            await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
+
+            await Loaded<PaymentOptionsViewModel>(app);
+            Assert.Equal(new[] { "Honda", "Civic", "Blue", "ABC 123" }, app.Server.Baskets.Values.Single().CustomFields.Select(field => field.Value));
+        }
+
+        [Fact]
+        public async Task ASignedInUserPaysWithANewCardAndTheirPhoneNumberAndPicksATip()
+        {
+            await using var app = await AppSession.StartAsync();
+            await SignInAsync();
+            var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewCreditCardOption>().Single());
+            var card = await Loaded<PayWithNewCreditCardViewModel>(app);
+            card.CardNumber = "4111111111111111";
+            card.ExpiryMonth = "12";
+            card.ExpiryYear = 2030;
+            card.CVV = "123";
+            card.ZipCode = "10005";
+            await app.RunAsync(nameof(PayWithNewCreditCardViewModel.AddPaymentCommand));
+
+            var phone = await Loaded<CollectPhoneNumberViewModel>(app);
+            phone.PhoneNumber = "(212) 555-0199";
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+
+            // The restaurant suggests 15%: it is set at once, a tap clears it, another opens the picker.
+            var placeOrder = await Loaded<PlaceOrderViewModel>(app);
+            Assert.Equal(0.45m, placeOrder.Tip);
+            await app.RunAsync(nameof(PlaceOrderViewModel.SetTipCommand));
+            await AppSession.Until(() => placeOrder.Tip == 0, "the tip to be cleared");
+            await app.RunAsync(nameof(PlaceOrderViewModel.SetTipCommand));
+            var tip = await Loaded<CheckoutTipViewModel>(app);
+            await app.RunAsync(nameof(CheckoutTipViewModel.SelectTipCommand), tip.TipChoices.Single(choice => choice.Percentage == 20));
+            app.WaitFor<PlaceOrderViewModel>();
+            Assert.Equal(0.60m, placeOrder.Tip);
+
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+            var placed = await Loaded<OrderPlacedViewModel>(app);
+            var order = app.Server.Orders[placed.Order.Id];
+            Assert.Equal(0.60m, order.Tip);
+            Assert.Equal("2125550199", order.ContactNumber);
+            Assert.Equal("creditcard", order.Payments.Single()["billingmethod"].ToString());
+            Assert.Null(placed.CurrentBasket);
+        }
+
+        [Fact]
+        public async Task AGuestPaysWithAGiftCardThatNeedsAPin()
+        {
+            await using var app = await AppSession.StartAsync();
+            var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewGiftCardOption>().Single());
+            var giftCard = await Loaded<PayWithNewGiftCardViewModel>(app);
+            giftCard.CardNumber = "6006491000000017";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            await AppSession.Until(() => giftCard.PinIsMandatory, "the PIN to be asked for");
+            giftCard.Pin = "1234";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+
+            // The restaurant needs a phone number; the guest's own is offered.
+            var phone = await Loaded<CollectPhoneNumberViewModel>(app);
+            Assert.Equal("2125550142", phone.PhoneNumber);
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            await Loaded<PlaceOrderViewModel>(app);
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+
+            var placed = await Loaded<OrderPlacedViewModel>(app);
+            var order = app.Server.Orders[placed.Order.Id];
+            Assert.Equal("storedvalue", order.Payments.Single()["billingmethod"].ToString());
+            Assert.Equal(50.00m - order.Total, app.Server.GiftCards.Single(card => card.Number == "6006491000000017").Balance);
+        }
+
+        [Fact]
+        public async Task ASignedInUserSavesAPlacedOrderAsAFavouriteCancelsItAndOrdersItAgain()
+        {
+            await using var app = await AppSession.StartAsync();
+            await SignInAsync();
+            var placed = await PlaceOrderAsync(app);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.SaveAsFavoriteCommand));
+            var name = Dialog();
+            name.SetText("Afternoon tea");
+            name.Click(DialogButtonType.Positive);
+            Assert.Equal("Your favorite has been saved.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Afternoon tea", app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com").Faves.Single().Name);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.TryCancelOrderCommand));
+            Dialog().Click(DialogButtonType.Negative);
+            var details = await Loaded<OrderDetailsViewModel>(app);
+            Assert.Equal(OrderState.Canceled, details.Order.Status);
+            Assert.Equal("Canceled", app.Server.Orders[placed.Order.Id].Status);
+
+            await app.RunAsync(nameof(OrderDetailsViewModel.ReOrderCommand));
+            var basket = await Loaded<BasketViewModel>(app);
+            Assert.Equal(new[] { "Iced Tea" }, app.Server.Baskets[basket.CurrentBasket.Id].Products.Select(line => line.Name));
+        }
+
+        [Fact]
+        public async Task ASignedInUserEditsAPlacedOrder()
+        {
+            await using var app = await AppSession.StartAsync();
+            await SignInAsync();
+            var placed = await PlaceOrderAsync(app);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.EditOrderCommand));
+            var basket = await Loaded<BasketViewModel>(app);
+            Assert.Single(app.Presenter.Stack);
+            var serverBasket = app.Server.Baskets[basket.CurrentBasket.Id];
+            Assert.Equal(placed.Order.Id, serverBasket.EditsOrderId);
+            Assert.Equal(new[] { "Iced Tea" }, serverBasket.Products.Select(line => line.Name));
+        }
+
+        [Fact]
+        public async Task AGuestCreatesAnAccountFromTheirPlacedOrder()
+        {
+            await using var app = await AppSession.StartAsync();
+            var placed = await PlaceOrderAsync(app);
+            Assert.True(placed.CanCreateAccount);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.CreateAccountCommand));
+            var password = Dialog();
+            password.SetText("Riley2024!");
+            password.Click(DialogButtonType.Positive);
+
+            await AppSession.Until(() => placed.CurrentUser != null, "the guest to be signed in");
+            Assert.Equal("riley@example.com", placed.CurrentUser.EmailAddress);
+            Assert.Equal("riley@example.com", app.Server.Orders[placed.Order.Id].User.EmailAddress);
+            Assert.False(placed.CanCreateAccount);
+        }
+
+        [Fact]
+        public async Task AHeldOrderIsFiredForPickupWhenTheGuestArrives()
+        {
+            await using var app = await AppSession.StartAsync();
+            var basket = await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
+            await app.RunAsync(nameof(BasketViewModel.SetWantedManualFireCommand));
+            await AppSession.Until(() => basket.CurrentBasket.TimeMode == TimeMode.ManualFire, "the held order time");
+            var placed = await PlaceOrderAsync(app, basket);
+            Assert.Equal(OrderState.PendingManualFire, placed.Order.Status);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.ManualFireOrderCommand));
+            var choices = await Loaded<ManualFireHandoffChoicesViewModel>(app);
+            await app.RunAsync(nameof(ManualFireHandoffChoicesViewModel.SelectHandoffModeCommand), choices.HandoffModes.Single(mode => mode.Mode == DeliveryMode.Pickup));
+            Assert.Equal("Your order has been sent to the kitchen.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+
+            var details = await Loaded<OrderDetailsViewModel>(app);
+            Assert.Equal(OrderState.InProgress, details.Order.Status);
+            Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
+        }
+
+        private static async Task SignInAsync()
+        {
+            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+        }
+
+        private static AlertDialog Dialog()
+        {
+            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
+            Assert.True(dialog != null, "No dialog was shown.");
+            return dialog;
+        }
+
+        /// <summary>
+        /// Waits for the screen and for its loading to finish.
+        /// </summary>
+        private static async Task<T> Loaded<T>(AppSession app) where T : ViewModelBase
+        {
+            var viewModel = app.WaitFor<T>();
+            await AppSession.Until(() => !viewModel.IsLoading, typeof(T).Name + " to load");
+            return viewModel;
+        }
+
+        /// <summary>
+        /// Home's closest restaurant (Downtown), its menu, the product added with its defaults,
+        /// then the basket.
+        /// </summary>
+        private static async Task<BasketViewModel> BasketWithAsync(AppSession app, long categoryId, string productName, int quantity = 1)
+        {
+            var home = app.WaitFor<HomeViewModel>();
+            await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
+            await AppSession.Until(() => home.ClosestLocation != null, "the closest restaurant");
+            await app.RunAsync(nameof(HomeViewModel.ShowClosestLocationCommand));
+            await Loaded<OrderSetupViewModel>(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+
+            var menu = await Loaded<VendorMenuViewModel>(app);
+            await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories.First(c => c.Id == categoryId));
+            var category = await Loaded<CategoryViewModel>(app);
+            await app.RunAsync(nameof(CategoryViewModel.SelectProductCommand), category.Category.Products.First(p => p.Name == productName));
+            var product = app.WaitFor<ProductViewModel>();
+            await AppSession.Until(() => product.Disclaimers != null, "the product to load");
+            product.Quantity = quantity;
+            await app.RunAsync(nameof(ProductViewModel.ContinueCommand));
+
+            await AppSession.Until(() => app.Presenter.CurrentViewModel is VendorMenuViewModel && product.CurrentBasket != null, "the product in the basket");
+            await app.RunAsync(nameof(ViewModelBase.ViewCurrentBasketCommand));
+            return await Loaded<BasketViewModel>(app);
+        }
+
+        /// <summary>
+        /// Checks the basket out without upsells; a guest gives their details.
+        /// </summary>
+        private static async Task<PaymentOptionsViewModel> CheckoutAsync(AppSession app, BasketViewModel basket)
+        {
+            await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
+            await Loaded<UpsellViewModel>(app);
+            await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
+            if (basket.CurrentUser == null)
+            {
+                var guest = await Loaded<GuestUserInfoViewModel>(app);
+                guest.FirstName = "Riley";
+                guest.LastName = "Guest";
+                guest.EmailAddress = "riley@example.com";
+                guest.ContactNumber = "(212) 555-0142";
+                await app.RunAsync(nameof(GuestUserInfoViewModel.ContinueCommand));
+            }
+            return await Loaded<PaymentOptionsViewModel>(app);
+        }
+
+        /// <summary>
+        /// An iced tea (or the given basket) checked out, paid in store and placed.
+        /// </summary>
+        private static async Task<OrderPlacedViewModel> PlaceOrderAsync(AppSession app, BasketViewModel basket = null)
+        {
+            var payment = await CheckoutAsync(app, basket ?? await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayInStoreOption>().Single());
+            await Loaded<PayWithPayInStoreViewModel>(app);
+            await app.RunAsync(nameof(PayWithPayInStoreViewModel.AddPaymentCommand));
+            var phone = await Loaded<CollectPhoneNumberViewModel>(app);
+            phone.PhoneNumber ??= "2125550199";
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            await Loaded<PlaceOrderViewModel>(app);
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+            return await Loaded<OrderPlacedViewModel>(app);
+        }
+    }
+}
