@@ -49,7 +49,7 @@ namespace QualeVel.Tests.Jobs
         }
 
         [Fact]
-        public async Task ASignedInCurbsideCheckoutAsksForTheCarAndStoresItOnTheBasket()
+        public async Task ASignedInCurbsideCheckoutAsksForTheCarAndThePlacedOrderShowsIt()
         {
             await using var app = await AppSession.StartAsync();
             await SignInAsync();
@@ -68,16 +68,26 @@ namespace QualeVel.Tests.Jobs
             fields.CustomFields[3].Value = "ABC 123";
             await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
 
-            await Loaded<PaymentOptionsViewModel>(app);
+            var payment = await Loaded<PaymentOptionsViewModel>(app);
             Assert.Equal(new[] { "Honda", "Civic", "Blue", "ABC 123" }, app.Server.Baskets.Values.Single().CustomFields.Select(field => field.Value));
+
+            // The placed order shows the car the staff will look for.
+            var placed = await PayInStoreAndPlaceAsync(app, payment);
+            Assert.Equal(new[] { "Honda", "Civic", "Blue", "ABC 123" }, new[] { placed.VehicleMake, placed.VehicleModel, placed.VehicleColor, placed.VehicleLicensePlate });
         }
 
         [Fact]
-        public async Task ASignedInUserPaysWithANewCardAndTheirPhoneNumberAndPicksATip()
+        public async Task ASignedInUserDropsTheirSavedCardPaysWithANewOneAndPicksATip()
         {
             await using var app = await AppSession.StartAsync();
             await SignInAsync();
             var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+            var jordan = app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com");
+
+            // The saved card is removed from the account first.
+            await app.RunAsync(nameof(PaymentOptionsViewModel.DeleteBillingAccountCommand), payment.PaymentOptions.OfType<PayWithBillingAccountOption>().Single());
+            await AppSession.Until(() => !payment.PaymentOptions.OfType<PayWithBillingAccountOption>().Any(), "the saved card to go");
+            Assert.Empty(jordan.BillingAccounts);
 
             await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewCreditCardOption>().Single());
             var card = await Loaded<PayWithNewCreditCardViewModel>(app);
@@ -219,6 +229,172 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
         }
 
+        [Fact]
+        public async Task CheckoutRefusesMissingOrInvalidDetailsAndStaysOnTheScreen()
+        {
+            await using var app = await AppSession.StartAsync();
+            var basket = await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
+            await app.RunAsync(nameof(BasketViewModel.RemoveProductCommand), basket.CurrentBasket.Products.Single());
+            await AppSession.Until(() => !basket.HasProducts, "the basket to be emptied");
+            await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
+            Assert.Equal("Your order has no items yet.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(basket, app.Presenter.CurrentViewModel);
+
+            await app.RunAsync(nameof(BasketViewModel.ViewMenuCommand));
+            await AddToBasketAsync(app, CoffeeAndTea, "Iced Tea", 1);
+            await app.RunAsync(nameof(BasketViewModel.SetCurbsideCommand));
+            await AppSession.Until(() => app.Server.Baskets.Values.Single().DeliveryMode == "curbside", "the curbside handoff");
+            await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
+            await Loaded<UpsellViewModel>(app);
+            await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
+            var fields = await Loaded<BasketCustomFieldsViewModel>(app);
+            fields.CustomFields[1].Value = "Civic";
+            fields.CustomFields[2].Value = "Blue";
+            await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
+            Assert.Equal("Please enter a value for Make.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            fields.CustomFields[0].Value = "Honda";
+            fields.CustomFields[3].Value = "NOT A PLATE!";
+            await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(fields, app.Presenter.CurrentViewModel);
+            Assert.All(app.Server.Baskets.Values.Single().CustomFields, field => Assert.Null(field.Value));
+
+            fields.CustomFields[3].Value = "";
+            await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
+            var guest = await Loaded<GuestUserInfoViewModel>(app);
+            guest.FirstName = "Riley";
+            guest.LastName = "Guest";
+            guest.EmailAddress = "riley-at-example.com";
+            guest.ContactNumber = "2125550142";
+            await app.RunAsync(nameof(GuestUserInfoViewModel.ContinueCommand));
+            Assert.Equal("Please enter a valid email address.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(guest, app.Presenter.CurrentViewModel);
+            Assert.Null(Mvx.Resolve<IKeyValueStore>().Get<GuestUserDetails>(KeyValuePair.StoreKey.GuestUserDetails));
+        }
+
+        [Fact]
+        public async Task PaymentRefusesAnUnpaidBalanceAndGiftCardsThatCannotPay()
+        {
+            await using var app = await AppSession.StartAsync();
+            var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+            await app.RunAsync(nameof(PaymentOptionsViewModel.ContinueCommand));
+            Assert.Equal($"{payment.RemainingBalance:C} remains to be paid. Please choose another payment method.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(payment, app.Presenter.CurrentViewModel);
+
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewGiftCardOption>().Single());
+            var giftCard = await Loaded<PayWithNewGiftCardViewModel>(app);
+            giftCard.CardNumber = "6006491000000033";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            await AppSession.Until(() => giftCard.PinIsMandatory, "the PIN to be asked for");
+            giftCard.Pin = "4321";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            Assert.Equal("This gift card has no balance and was not added.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+
+            giftCard.CardNumber = "6006491000000017";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            await AppSession.Until(() => !giftCard.IsAddingGiftCard, "the PIN check");
+            giftCard.Pin = "9999";
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            Assert.Equal("We could not verify the card number and/or PIN you entered.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(giftCard, app.Presenter.CurrentViewModel);
+            Assert.DoesNotContain(payment.PaymentOptions, option => option is PayWithNewGiftCardAccountOption);
+        }
+
+        [Fact]
+        public async Task ADeclinedCardIsShownAndTheUserGoesBackToChooseAnotherPayment()
+        {
+            await using var app = await AppSession.StartAsync();
+            var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewCreditCardOption>().Single());
+            var card = await Loaded<PayWithNewCreditCardViewModel>(app);
+            card.CardNumber = "4111111111111111";
+            card.ExpiryMonth = "12";
+            card.ExpiryYear = 2030;
+            card.CVV = "12x";
+            card.ZipCode = "10005";
+            await app.RunAsync(nameof(PayWithNewCreditCardViewModel.AddPaymentCommand));
+            await Loaded<CollectPhoneNumberViewModel>(app);
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            await Loaded<PlaceOrderViewModel>(app);
+
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+            Assert.Equal("The card's security code isn't valid.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+
+            var again = await Loaded<PaymentOptionsViewModel>(app);
+            Assert.NotSame(payment, again);
+            Assert.Empty(app.Server.Orders);
+            Assert.False(app.Server.Baskets[again.CurrentBasket.Id].Submitted);
+            Assert.Contains(again.PaymentOptions, option => option is PayWithNewCreditCardAccountOption);
+        }
+
+        [Fact]
+        public async Task APlacedOrderStaysWhenTheCancelIsDeclinedAndAFavouriteNameIsTaken()
+        {
+            await using var app = await AppSession.StartAsync();
+            await SignInAsync();
+            var placed = await PlaceOrderAsync(app);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.TryCancelOrderCommand));
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Same(placed, app.Presenter.CurrentViewModel);
+            Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
+
+            for (var attempt = 0; attempt < 2; attempt++)
+            {
+                await app.RunAsync(nameof(OrderPlacedViewModel.SaveAsFavoriteCommand));
+                Dialog().SetText("Afternoon tea");
+                Dialog().Click(DialogButtonType.Positive);
+                Assert.Equal(attempt == 0 ? "Your favorite has been saved." : "You already have a favorite with this name.", Dialog().Message);
+                Dialog().Click(DialogButtonType.Positive);
+            }
+            Assert.Single(app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com").Faves);
+        }
+
+        [Fact]
+        public async Task AHeldCurbsideOrderAsksForTheCarBeforeItIsFiredAndThenChecksIn()
+        {
+            await using var app = await AppSession.StartAsync();
+            var basket = await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
+            await app.RunAsync(nameof(BasketViewModel.SetWantedManualFireCommand));
+            await AppSession.Until(() => basket.CurrentBasket.TimeMode == TimeMode.ManualFire, "the held order time");
+            var placed = await PlaceOrderAsync(app, basket);
+
+            await app.RunAsync(nameof(OrderPlacedViewModel.ManualFireOrderCommand));
+            var choices = await Loaded<ManualFireHandoffChoicesViewModel>(app);
+            await app.RunAsync(nameof(ManualFireHandoffChoicesViewModel.SelectHandoffModeCommand), choices.HandoffModes.Single(mode => mode.Mode == DeliveryMode.Curbside));
+            var fields = await Loaded<ManualFireCustomFieldsViewModel>(app);
+            await app.RunAsync(nameof(ManualFireCustomFieldsViewModel.ContinueCommand));
+            Assert.Equal("Please enter a value for Make.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Pending Manual Fire", app.Server.Orders[placed.Order.Id].Status);
+
+            fields.CustomFields[0].Value = "Honda";
+            fields.CustomFields[1].Value = "Civic";
+            fields.CustomFields[2].Value = "Blue";
+            await app.RunAsync(nameof(ManualFireCustomFieldsViewModel.ContinueCommand));
+            Assert.Equal("Your order has been sent to the kitchen.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            var details = await Loaded<OrderDetailsViewModel>(app);
+            var order = app.Server.Orders[placed.Order.Id];
+            Assert.Equal(("In Progress", "curbside", "Honda"), (order.Status, order.DeliveryMode, order.CustomFields[0].Value));
+
+            // Fired for curbside, the order now waits for "I'm here".
+            Assert.True(details.OrderNeedsOloCheckin);
+            var checkIn = app.RunAsync(nameof(OrderDetailsViewModel.OloCurbisdeArrivedCommand));
+            Assert.Equal("You're checked in", Dialog().Title);
+            Dialog().Click(DialogButtonType.Positive);
+            await checkIn;
+            Assert.Equal("Arrived", order.ArrivalStatus);
+            Assert.False(details.OrderNeedsOloCheckin);
+        }
+
         private static async Task SignInAsync()
         {
             await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
@@ -253,7 +429,14 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(HomeViewModel.ShowClosestLocationCommand));
             await Loaded<OrderSetupViewModel>(app);
             await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            return await AddToBasketAsync(app, categoryId, productName, quantity);
+        }
 
+        /// <summary>
+        /// From the menu: the category, the product with its defaults, then the basket.
+        /// </summary>
+        private static async Task<BasketViewModel> AddToBasketAsync(AppSession app, long categoryId, string productName, int quantity)
+        {
             var menu = await Loaded<VendorMenuViewModel>(app);
             await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories.First(c => c.Id == categoryId));
             var category = await Loaded<CategoryViewModel>(app);
@@ -293,7 +476,11 @@ namespace QualeVel.Tests.Jobs
         /// </summary>
         private static async Task<OrderPlacedViewModel> PlaceOrderAsync(AppSession app, BasketViewModel basket = null)
         {
-            var payment = await CheckoutAsync(app, basket ?? await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
+            return await PayInStoreAndPlaceAsync(app, await CheckoutAsync(app, basket ?? await BasketWithAsync(app, CoffeeAndTea, "Iced Tea")));
+        }
+
+        private static async Task<OrderPlacedViewModel> PayInStoreAndPlaceAsync(AppSession app, PaymentOptionsViewModel payment)
+        {
             await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayInStoreOption>().Single());
             await Loaded<PayWithPayInStoreViewModel>(app);
             await app.RunAsync(nameof(PayWithPayInStoreViewModel.AddPaymentCommand));
