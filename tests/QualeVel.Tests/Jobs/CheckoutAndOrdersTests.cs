@@ -4,6 +4,7 @@ using Android.App;
 using Android.Content;
 using AppCore.Data.Entities;
 using AppCore.Data.Repositories;
+using AppCore.Extensions;
 using AppCore.Services;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Adapters.Checkout;
@@ -31,7 +32,12 @@ namespace QualeVel.Tests.Jobs
 
             await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
             var upsell = await Loaded<UpsellViewModel>(app);
-            upsell.UpsellGroups.SelectMany(group => group.Items).First(item => item.Name == "Chocolate Chip Cookie").Quantity = 1;
+            var cookie = upsell.UpsellGroups.SelectMany(group => group.Items).First(item => item.Name == "Chocolate Chip Cookie");
+            cookie.Quantity = 13;
+            await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
+            Assert.Equal("You can add at most 12 of Chocolate Chip Cookie.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
+            cookie.Quantity = 1;
             await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
 
             var guest = await Loaded<GuestUserInfoViewModel>(app);
@@ -99,6 +105,10 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(PayWithNewCreditCardViewModel.AddPaymentCommand));
 
             var phone = await Loaded<CollectPhoneNumberViewModel>(app);
+            phone.PhoneNumber = "555-01";
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            Assert.Equal("Please enter a valid phone number.", Dialog().Message);
+            Dialog().Click(DialogButtonType.Positive);
             phone.PhoneNumber = "(212) 555-0199";
             await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
 
@@ -119,7 +129,9 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal(0.60m, order.Tip);
             Assert.Equal("2125550199", order.ContactNumber);
             Assert.Equal("creditcard", order.Payments.Single()["billingmethod"].ToString());
+            Assert.Equal("2125550199", placed.ContactNumber);
             Assert.Null(placed.CurrentBasket);
+            Assert.Equal(placed.Order.Id, Mvx.Resolve<IKeyValueStore>().GetMostRecentOrder().Id);
         }
 
         [Fact]
@@ -146,7 +158,40 @@ namespace QualeVel.Tests.Jobs
             var placed = await Loaded<OrderPlacedViewModel>(app);
             var order = app.Server.Orders[placed.Order.Id];
             Assert.Equal("storedvalue", order.Payments.Single()["billingmethod"].ToString());
+            Assert.Equal(("Riley Guest", "riley@example.com"), (placed.UserFullName, placed.EmailAddress));
             Assert.Equal(50.00m - order.Total, app.Server.GiftCards.Single(card => card.Number == "6006491000000017").Balance);
+        }
+
+        [Fact]
+        public async Task ASplitPaymentPutsPartOnAGiftCardAndTheRestInStore()
+        {
+            await using var app = await AppSession.StartAsync();
+            var payment = await CheckoutAsync(app, await BasketWithAsync(app, Sandwiches, "Grilled Cheese"));
+            var total = payment.RemainingBalance;
+
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewGiftCardOption>().Single());
+            var giftCard = await Loaded<PayWithNewGiftCardViewModel>(app);
+            giftCard.CardNumber = "6006491000000025";
+            giftCard.Amount = 5.00m;
+            await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
+            app.WaitFor<PaymentOptionsViewModel>();
+            await AppSession.Until(() => payment.RemainingBalance == total - 5.00m, "the gift card's part");
+
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayInStoreOption>().Single());
+            var inStore = await Loaded<PayWithPayInStoreViewModel>(app);
+            Assert.Equal(total - 5.00m, inStore.Amount);
+            await app.RunAsync(nameof(PayWithPayInStoreViewModel.AddPaymentCommand));
+            await Loaded<CollectPhoneNumberViewModel>(app);
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            var placeOrder = await Loaded<PlaceOrderViewModel>(app);
+            Assert.Equal(2, placeOrder.PaymentOptions.Count());
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+
+            var placed = await Loaded<OrderPlacedViewModel>(app);
+            var payments = app.Server.Orders[placed.Order.Id].Payments;
+            Assert.Equal(new[] { "storedvalue", "cash" }, payments.Select(p => p["billingmethod"].ToString()).OrderByDescending(m => m));
+            Assert.Equal(10.00m - (decimal)payments.Single(p => p["billingmethod"].ToString() == "storedvalue")["amount"],
+                app.Server.GiftCards.Single(card => card.Number == "6006491000000025").Balance);
         }
 
         [Fact]
@@ -307,7 +352,7 @@ namespace QualeVel.Tests.Jobs
         }
 
         [Fact]
-        public async Task ADeclinedCardIsShownAndTheUserGoesBackToChooseAnotherPayment()
+        public async Task ADeclinedCardIsShownAndTheUserCorrectsItAndPlacesTheOrder()
         {
             await using var app = await AppSession.StartAsync();
             var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
@@ -331,7 +376,19 @@ namespace QualeVel.Tests.Jobs
             Assert.NotSame(payment, again);
             Assert.Empty(app.Server.Orders);
             Assert.False(app.Server.Baskets[again.CurrentBasket.Id].Submitted);
-            Assert.Contains(again.PaymentOptions, option => option is PayWithNewCreditCardAccountOption);
+
+            // The card entered is kept; the user corrects it and places the order.
+            await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), again.PaymentOptions.OfType<PayWithNewCreditCardAccountOption>().Single());
+            card = await Loaded<PayWithNewCreditCardViewModel>(app);
+            Assert.Equal(("4111111111111111", "12", 2030), (card.CardNumber, card.ExpiryMonth, card.ExpiryYear));
+            card.CVV = "123";
+            await app.RunAsync(nameof(PayWithNewCreditCardViewModel.AddPaymentCommand));
+            await Loaded<CollectPhoneNumberViewModel>(app);
+            await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
+            await Loaded<PlaceOrderViewModel>(app);
+            await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
+            var placed = await Loaded<OrderPlacedViewModel>(app);
+            Assert.Equal("123", app.Server.Orders[placed.Order.Id].Payments.Single()["cvv"].ToString());
         }
 
         [Fact]
