@@ -287,7 +287,7 @@ namespace QualeVel.Tests.Jobs
             Assert.Same(basket, app.Presenter.CurrentViewModel);
 
             await app.RunAsync(nameof(BasketViewModel.ViewMenuCommand));
-            await AddToBasketAsync(app, CoffeeAndTea, "Iced Tea", 1);
+            await AddToBasketAsync(app, CoffeeAndTea, "Iced Tea");
             await app.RunAsync(nameof(BasketViewModel.SetCurbsideCommand));
             await AppSession.Until(() => app.Server.Baskets.Values.Single().DeliveryMode == "curbside", "the curbside handoff");
             await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
@@ -302,6 +302,7 @@ namespace QualeVel.Tests.Jobs
             fields.CustomFields[0].Value = "Honda";
             fields.CustomFields[3].Value = "NOT A PLATE!";
             await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
+            Assert.Equal("Please enter a valid value for License Plate.", Dialog().Message);
             Dialog().Click(DialogButtonType.Positive);
             Assert.Same(fields, app.Presenter.CurrentViewModel);
             Assert.All(app.Server.Baskets.Values.Single().CustomFields, field => Assert.Null(field.Value));
@@ -401,7 +402,6 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(OrderPlacedViewModel.TryCancelOrderCommand));
             Dialog().Click(DialogButtonType.Positive);
             Assert.Same(placed, app.Presenter.CurrentViewModel);
-            Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
 
             for (var attempt = 0; attempt < 2; attempt++)
             {
@@ -412,6 +412,7 @@ namespace QualeVel.Tests.Jobs
                 Dialog().Click(DialogButtonType.Positive);
             }
             Assert.Single(app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com").Faves);
+            Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
         }
 
         [Fact]
@@ -478,7 +479,7 @@ namespace QualeVel.Tests.Jobs
         /// Home's closest restaurant (Downtown), its menu, the product added with its defaults,
         /// then the basket.
         /// </summary>
-        private static async Task<BasketViewModel> BasketWithAsync(AppSession app, long categoryId, string productName, int quantity = 1)
+        private static async Task<BasketViewModel> BasketWithAsync(AppSession app, long categoryId, string productName)
         {
             var home = app.WaitFor<HomeViewModel>();
             await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
@@ -486,13 +487,13 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(HomeViewModel.ShowClosestLocationCommand));
             await Loaded<OrderSetupViewModel>(app);
             await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
-            return await AddToBasketAsync(app, categoryId, productName, quantity);
+            return await AddToBasketAsync(app, categoryId, productName);
         }
 
         /// <summary>
         /// From the menu: the category, the product with its defaults, then the basket.
         /// </summary>
-        private static async Task<BasketViewModel> AddToBasketAsync(AppSession app, long categoryId, string productName, int quantity)
+        private static async Task<BasketViewModel> AddToBasketAsync(AppSession app, long categoryId, string productName)
         {
             var menu = await Loaded<VendorMenuViewModel>(app);
             await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories.First(c => c.Id == categoryId));
@@ -500,7 +501,6 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(CategoryViewModel.SelectProductCommand), category.Category.Products.First(p => p.Name == productName));
             var product = app.WaitFor<ProductViewModel>();
             await AppSession.Until(() => product.Disclaimers != null, "the product to load");
-            product.Quantity = quantity;
             await app.RunAsync(nameof(ProductViewModel.ContinueCommand));
 
             await AppSession.Until(() => app.Presenter.CurrentViewModel is VendorMenuViewModel && product.CurrentBasket != null, "the product in the basket");
