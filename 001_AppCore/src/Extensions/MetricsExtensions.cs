@@ -24,15 +24,15 @@ namespace AppCore.Extensions
             bool successful)
         {
             // Walks the frames from the last to the first and stops at the first one whose
-            // declaring type lives in the OloClient assembly. A frame without a declaring type (a
-            // dynamic method) is passed over. If none matches, nothing is published.
+            // declaring type lives in the OloClient assembly. If none matches, nothing is
+            // published.
             var frame = stackTrace.FrameCount - 1;
 
             while (frame >= 0)
             {
                 var method = stackTrace.GetFrame(frame).GetMethod();
                 var methodType = method.DeclaringType;
-                var assemblyName = methodType?.GetTypeInfo().Assembly.FullName;
+                var assemblyName = methodType.GetTypeInfo().Assembly.FullName;
                 if (assemblyName == OloClientAssemblyFullName)
                 {
                     var metric = new ApiCallTimedMetric(method.DeclaringType, method, elapsedMilliseconds, successful);
