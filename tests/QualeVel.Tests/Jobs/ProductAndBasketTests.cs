@@ -411,7 +411,7 @@ namespace QualeVel.Tests.Jobs
         {
             await app.RunAsync(nameof(BasketViewModel.ListDeliveryAddressesCommand));
             var form = app.WaitFor<AddNewDeliveryAddressViewModel>();
-            await AppSession.Until(() => form.ShowDeliveryInstructions, "the address form");
+            await AppSession.Until(() => form.ShowDeliveryInstructions && !form.IsLoading, "the address form");
             form.StreetAddress = street;
             form.City = "New York";
             form.ZipCode = zip;

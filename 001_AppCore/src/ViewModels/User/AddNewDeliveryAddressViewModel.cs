@@ -77,7 +77,7 @@ namespace AppCore.ViewModels.User
                 {
                     _contactlessDeliveryRules.DeliveryInstructionsMaxApiLength = 0;
                 }
-            }));
+            }), onSuccess: InitResultSuccess);
             // This runs only after the brand lookup has finished, so the max length is already set
             // when the sub view model starts.
             InitSubViewModel(parameters);
