@@ -7,22 +7,22 @@ namespace AppCore
     /// <summary>
     /// Runs an async callback after each interval, off the calling thread. The next interval
     /// starts once the callback has finished. With runImmediately the first run comes at Start;
-    /// without repeat the timer stops after one run. Stop may be called from inside the callback.
+    /// with runOnce the timer stops after one run. Stop may be called from inside the callback.
     /// </summary>
     public class Timer
     {
         private readonly int _intervalMilliseconds;
         private readonly Func<Task> _callback;
-        private readonly bool _repeat;
+        private readonly bool _runOnce;
         private readonly bool _runImmediately;
         private CancellationTokenSource _cancellation;
 
-        public Timer(int intervalMilliseconds, Func<Task> callback, bool repeat, bool runImmediately)
+        public Timer(int intervalMilliseconds, Func<Task> callback, bool runImmediately, bool runOnce)
         {
             _intervalMilliseconds = intervalMilliseconds;
             _callback = callback;
-            _repeat = repeat;
             _runImmediately = runImmediately;
+            _runOnce = runOnce;
         }
 
         public void Start()
@@ -55,7 +55,7 @@ namespace AppCore
 
                 await _callback();
 
-                if (!_repeat || token.IsCancellationRequested)
+                if (_runOnce || token.IsCancellationRequested)
                     return;
 
                 delay = _intervalMilliseconds;

@@ -238,8 +238,9 @@ namespace QualeVel.Tests.Jobs
             var summary = app.WaitFor<DispatchSummaryViewModel>();
             await AppSession.Until(() => !summary.IsLoading, "the order to track");
             Assert.Equal(placed.Id, summary.Order.Id);
-            await app.RunAsync(nameof(DispatchSummaryViewModel.RefreshCommand));
-            var first = Assert.Single(summary.CurrentDeliveries).CurrentState;
+            // The first status comes as the screen opens; each refresh then moves it on.
+            await AppSession.Until(() => summary.CurrentDeliveries?.Count == 1, "the delivery");
+            var first = summary.CurrentDeliveries.Single().CurrentState;
             await app.RunAsync(nameof(DispatchSummaryViewModel.RefreshCommand));
             var next = summary.CurrentDeliveries.Single().CurrentState;
             Assert.True(next > first, $"The delivery stayed at {first}.");
