@@ -369,8 +369,20 @@ namespace QualeVel.Tests.Jobs
             Assert.Empty(app.Server.OrderingAvailableRequests);
         }
 
-        // J25 (deep link qualevel://menu/<slug>) is not tested: UrlProcessor.HandleNavigationResult
-        // takes AppCore's IPresenter, which nothing in the project implements.
+        [Fact]
+        public async Task AMenuLinkOpensThatRestaurantsMenuOnAClearedStack()
+        {
+            await using var app = await AppSession.StartAsync();
+            app.WaitFor<HomeViewModel>();
+
+            // The platform hands a link that opened the app to UrlProcessor with its presenter.
+            UrlProcessor.HandleNavigationResult("qualevel://menu/sample-cafe-midtown", Mvx.Resolve<AppCore.IPresenter>());
+
+            var menu = app.WaitFor<VendorMenuViewModel>();
+            await AppSession.Until(() => menu.Restaurant != null, "the linked restaurant");
+            Assert.Equal(1002, menu.Restaurant.Id);
+            Assert.Same(menu, Assert.Single(app.Presenter.Stack));
+        }
 
         private static async Task ScheduleAsync(AppSession app, DateTime wanted)
         {

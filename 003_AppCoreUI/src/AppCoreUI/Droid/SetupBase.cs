@@ -12,6 +12,7 @@ using AppCore.Services;
 using AppCore.ViewModels.Base;
 using AppCoreUI.Droid.Configuration;
 using AppCoreUI.Droid.Services;
+using AppCoreUI.Droid.Views;
 using AppCoreUI.Shared;
 using MibeRex;
 using MonkeyCache;
@@ -59,8 +60,9 @@ namespace AppCoreUI.Droid
 
         protected override MvxAndroidViewPresenter CreateViewPresenter()
         {
-            var presenter = base.CreateViewPresenter();
+            var presenter = new Presenter();
             presenter.ViewModelShown += OnViewModelShown;
+            Mvx.RegisterSingleton<IPresenter>(presenter);
             return presenter;
         }
 
