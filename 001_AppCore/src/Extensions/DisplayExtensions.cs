@@ -168,7 +168,7 @@ namespace AppCore.Extensions
                 case DeliveryMode.DriveThru:
                     return vendor?.Labels.GetCustomLabel("handoffmode_drivethru") ?? language.GetText("DisplayExtension_DriveThru_Default");
                 case DeliveryMode.DineIn:
-                    return vendor?.Labels.GetCustomLabel("handoffmode_dinein") ?? language.GetText("DisplayExtension_DriveThru_Default");
+                    return vendor?.Labels.GetCustomLabel("handoffmode_dinein") ?? language.GetText("DisplayExtension_DineIn_Default");
             }
             // Modes without a case, such as None, return the enum name.
             return mode.ToString();

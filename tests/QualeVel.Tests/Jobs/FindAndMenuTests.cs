@@ -315,6 +315,7 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(FindLocationsViewModel.FilterResultsCommand));
             var filter = app.WaitFor<LocationFilterViewModel>();
             Assert.All(filter.FilterOptions, option => Assert.True(option.IsSelected));
+            Assert.Contains(filter.FilterOptions, option => option.Name == "Dine-in");
             foreach (var option in filter.FilterOptions.Where(option => option.Name != "Outdoor Seating"))
                 await app.RunAsync(nameof(LocationFilterViewModel.ToggleOptionCommand), option);
             await app.RunAsync(nameof(LocationFilterViewModel.ContinueCommand));
