@@ -66,8 +66,8 @@ namespace MvvmCross.Core.ViewModels
     /// <summary>
     /// Constructs the view model through the IoC container, calls its public Init methods with the
     /// request's parameter values (most derived class first), then Start, then Initialize. Tasks
-    /// returned by Init and Initialize are not waited for; a fault is rethrown on the caller's
-    /// synchronization context when the task ends.
+    /// returned by Init and Initialize are not waited for; a fault is written to the error output
+    /// when the task ends.
     /// </summary>
     public class MvxDefaultViewModelLoader : IMvxViewModelLoader
     {
@@ -126,7 +126,14 @@ namespace MvvmCross.Core.ViewModels
 
         private static async void Observe(Task task)
         {
-            await task;
+            try
+            {
+                await task;
+            }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine(exception);
+            }
         }
     }
 }

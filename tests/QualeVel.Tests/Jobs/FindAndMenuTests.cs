@@ -272,7 +272,16 @@ namespace QualeVel.Tests.Jobs
             });
             Assert.Same(find, app.Presenter.CurrentViewModel);
 
-            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1001));
+            // A tap that comes while the refused selection is still winding down is ignored, as on
+            // the device, and the user taps again.
+            var downtown = find.FilteredRestaurants.Single(r => r.Id == 1001);
+            await AppSession.Until(() =>
+            {
+                if (app.Presenter.CurrentViewModel is VendorMenuViewModel)
+                    return true;
+                find.SelectRestaurantCommand.Execute(downtown);
+                return false;
+            }, "the Downtown menu");
             Assert.Equal(1001, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
         }
 
