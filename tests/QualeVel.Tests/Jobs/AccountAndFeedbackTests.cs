@@ -239,7 +239,7 @@ namespace QualeVel.Tests.Jobs
             await AppSession.Until(() => !summary.IsLoading, "the order to track");
             Assert.Equal(placed.Id, summary.Order.Id);
             // The first status comes as the screen opens; each refresh then moves it on.
-            await AppSession.Until(() => summary.CurrentDeliveries?.Count == 1, "the delivery");
+            await AppSession.Until(() => summary.CurrentDeliveries.SingleOrDefault()?.Delivery != null, "the delivery");
             var first = summary.CurrentDeliveries.Single().CurrentState;
             await app.RunAsync(nameof(DispatchSummaryViewModel.RefreshCommand));
             var next = summary.CurrentDeliveries.Single().CurrentState;
@@ -423,9 +423,8 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(OrderDetailsViewModel.TrackOrderCommand));
 
             var summary = app.WaitFor<DispatchSummaryViewModel>();
-            await AppSession.Until(() => !summary.IsLoading, "the order to track");
-            await app.RunAsync(nameof(DispatchSummaryViewModel.RefreshCommand));
-            var item = Assert.Single(summary.CurrentDeliveries);
+            await AppSession.Until(() => summary.CurrentDeliveries.SingleOrDefault()?.Delivery != null, "the delivery");
+            var item = summary.CurrentDeliveries.Single();
             await app.RunAsync(nameof(DispatchSummaryViewModel.SelectDeliveryCommand), item);
 
             var status = app.WaitFor<DispatchStatusViewModel>();
