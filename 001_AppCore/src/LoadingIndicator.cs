@@ -14,6 +14,7 @@ namespace AppCore
     /// </summary>
     public class LoadingIndicator
     {
+        private readonly object _lock = new object();
         private ILoadingIndicatorDisplay _display;
         private ViewModelBase _viewModel;
         private IList<Tuple<Func<ViewModelBase, bool>, string>> _bindings;
@@ -21,26 +22,33 @@ namespace AppCore
 
         public void Bind(ViewModelBase viewModel)
         {
-            // The display is registered by the platform, after this singleton may have been
-            // created, so it is resolved on first use.
-            if (_display == null)
-                _display = Mvx.Resolve<ILoadingIndicatorDisplay>();
+            lock (_lock)
+            {
+                // The display is registered by the platform, after this singleton may have been
+                // created, so it is resolved on first use.
+                if (_display == null)
+                    _display = Mvx.Resolve<ILoadingIndicatorDisplay>();
 
-            if (_viewModel != null)
-                _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+                if (_viewModel != null)
+                    _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
 
-            _viewModel = viewModel;
-            _bindings = (viewModel.GetLoadingIndicatorBindings() ?? new LoadingIndicatorBindings())
-                .Select(binding => Tuple.Create(binding.Key.Compile(), binding.Value))
-                .ToList();
-            _viewModel.PropertyChanged += OnViewModelPropertyChanged;
+                _viewModel = viewModel;
+                _bindings = (viewModel.GetLoadingIndicatorBindings() ?? new LoadingIndicatorBindings())
+                    .Select(binding => Tuple.Create(binding.Key.Compile(), binding.Value))
+                    .ToList();
+                _viewModel.PropertyChanged += OnViewModelPropertyChanged;
 
-            Update();
+                Update();
+            }
         }
 
+        /// <summary>
+        /// View models may change from any thread, so changes and binds are taken one at a time.
+        /// </summary>
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            Update();
+            lock (_lock)
+                Update();
         }
 
         private void Update()

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.OS;
 
 namespace Android.Locations
 {
@@ -82,8 +83,12 @@ namespace Android.Locations
                 listeners = _listeners.ToList();
             }
             Console.WriteLine($"[Location] {latitude}, {longitude}");
-            foreach (var listener in listeners)
-                listener.OnLocationChanged(location);
+            // Updates reach the listeners on the main thread, as they do for an app's main looper.
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                foreach (var listener in listeners)
+                    listener.OnLocationChanged(location);
+            });
         }
     }
 

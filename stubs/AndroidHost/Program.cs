@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
 using Android.Locations;
+using Android.OS;
 using AppCore.ViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
@@ -25,8 +26,22 @@ var position = (Environment.GetEnvironmentVariable("APP_LOCATION") ?? "40.7138,-
 var locationManager = (LocationManager)context.GetSystemService(Context.LocationService);
 locationManager.SetTestProviderLocation(double.Parse(position[0], CultureInfo.InvariantCulture), double.Parse(position[1], CultureInfo.InvariantCulture));
 
-new QualeVel.Droid.Setup(context).Initialize();
-Mvx.Resolve<IMvxAppStart>().Start();
+// Android starts the app on its main thread.
+var started = new TaskCompletionSource();
+new Handler(Looper.MainLooper).Post(() =>
+{
+    try
+    {
+        new QualeVel.Droid.Setup(context).Initialize();
+        Mvx.Resolve<IMvxAppStart>().Start();
+        started.SetResult();
+    }
+    catch (Exception exception)
+    {
+        started.SetException(exception);
+    }
+});
+await started.Task;
 
 var presenter = Mvx.Resolve<MvxAndroidViewPresenter>();
 var home = presenter.WaitFor<HomeViewModel>(TimeSpan.FromSeconds(10));

@@ -58,26 +58,6 @@ namespace MvvmCross.Platform.Core
     {
         bool RequestMainThreadAction(Action action, bool maskExceptions = true);
     }
-
-    /// <summary>
-    /// Runs the action at once on the calling thread. A masked exception is written to standard
-    /// error instead of being thrown.
-    /// </summary>
-    public class MvxImmediateMainThreadDispatcher : IMvxMainThreadDispatcher
-    {
-        public bool RequestMainThreadAction(Action action, bool maskExceptions = true)
-        {
-            try
-            {
-                action();
-            }
-            catch (Exception exception) when (maskExceptions)
-            {
-                Console.Error.WriteLine($"Exception masked in main thread action: {exception}");
-            }
-            return true;
-        }
-    }
 }
 
 namespace MvvmCross.Platform.WeakSubscription

@@ -6,6 +6,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Locations;
+using Android.OS;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
@@ -59,8 +60,22 @@ namespace QualeVel.Tests
             };
             ((LocationManager)context.GetSystemService(Context.LocationService)).SetTestProviderLocation(latitude, longitude);
 
-            new Droid.Setup(context).Initialize();
-            Mvx.Resolve<IMvxAppStart>().Start();
+            // Android starts the app on its main thread.
+            var started = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    new Droid.Setup(context).Initialize();
+                    Mvx.Resolve<IMvxAppStart>().Start();
+                    started.SetResult(true);
+                }
+                catch (Exception exception)
+                {
+                    started.SetException(exception);
+                }
+            });
+            await started.Task;
             return new AppSession(server, dataFolder, context);
         }
 
@@ -88,8 +103,15 @@ namespace QualeVel.Tests
         {
             await _server.StopAsync();
             await _server.DisposeAsync();
-            if (Directory.Exists(_dataFolder))
+            // Work the app still has in flight may write there meanwhile; a folder left behind is
+            // only a temporary one.
+            try
+            {
                 Directory.Delete(_dataFolder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }

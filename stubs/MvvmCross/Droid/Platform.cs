@@ -1,5 +1,7 @@
-// Stand-in for MvvmCross 5's Android setup (MvxAndroidSetup) and Android resource loader: builds a fresh IoC container, registers the plugin and core services, then the app.
+// Stand-in for MvvmCross 5's Android setup (MvxAndroidSetup), main-thread dispatcher and resource loader: builds a fresh IoC container, registers the plugin and core services, then the app.
+using System;
 using System.IO;
+using Android.OS;
 using Android.Content;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
@@ -38,7 +40,7 @@ namespace MvvmCross.Droid.Platform
 
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             Mvx.RegisterSingleton<IMvxJsonConverter>(new MvxJsonConverter());
-            Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxImmediateMainThreadDispatcher());
+            Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxAndroidMainThreadDispatcher());
             Mvx.RegisterSingleton<IMvxResourceLoader>(new MvxAndroidResourceLoader(ApplicationContext));
             Mvx.RegisterSingleton<IMvxLocationWatcher>(new MvxAndroidLocationWatcher(ApplicationContext));
             Mvx.RegisterSingleton<IMvxPhoneCallTask>(new MvxPhoneCallTask(ApplicationContext));
@@ -105,6 +107,34 @@ namespace MvvmCross.Platform.Droid.Platform
         {
             using (var reader = new StreamReader(_context.Assets.Open(resourcePath)))
                 return reader.ReadToEnd();
+        }
+    }
+
+    /// <summary>
+    /// Runs the action at once on the main thread, and posts it there from any other thread. A
+    /// masked exception is written to the error output instead of being thrown.
+    /// </summary>
+    public class MvxAndroidMainThreadDispatcher : IMvxMainThreadDispatcher
+    {
+        public bool RequestMainThreadAction(Action action, bool maskExceptions = true)
+        {
+            void run()
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception exception) when (maskExceptions)
+                {
+                    Console.Error.WriteLine($"Exception masked in main thread action: {exception}");
+                }
+            }
+
+            if (Looper.MyLooper() == Looper.MainLooper)
+                run();
+            else
+                new Handler(Looper.MainLooper).Post(run);
+            return true;
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Android.OS;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
@@ -15,6 +16,7 @@ using MvvmCross.Platform;
 namespace MvvmCross.Droid.Views
 {
     /// <summary>
+    /// Screens are shown, closed and tapped on the app's main thread.
     /// Presentation values the app sends with a request (only the key counts):
     /// __CLEAR_STACK__ closes every screen first; __IN_PLACE__ goes back to the last screen of the
     /// requested type, closing it and those above it, or else replaces the screen on top;
@@ -72,6 +74,9 @@ namespace MvvmCross.Droid.Views
         /// </summary>
         public bool ShowViewModel(MvxViewModelRequest request)
         {
+            if (PostedToMainThread(() => ShowViewModel(request)))
+                return true;
+
             IMvxViewModel viewModel;
             var closed = new List<IMvxViewModel>();
             lock (_sync)
@@ -132,6 +137,8 @@ namespace MvvmCross.Droid.Views
         {
             if (!(hint is MvxClosePresentationHint closeHint))
                 return false;
+            if (PostedToMainThread(() => ChangePresentation(hint)))
+                return true;
 
             IMvxViewModel revealed;
             lock (_sync)
@@ -191,18 +198,43 @@ namespace MvvmCross.Droid.Views
         }
 
         /// <summary>
-        /// Runs the named command property of the current view model with the parameter, as a tap
-        /// would. The task completes when an async command's run does, at once otherwise.
+        /// Runs the named command property of the current view model with the parameter on the main
+        /// thread, as a tap would. The task completes when an async command's run does, otherwise
+        /// when Execute returns.
         /// </summary>
         public Task RunCommandAsync(string commandName, object parameter = null)
         {
-            var viewModel = CurrentViewModel;
-            var command = (ICommand)viewModel.GetType().GetProperty(commandName).GetValue(viewModel);
-            if (command is IMvxAsyncCommand asyncCommand)
-                return asyncCommand.ExecuteAsync(parameter);
+            var finished = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(async () =>
+            {
+                try
+                {
+                    var viewModel = CurrentViewModel;
+                    var command = (ICommand)viewModel.GetType().GetProperty(commandName).GetValue(viewModel);
+                    if (command is IMvxAsyncCommand asyncCommand)
+                        await asyncCommand.ExecuteAsync(parameter);
+                    else
+                        command.Execute(parameter);
+                    finished.SetResult(true);
+                }
+                catch (Exception exception)
+                {
+                    finished.SetException(exception);
+                }
+            });
+            return finished.Task;
+        }
 
-            command.Execute(parameter);
-            return Task.CompletedTask;
+        /// <summary>
+        /// Screens change on the main thread only, as Android's views do: from any other thread the
+        /// change is posted there.
+        /// </summary>
+        private static bool PostedToMainThread(Action change)
+        {
+            if (Looper.MyLooper() == Looper.MainLooper)
+                return false;
+            new Handler(Looper.MainLooper).Post(change);
+            return true;
         }
 
         /// <summary>

@@ -275,13 +275,8 @@ namespace QualeVel.Tests.Jobs
             // A tap that comes while the refused selection is still winding down is ignored, as on
             // the device, and the user taps again.
             var downtown = find.FilteredRestaurants.Single(r => r.Id == 1001);
-            await AppSession.Until(() =>
-            {
-                if (app.Presenter.CurrentViewModel is VendorMenuViewModel)
-                    return true;
-                find.SelectRestaurantCommand.Execute(downtown);
-                return false;
-            }, "the Downtown menu");
+            for (var taps = 0; taps < 5 && app.Presenter.WaitFor<VendorMenuViewModel>(TimeSpan.FromMilliseconds(500)) == null; taps++)
+                await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), downtown);
             Assert.Equal(1001, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
         }
 

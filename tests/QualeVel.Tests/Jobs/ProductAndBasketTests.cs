@@ -278,8 +278,9 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(GetLocationResultViewModel.SelectRestaurantCommand), locations.Restaurants.Single(r => r.Id == 1002));
             Assert.Contains("Grilled Cheese", AnswerDialog());
 
+            // The stack is cleared down to a new basket screen.
+            Assert.NotNull(app.Presenter.WaitUntil(screen => app.Presenter.Stack.Count == 1 && screen is BasketViewModel, AppSession.Timeout));
             basket = await WaitForBasketAsync(app);
-            Assert.Single(app.Presenter.Stack);
             Assert.Equal(1002, basket.Restaurant.Id);
             Assert.Equal("Drip Coffee", basket.CurrentBasket.Products.Single().Name);
             Assert.Equal(1002, app.Server.Baskets[basket.CurrentBasket.Id].VendorId);
