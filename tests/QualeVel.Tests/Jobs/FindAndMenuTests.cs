@@ -249,7 +249,7 @@ namespace QualeVel.Tests.Jobs
             await StartNewOrderAsync(app);
             await ScheduleAsync(app, DateTime.Today.AddDays(1).AddHours(22));
             await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
-            var find = app.WaitFor<FindLocationsViewModel>();
+            var find = await NearbyListedAsync(app);
 
             find.Address = "Nowhere Lane, Springfield";
             await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
@@ -436,7 +436,18 @@ namespace QualeVel.Tests.Jobs
         {
             await StartNewOrderAsync(app);
             await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
-            return app.WaitFor<FindLocationsViewModel>();
+            return await NearbyListedAsync(app);
+        }
+
+        /// <summary>
+        /// The restaurant search once its first search, from the device's location, has listed
+        /// what is near; a user searches by address after that.
+        /// </summary>
+        private static async Task<FindLocationsViewModel> NearbyListedAsync(AppSession app)
+        {
+            var find = app.WaitFor<FindLocationsViewModel>();
+            await AppSession.Until(() => find.Restaurants != null && !find.IsSearchingInBackground, "the nearby restaurants");
+            return find;
         }
 
         /// <summary>
