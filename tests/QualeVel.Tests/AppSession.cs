@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Locations;
 using Android.OS;
+using AppCore.Services;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
@@ -87,6 +88,22 @@ namespace QualeVel.Tests
         }
 
         public Task RunAsync(string commandName, object parameter = null) => Presenter.RunCommandAsync(commandName, parameter);
+
+        /// <summary>
+        /// Signs in the seed's user through the app's own user service, as a setup step of the jobs
+        /// that need a user.
+        /// </summary>
+        public static Task SignInAsync() => Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+
+        /// <summary>
+        /// The dialog on top, once one shows.
+        /// </summary>
+        public static AlertDialog Dialog()
+        {
+            var dialog = AlertDialog.WaitForOpen(Timeout);
+            Assert.True(dialog != null, "No dialog was shown.");
+            return dialog;
+        }
 
         /// <summary>
         /// Waits for the condition a screen reaches once its background work has finished.

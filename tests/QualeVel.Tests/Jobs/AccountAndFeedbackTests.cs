@@ -83,7 +83,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var menu = ShowMainMenu(app);
             await SelectAsync(app, menu, "Jordan Sample");
             app.WaitFor<UserMenuViewModel>();
@@ -124,7 +124,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var menu = ShowMainMenu(app);
             await SelectAsync(app, menu, "Jordan Sample");
             app.WaitFor<UserMenuViewModel>();
@@ -179,7 +179,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             await SaveFavouriteAsync("Morning coffee");
 
             await SelectAsync(app, home, "Your favorites");
@@ -202,7 +202,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync();
 
             await SelectAsync(app, home, "Your recent orders");
@@ -224,7 +224,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync("delivery");
 
             // Home looks for the most recent order, and then for its deliveries, each time it
@@ -312,7 +312,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             await SelectAsync(app, ShowMainMenu(app), "Jordan Sample");
             app.WaitFor<UserMenuViewModel>();
             await app.RunAsync(nameof(UserMenuViewModel.UpdatePasswordCommand));
@@ -338,7 +338,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             await SelectAsync(app, ShowMainMenu(app), "Jordan Sample");
             app.WaitFor<UserMenuViewModel>();
             await app.RunAsync(nameof(UserMenuViewModel.UpdateUserInfoCommand));
@@ -360,7 +360,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync();
             var details = await OpenRecentOrderAsync(app, home);
             await app.RunAsync(nameof(OrderDetailsViewModel.FeedbackCommand));
@@ -389,7 +389,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             await SaveFavouriteAsync("Lunch");
             await SelectAsync(app, home, "Your favorites");
             var favourites = app.WaitFor<FavoritesViewModel>();
@@ -416,7 +416,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync("dispatch");
             var details = await OpenRecentOrderAsync(app, home);
             Assert.True(details.CanTrackOrder);
@@ -448,7 +448,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var home = app.WaitFor<HomeViewModel>();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var held = new[] { (await PlaceOrderAsync("held")).Id, (await PlaceOrderAsync("held")).Id };
             await PlaceOrderAsync();
 
@@ -474,8 +474,8 @@ namespace QualeVel.Tests.Jobs
 
         private static void Answer(string message)
         {
-            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
-            Assert.Equal(message, dialog?.Message);
+            var dialog = AppSession.Dialog();
+            Assert.Equal(message, dialog.Message);
             dialog.Click(DialogButtonType.Positive);
         }
 
@@ -492,8 +492,6 @@ namespace QualeVel.Tests.Jobs
 
         private static AppCore.Data.Entities.User StoredUser() =>
             Mvx.Resolve<IKeyValueStore>().Get<AppCore.Data.Entities.User>(AppCore.Data.Entities.KeyValuePair.StoreKey.CurrentUser);
-
-        private static Task SignInAsync() => Mvx.Resolve<IUserService>().Login(Email, Password);
 
         private static async Task ResumeHomeAsync(AppSession app)
         {

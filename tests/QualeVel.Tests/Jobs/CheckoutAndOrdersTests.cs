@@ -35,8 +35,8 @@ namespace QualeVel.Tests.Jobs
             var cookie = upsell.UpsellGroups.SelectMany(group => group.Items).First(item => item.Name == "Chocolate Chip Cookie");
             cookie.Quantity = 13;
             await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
-            Assert.Equal("You can add at most 12 of Chocolate Chip Cookie.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("You can add at most 12 of Chocolate Chip Cookie.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             cookie.Quantity = 1;
             await app.RunAsync(nameof(UpsellViewModel.ContinueCheckoutCommand));
 
@@ -58,7 +58,7 @@ namespace QualeVel.Tests.Jobs
         public async Task ASignedInCurbsideCheckoutAsksForTheCarAndThePlacedOrderShowsIt()
         {
             await using var app = await AppSession.StartAsync();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             await BasketWithAsync(app, CoffeeAndTea, "Iced Tea");
             await app.RunAsync(nameof(BasketViewModel.SetCurbsideCommand));
             await AppSession.Until(() => app.Server.Baskets.Values.Single().DeliveryMode == "curbside", "the curbside handoff");
@@ -86,7 +86,7 @@ namespace QualeVel.Tests.Jobs
         public async Task ASignedInUserDropsTheirSavedCardPaysWithANewOneAndPicksATip()
         {
             await using var app = await AppSession.StartAsync();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
             var jordan = app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com");
 
@@ -107,8 +107,8 @@ namespace QualeVel.Tests.Jobs
             var phone = await Loaded<CollectPhoneNumberViewModel>(app);
             phone.PhoneNumber = "555-01";
             await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
-            Assert.Equal("Please enter a valid phone number.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Please enter a valid phone number.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             phone.PhoneNumber = "(212) 555-0199";
             await app.RunAsync(nameof(CollectPhoneNumberViewModel.ContinueCommand));
 
@@ -198,19 +198,19 @@ namespace QualeVel.Tests.Jobs
         public async Task ASignedInUserSavesAPlacedOrderAsAFavouriteCancelsItAndOrdersItAgain()
         {
             await using var app = await AppSession.StartAsync();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync(app);
 
             await app.RunAsync(nameof(OrderPlacedViewModel.SaveAsFavoriteCommand));
-            var name = Dialog();
+            var name = AppSession.Dialog();
             name.SetText("Afternoon tea");
             name.Click(DialogButtonType.Positive);
-            Assert.Equal("Your favorite has been saved.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Your favorite has been saved.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Equal("Afternoon tea", app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com").Faves.Single().Name);
 
             await app.RunAsync(nameof(OrderPlacedViewModel.TryCancelOrderCommand));
-            Dialog().Click(DialogButtonType.Negative);
+            AppSession.Dialog().Click(DialogButtonType.Negative);
             var details = await Loaded<OrderDetailsViewModel>(app);
             Assert.Equal(OrderState.Canceled, details.Order.Status);
             Assert.Equal("Canceled", app.Server.Orders[placed.Order.Id].Status);
@@ -224,7 +224,7 @@ namespace QualeVel.Tests.Jobs
         public async Task ASignedInUserEditsAPlacedOrder()
         {
             await using var app = await AppSession.StartAsync();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync(app);
 
             await app.RunAsync(nameof(OrderPlacedViewModel.EditOrderCommand));
@@ -243,7 +243,7 @@ namespace QualeVel.Tests.Jobs
             Assert.True(placed.CanCreateAccount);
 
             await app.RunAsync(nameof(OrderPlacedViewModel.CreateAccountCommand));
-            var password = Dialog();
+            var password = AppSession.Dialog();
             password.SetText("Riley2024!");
             password.Click(DialogButtonType.Positive);
 
@@ -266,8 +266,8 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(OrderPlacedViewModel.ManualFireOrderCommand));
             var choices = await Loaded<ManualFireHandoffChoicesViewModel>(app);
             await app.RunAsync(nameof(ManualFireHandoffChoicesViewModel.SelectHandoffModeCommand), choices.HandoffModes.Single(mode => mode.Mode == DeliveryMode.Pickup));
-            Assert.Equal("Your order has been sent to the kitchen.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Your order has been sent to the kitchen.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
 
             var details = await Loaded<OrderDetailsViewModel>(app);
             Assert.Equal(OrderState.InProgress, details.Order.Status);
@@ -282,8 +282,8 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(BasketViewModel.RemoveProductCommand), basket.CurrentBasket.Products.Single());
             await AppSession.Until(() => !basket.HasProducts, "the basket to be emptied");
             await app.RunAsync(nameof(BasketViewModel.CheckoutCommand));
-            Assert.Equal("Your order has no items yet.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Your order has no items yet.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(basket, app.Presenter.CurrentViewModel);
 
             await app.RunAsync(nameof(BasketViewModel.ViewMenuCommand));
@@ -297,13 +297,13 @@ namespace QualeVel.Tests.Jobs
             fields.CustomFields[1].Value = "Civic";
             fields.CustomFields[2].Value = "Blue";
             await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
-            Assert.Equal("Please enter a value for Make.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Please enter a value for Make.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             fields.CustomFields[0].Value = "Honda";
             fields.CustomFields[3].Value = "NOT A PLATE!";
             await app.RunAsync(nameof(BasketCustomFieldsViewModel.ContinueCommand));
-            Assert.Equal("Please enter a valid value for License Plate.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Please enter a valid value for License Plate.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(fields, app.Presenter.CurrentViewModel);
             Assert.All(app.Server.Baskets.Values.Single().CustomFields, field => Assert.Null(field.Value));
 
@@ -315,8 +315,8 @@ namespace QualeVel.Tests.Jobs
             guest.EmailAddress = "riley-at-example.com";
             guest.ContactNumber = "2125550142";
             await app.RunAsync(nameof(GuestUserInfoViewModel.ContinueCommand));
-            Assert.Equal("Please enter a valid email address.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Please enter a valid email address.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(guest, app.Presenter.CurrentViewModel);
             Assert.Null(Mvx.Resolve<IKeyValueStore>().Get<GuestUserDetails>(KeyValuePair.StoreKey.GuestUserDetails));
         }
@@ -327,8 +327,8 @@ namespace QualeVel.Tests.Jobs
             await using var app = await AppSession.StartAsync();
             var payment = await CheckoutAsync(app, await BasketWithAsync(app, CoffeeAndTea, "Iced Tea"));
             await app.RunAsync(nameof(PaymentOptionsViewModel.ContinueCommand));
-            Assert.Equal($"{payment.RemainingBalance:C} remains to be paid. Please choose another payment method.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal($"{payment.RemainingBalance:C} remains to be paid. Please choose another payment method.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(payment, app.Presenter.CurrentViewModel);
 
             await app.RunAsync(nameof(PaymentOptionsViewModel.SelectPaymentOptionCommand), payment.PaymentOptions.OfType<PayWithNewGiftCardOption>().Single());
@@ -338,16 +338,16 @@ namespace QualeVel.Tests.Jobs
             await AppSession.Until(() => giftCard.PinIsMandatory, "the PIN to be asked for");
             giftCard.Pin = "4321";
             await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
-            Assert.Equal("This gift card has no balance and was not added.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("This gift card has no balance and was not added.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
 
             giftCard.CardNumber = "6006491000000017";
             await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
             await AppSession.Until(() => !giftCard.IsAddingGiftCard, "the PIN check");
             giftCard.Pin = "9999";
             await app.RunAsync(nameof(PayWithNewGiftCardViewModel.AddPaymentCommand));
-            Assert.Equal("We could not verify the card number and/or PIN you entered.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("We could not verify the card number and/or PIN you entered.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(giftCard, app.Presenter.CurrentViewModel);
             Assert.DoesNotContain(payment.PaymentOptions, option => option is PayWithNewGiftCardAccountOption);
         }
@@ -370,8 +370,8 @@ namespace QualeVel.Tests.Jobs
             await Loaded<PlaceOrderViewModel>(app);
 
             await app.RunAsync(nameof(PlaceOrderViewModel.PlaceOrderCommand));
-            Assert.Equal("The card's security code isn't valid.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("The card's security code isn't valid.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
 
             var again = await Loaded<PaymentOptionsViewModel>(app);
             Assert.NotSame(payment, again);
@@ -396,20 +396,20 @@ namespace QualeVel.Tests.Jobs
         public async Task APlacedOrderStaysWhenTheCancelIsDeclinedAndAFavouriteNameIsTaken()
         {
             await using var app = await AppSession.StartAsync();
-            await SignInAsync();
+            await AppSession.SignInAsync();
             var placed = await PlaceOrderAsync(app);
 
             await app.RunAsync(nameof(OrderPlacedViewModel.TryCancelOrderCommand));
-            Dialog().Click(DialogButtonType.Positive);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Same(placed, app.Presenter.CurrentViewModel);
 
             for (var attempt = 0; attempt < 2; attempt++)
             {
                 await app.RunAsync(nameof(OrderPlacedViewModel.SaveAsFavoriteCommand));
-                Dialog().SetText("Afternoon tea");
-                Dialog().Click(DialogButtonType.Positive);
-                Assert.Equal(attempt == 0 ? "Your favorite has been saved." : "You already have a favorite with this name.", Dialog().Message);
-                Dialog().Click(DialogButtonType.Positive);
+                AppSession.Dialog().SetText("Afternoon tea");
+                AppSession.Dialog().Click(DialogButtonType.Positive);
+                Assert.Equal(attempt == 0 ? "Your favorite has been saved." : "You already have a favorite with this name.", AppSession.Dialog().Message);
+                AppSession.Dialog().Click(DialogButtonType.Positive);
             }
             Assert.Single(app.Server.Users.Single(user => user.EmailAddress == "jordan@example.com").Faves);
             Assert.Equal("In Progress", app.Server.Orders[placed.Order.Id].Status);
@@ -429,16 +429,16 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(ManualFireHandoffChoicesViewModel.SelectHandoffModeCommand), choices.HandoffModes.Single(mode => mode.Mode == DeliveryMode.Curbside));
             var fields = await Loaded<ManualFireCustomFieldsViewModel>(app);
             await app.RunAsync(nameof(ManualFireCustomFieldsViewModel.ContinueCommand));
-            Assert.Equal("Please enter a value for Make.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Please enter a value for Make.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             Assert.Equal("Pending Manual Fire", app.Server.Orders[placed.Order.Id].Status);
 
             fields.CustomFields[0].Value = "Honda";
             fields.CustomFields[1].Value = "Civic";
             fields.CustomFields[2].Value = "Blue";
             await app.RunAsync(nameof(ManualFireCustomFieldsViewModel.ContinueCommand));
-            Assert.Equal("Your order has been sent to the kitchen.", Dialog().Message);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("Your order has been sent to the kitchen.", AppSession.Dialog().Message);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             var details = await Loaded<OrderDetailsViewModel>(app);
             var order = app.Server.Orders[placed.Order.Id];
             Assert.Equal(("In Progress", "curbside", "Honda"), (order.Status, order.DeliveryMode, order.CustomFields[0].Value));
@@ -446,23 +446,11 @@ namespace QualeVel.Tests.Jobs
             // Fired for curbside, the order now waits for "I'm here".
             Assert.True(details.OrderNeedsOloCheckin);
             var checkIn = app.RunAsync(nameof(OrderDetailsViewModel.OloCurbisdeArrivedCommand));
-            Assert.Equal("You're checked in", Dialog().Title);
-            Dialog().Click(DialogButtonType.Positive);
+            Assert.Equal("You're checked in", AppSession.Dialog().Title);
+            AppSession.Dialog().Click(DialogButtonType.Positive);
             await checkIn;
             Assert.Equal("Arrived", order.ArrivalStatus);
             Assert.False(details.OrderNeedsOloCheckin);
-        }
-
-        private static async Task SignInAsync()
-        {
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
-        }
-
-        private static AlertDialog Dialog()
-        {
-            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
-            Assert.True(dialog != null, "No dialog was shown.");
-            return dialog;
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace QualeVel.Tests.Jobs
         public async Task J3_RestaurantDetailsCallFavouriteAndShowOnTheMap()
         {
             await using var app = await AppSession.StartAsync();
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             await OpenMenuAsync(app, 1001);
 
             await app.RunAsync(nameof(VendorMenuViewModel.ShowInfoCommand));
@@ -333,7 +333,7 @@ namespace QualeVel.Tests.Jobs
         public async Task FindLocationsMarksAFavouriteFromTheDetailsAndListsItFirstForTheSignedInUser()
         {
             await using var app = await AppSession.StartAsync();
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             var find = await OpenFindLocationsAsync(app);
             find.Address = "11201";
             await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));
@@ -358,7 +358,7 @@ namespace QualeVel.Tests.Jobs
         public async Task NotifyWhenOrderingOpensRefusesAnInvalidEmailAndPrefillsTheSignedInUsersOne()
         {
             await using var app = await AppSession.StartAsync();
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             await OpenMenuAsync(app, 1003);
             await app.RunAsync(nameof(VendorMenuViewModel.ShowNotifyOrderingAvailableCommand));
             var notify = await LoadedAsync(app.WaitFor<NotifyOrderingAvailableViewModel>());
@@ -410,9 +410,7 @@ namespace QualeVel.Tests.Jobs
 
         private static void Answer(Action<AlertDialog> answer)
         {
-            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
-            Assert.True(dialog != null, "No dialog was shown.");
-            answer(dialog);
+            answer(AppSession.Dialog());
         }
 
         private static async Task<OrderSetupViewModel> OpenOrderSetupAtClosestAsync(AppSession app)

@@ -111,7 +111,7 @@ namespace QualeVel.Tests.Jobs
         public async Task ASignedInUserSpendsARewardInTheBasket()
         {
             await using var app = await AppSession.StartAsync();
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             var basket = await OpenBasketWithAsync(app, Sandwiches, "Grilled Cheese");
             await AppSession.Until(() => basket.LoyaltyScheme != null, "the rewards scheme");
             Assert.True(basket.DisplayRewards);
@@ -291,7 +291,7 @@ namespace QualeVel.Tests.Jobs
         public async Task RewardsReplaceACouponAndACouponReplacesRewards()
         {
             await using var app = await AppSession.StartAsync();
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             var basket = await OpenBasketWithAsync(app, Sandwiches, "Grilled Cheese");
             var stored = Assert.Single(app.Server.Baskets.Values);
             await AppSession.Until(() => basket.LoyaltyScheme != null, "the rewards scheme");
@@ -321,7 +321,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             app.Server.Memberships.Single(m => m.Id == 801).Owner = null;
-            await Mvx.Resolve<IUserService>().Login("jordan@example.com", "Sample123!");
+            await AppSession.SignInAsync();
             var basket = await OpenBasketWithAsync(app, Sandwiches, "Grilled Cheese");
             await AppSession.Until(() => basket.LoyaltyScheme != null, "the rewards scheme");
             Assert.Equal("Link your rewards", basket.LoyaltyLabel);
@@ -427,8 +427,7 @@ namespace QualeVel.Tests.Jobs
         /// </summary>
         private static string AnswerDialog()
         {
-            var dialog = AlertDialog.WaitForOpen(AppSession.Timeout);
-            Assert.NotNull(dialog);
+            var dialog = AppSession.Dialog();
             dialog.Click(DialogButtonType.Positive);
             return dialog.Message;
         }
