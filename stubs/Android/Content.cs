@@ -119,6 +119,7 @@ namespace Android.Content
     public class Intent
     {
         public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionView = "android.intent.action.VIEW";
 
         public Intent(string action, string data = null)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Android device that runs the app: creates the application context, places the device, starts the app through its Setup and, as a user would, lets the home screen find the closest restaurant.
+// Stand-in for the Android device that runs the app: creates the application context, places the device, starts the app through its Setup and, as a user would, lets the home screen find the closest restaurant; then delivers the link APP_LINK names, if any, as Android does for a link in the app's scheme.
 using System;
 using System.Globalization;
 using System.IO;
@@ -8,6 +8,8 @@ using Android.Content.PM;
 using Android.Locations;
 using Android.OS;
 using AppCore.ViewModels;
+using AppCore.ViewModels.Base;
+using AppCoreUI.Droid.Views;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
 using MvvmCross.Platform;
@@ -57,5 +59,21 @@ if (home.ClosestLocation == null)
 {
     Console.WriteLine("No closest restaurant was found.");
     return 1;
+}
+
+// Android starts the app's link activity with the link, and the screen it leads to comes up.
+var link = Environment.GetEnvironmentVariable("APP_LINK");
+if (!string.IsNullOrEmpty(link))
+{
+    new LinkActivity().OnNewIntent(new Intent(Intent.ActionView, link));
+    var linked = presenter.WaitUntil(viewModel => viewModel != home, TimeSpan.FromSeconds(10)) as ViewModelBase;
+    for (var waited = 0; linked != null && linked.IsLoading && waited < 100; waited++)
+        await Task.Delay(100);
+    if (linked == null)
+    {
+        Console.WriteLine("The link led to no other screen.");
+        return 1;
+    }
+    Console.WriteLine(MvxAndroidViewPresenter.Describe(linked));
 }
 return 0;

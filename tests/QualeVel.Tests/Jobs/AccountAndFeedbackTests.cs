@@ -9,10 +9,10 @@ using AppCore.ViewModels;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.Feedback;
 using AppCore.ViewModels.User;
+using AppCoreUI.Droid.Views;
 using MibeRex;
 using MibeRex.Entities;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -463,7 +463,7 @@ namespace QualeVel.Tests.Jobs
 
         private static MainMenuViewModel ShowMainMenu(AppSession app)
         {
-            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(MainMenuViewModel), null, null));
+            Mvx.Resolve<MainMenuDrawer>().Open();
             return app.WaitFor<MainMenuViewModel>();
         }
 

@@ -10,9 +10,9 @@ using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.Generic;
 using AppCore.ViewModels.Vendor;
+using AppCoreUI.Droid.Views;
 using MibeRex.Entities;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -152,7 +152,7 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             app.WaitFor<HomeViewModel>();
-            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(MainMenuViewModel), null, null));
+            Mvx.Resolve<MainMenuDrawer>().Open();
             var mainMenu = app.WaitFor<MainMenuViewModel>();
 
             await app.RunAsync(nameof(MainMenuViewModel.MenuItemSelectedCommand), mainMenu.MenuItems.Single(i => i.Text == "Privacy & Agreements"));
@@ -375,13 +375,13 @@ namespace QualeVel.Tests.Jobs
         }
 
         [Fact]
-        public async Task AMenuLinkOpensThatRestaurantsMenuOnAClearedStack()
+        public async Task J25_AMenuLinkOpensThatRestaurantsMenuOnAClearedStack()
         {
             await using var app = await AppSession.StartAsync();
             app.WaitFor<HomeViewModel>();
 
-            // The platform hands a link that opened the app to UrlProcessor with its presenter.
-            UrlProcessor.HandleNavigationResult("qualevel://menu/sample-cafe-midtown", Mvx.Resolve<AppCore.IPresenter>());
+            // Android starts the app's link activity with a link in its scheme.
+            new LinkActivity().OnNewIntent(new Intent(Intent.ActionView, "qualevel://menu/sample-cafe-midtown"));
 
             var menu = app.WaitFor<VendorMenuViewModel>();
             await AppSession.Until(() => menu.Restaurant != null, "the linked restaurant");

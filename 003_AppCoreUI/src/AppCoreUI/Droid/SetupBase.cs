@@ -63,6 +63,7 @@ namespace AppCoreUI.Droid
             var presenter = new Presenter();
             presenter.ViewModelShown += OnViewModelShown;
             Mvx.RegisterSingleton<IPresenter>(presenter);
+            Mvx.RegisterSingleton(new MainMenuDrawer(presenter));
             return presenter;
         }
 
