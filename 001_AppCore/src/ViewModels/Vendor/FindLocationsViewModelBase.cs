@@ -86,7 +86,7 @@ namespace AppCore.ViewModels.Vendor
 		public async Task Init()
 		{
 			// Existing results are kept, so returning to this screen does not search again.
-			if (Restaurants == null) await PerformInitialSearch();
+			if (Restaurants == null) await SafeOperation(PerformInitialSearch(), errorHandler: InitResultError, onSuccess: InitResultSuccess);
 		}
 
 		/// <summary>
