@@ -121,7 +121,7 @@ namespace AppCore.ViewModels
                     break;
 
                 case LocationsMenuItem locationsMenuItem:
-                    var parameters = FindLocationsViewModel.NavigationParameters.CreateMenuNavigation(locationsMenuItem.OrderMode);
+                    var parameters = FindLocationsViewModel.NavigationParameters.CreateMenuNavigation(locationsMenuItem.OrderMode, true);
                     ShowViewModel<FindLocationsViewModel>(parameters);
                     break;
 

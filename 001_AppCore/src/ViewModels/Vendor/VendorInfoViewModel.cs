@@ -143,6 +143,7 @@ namespace AppCore.ViewModels.Vendor
 
         public async Task Init(NavigationParameters parameters)
         {
+            DisplayShowMenuItem = parameters.DisplayShowMenuItem;
             await SafeOperation(Task.Run(async () =>
             {
                 CurrentCommand = null;
