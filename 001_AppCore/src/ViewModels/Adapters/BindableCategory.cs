@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using MibeRex.Entities;
 
 namespace AppCore.ViewModels.Adapters
@@ -17,6 +18,15 @@ namespace AppCore.ViewModels.Adapters
         }
 
         public long Id => _category.Id;
+
+        public string Name => _category.Name;
+
+        public string Description => _category.Description;
+
+        /// <summary>
+        /// Null unless IncludeImages is set.
+        /// </summary>
+        public IList<Image> Images => IncludeImages ? _category.Images : null;
 
         public bool IncludeImages { get; }
     }
