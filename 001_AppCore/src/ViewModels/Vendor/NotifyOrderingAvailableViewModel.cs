@@ -116,7 +116,7 @@ namespace AppCore.ViewModels.Vendor
             {
                 // Needs Restaurant from Init. The flag set while this runs drives the busy message
                 // bound in GetLoadingIndicatorBindings.
-                await SafeOperation(UserService.NotifyOrderingAvailable(Restaurant.Id, Email),
+                await SafeOperation(UserService.NotifyOrderingAvailable(Restaurant.Id, Email.Trim()),
                     operationFlag: () => IsNotifyingOrderingAvailability,
                     onSuccess: OnNotifyOrderingAvailableSuccess);
             },
