@@ -77,9 +77,10 @@ namespace AppCore.ViewModels.Adapters
         public MetadataCollection Metadata { get; }
 
         /// <summary>
-        /// The service sends no setting for continuing on its own, so a group never does.
+        /// Set by the group's AutoContinue metadata; a group without it, or with a value other than
+        /// true, does not continue on its own.
         /// </summary>
-        public bool AutoContinue => false;
+        public bool AutoContinue => bool.TryParse(Metadata.AutoContinue, out var autoContinue) && autoContinue;
 
         public IList<IMenuOption> Options { get; set; }
 

@@ -25,6 +25,8 @@ namespace AppCore.ViewModels.Adapters
 
         public string NavigationStyle => GetValue(nameof(NavigationStyle));
 
+        public string AutoContinue => GetValue(nameof(AutoContinue));
+
         private string GetValue(string key)
         {
             return _items.FirstOrDefault(item => string.Equals(item.Key, key, StringComparison.OrdinalIgnoreCase))?.Value;
