@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
+using AppCore.Configuration;
 using AppCore.Services;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Base;
@@ -109,6 +110,24 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal(1001, map.MapEntities.Single().Id);
         }
 
+        // A locations entry, as a white-label menu may have, lists the restaurants and shows the
+        // picked one's details with Show menu, even when it takes orders.
+        [Fact]
+        public async Task ALocationsMenuEntryShowsTheRestaurantsDetailsWithShowMenu()
+        {
+            await using var app = await AppSession.StartAsync();
+            app.WaitFor<HomeViewModel>();
+            await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
+            await app.RunAsync(nameof(HomeViewModel.MenuItemSelectedCommand), new LocationsMenuItem("Locations", "", OrderMode.OrderAhead));
+            var find = await NearbyListedAsync(app);
+
+            await app.RunAsync(nameof(FindLocationsViewModel.SelectRestaurantCommand), find.FilteredRestaurants.Single(r => r.Id == 1001));
+            var info = await LoadedAsync(app.WaitFor<VendorInfoViewModel>());
+            Assert.True(info.DisplayShowMenuItem);
+            await app.RunAsync(nameof(VendorInfoViewModel.ShowMenuCommand));
+            Assert.Equal(1001, (await LoadedAsync(app.WaitFor<VendorMenuViewModel>())).Restaurant.Id);
+        }
+
         [Fact]
         public async Task J4_AskToBeNotifiedWhenOrderingOpens()
         {
@@ -122,7 +141,7 @@ namespace QualeVel.Tests.Jobs
 
             var notified = false;
             notify.OnNotifySuccess += (sender, e) => notified = true;
-            notify.Email = "casey@example.com";
+            notify.Email = " casey@example.com ";
             await app.RunAsync(nameof(NotifyOrderingAvailableViewModel.NotifyCommand));
             await AppSession.Until(() => notified, "the notify request");
             var request = app.Server.OrderingAvailableRequests.Single();
@@ -135,9 +154,12 @@ namespace QualeVel.Tests.Jobs
         {
             await using var app = await AppSession.StartAsync();
             var menu = await OpenMenuAsync(app, 1001);
-            Assert.Equal(new long[] { 11, 12, 13 }, menu.Categories.Select(c => c.Id));
+            Assert.Equal(new[] { "Coffee & Tea", "Sandwiches", "Bakery" }, menu.Categories.Select(c => c.Name));
+            var sandwiches = menu.Categories.Single(c => c.Name == "Sandwiches");
+            Assert.Equal("Made to order.", sandwiches.Description);
+            Assert.Equal("mobile-app", Assert.Single(sandwiches.Images).GroupName);
 
-            await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), menu.Categories[1]);
+            await app.RunAsync(nameof(VendorMenuViewModel.SelectCategoryCommand), sandwiches);
             var category = await LoadedAsync(app.WaitFor<CategoryViewModel>());
             Assert.Equal(new[] { "Build Your Own Sandwich", "Grilled Cheese" }, category.Category.Products.Select(p => p.Name));
             Assert.True(category.HasDisclaimers);
@@ -305,6 +327,28 @@ namespace QualeVel.Tests.Jobs
                 dialog.Click(DialogButtonType.Positive);
             });
             Assert.Same(find, app.Presenter.CurrentViewModel);
+        }
+
+        [Fact]
+        public async Task FindLocationsForADeliveryNoRestaurantServesSaysSoAndGoesBackToOrderSetup()
+        {
+            await using var app = await AppSession.StartAsync();
+            var setup = await StartNewOrderAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
+            setup.StreetAddress = "1 Battery Place";
+            setup.City = "New York";
+            setup.ZipCode = "10004";
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+
+            var find = app.WaitFor<FindLocationsViewModel>();
+            Answer(dialog =>
+            {
+                Assert.Equal("No locations offer delivery to this address.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            Assert.Same(setup, app.WaitFor<OrderSetupViewModel>());
+            Assert.False(find.IsLoading);
         }
 
         [Fact]

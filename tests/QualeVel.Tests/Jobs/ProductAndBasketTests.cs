@@ -377,15 +377,15 @@ namespace QualeVel.Tests.Jobs
         private static async Task AddSmokedTurkeySandwichWithAvocadoAsync(AppSession app)
         {
             var product = await OpenProductAsync(app, Sandwiches, "Build Your Own Sandwich");
+            await app.RunAsync(nameof(ProductViewModel.ToggleOptionCommand), Option(product, "Add-ons", "Avocado"));
             // Roast Turkey has options of its own, so picking it opens the nested screen.
             await app.RunAsync(nameof(ProductViewModel.ToggleOptionCommand), Option(product, "Protein", "Roast Turkey"));
             var nested = app.WaitFor<NestedOptionsViewModel>();
             await AppSession.Until(() => nested.OptionGroups != null, "the turkey options");
             await app.RunAsync(nameof(NestedOptionsViewModel.ToggleOptionCommand), Option(nested, "Turkey Style", "Smoked"));
+            // The protein group continues on its own (its metadata), so the product goes into the
+            // basket with no Continue tap on the product screen.
             await app.RunAsync(nameof(NestedOptionsViewModel.ContinueCommand));
-            Assert.Same(product, app.WaitFor<ProductViewModel>());
-            await app.RunAsync(nameof(ProductViewModel.ToggleOptionCommand), Option(product, "Add-ons", "Avocado"));
-            await app.RunAsync(nameof(ProductViewModel.ContinueCommand));
         }
 
         /// <summary>
