@@ -306,13 +306,7 @@ namespace QualeVel.Tests.Jobs
         public async Task FindLocationsForADeliverySearchesNearTheAddressAndRefusesARestaurantNotDeliveringThere()
         {
             await using var app = await AppSession.StartAsync();
-            var setup = await StartNewOrderAsync(app);
-            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
-            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
-            setup.StreetAddress = "250 West 40th Street";
-            setup.City = "New York";
-            setup.ZipCode = "10018";
-            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            await ContinueToDeliverAsync(app, "250 West 40th Street", "10018");
 
             var find = app.WaitFor<FindLocationsViewModel>();
             Assert.True(find.HideSearch);
@@ -333,13 +327,7 @@ namespace QualeVel.Tests.Jobs
         public async Task FindLocationsForADeliveryNoRestaurantServesSaysSoAndGoesBackToOrderSetup()
         {
             await using var app = await AppSession.StartAsync();
-            var setup = await StartNewOrderAsync(app);
-            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
-            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
-            setup.StreetAddress = "1 Battery Place";
-            setup.City = "New York";
-            setup.ZipCode = "10004";
-            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            var setup = await ContinueToDeliverAsync(app, "1 Battery Place", "10004");
 
             var find = app.WaitFor<FindLocationsViewModel>();
             Answer(dialog =>
@@ -472,6 +460,22 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(HomeViewModel.StartLocationServiceCommand), false);
             await app.RunAsync(nameof(HomeViewModel.MenuItemSelectedCommand), home.MenuItems.Single(i => i.Text == "Start new order"));
             return await LoadedAsync(app.WaitFor<OrderSetupViewModel>());
+        }
+
+        /// <summary>
+        /// Starts a new delivery order to the address in New York and continues to the restaurant
+        /// search.
+        /// </summary>
+        private static async Task<OrderSetupViewModel> ContinueToDeliverAsync(AppSession app, string street, string zip)
+        {
+            var setup = await StartNewOrderAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.SetDeliveryModeCommand));
+            Answer(dialog => dialog.SelectItem(dialog.Items.IndexOf("Delivery")));
+            setup.StreetAddress = street;
+            setup.City = "New York";
+            setup.ZipCode = zip;
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            return setup;
         }
 
         private static async Task<FindLocationsViewModel> OpenFindLocationsAsync(AppSession app)
