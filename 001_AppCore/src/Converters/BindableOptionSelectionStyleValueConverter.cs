@@ -9,8 +9,8 @@ namespace AppCore.Converters
     {
         protected override SelectionStyle Convert(IMenuOption value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null option falls back to Multiple; only options flagged as single-selection get
-            // Single.
+            // A null option falls back to CheckBox; only options flagged as single-selection get
+            // RadioButton.
             return value == null || !value.IsSingleSelection ? SelectionStyle.CheckBox : SelectionStyle.RadioButton;
         }
     }

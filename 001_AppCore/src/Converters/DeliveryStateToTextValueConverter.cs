@@ -31,7 +31,7 @@ namespace AppCore.Converters
                 case DeliveryState.PickupInProgress:
                     return Language.GetText("DispatchStep_Pickup_Title");
                 // Any state not listed falls back to the in-progress title, the same text
-                // ItemsInProgress gets.
+                // DeliveryInProgress gets.
                 default:
                     return Language.GetText("DispatchStep_DeliveryInProgress_Title");
             }

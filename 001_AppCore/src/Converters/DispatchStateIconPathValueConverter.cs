@@ -22,10 +22,10 @@ namespace AppCore.Converters
                 return COMPLETED_IMAGE;
             switch (viewModel.Delivery.Status)
             {
-                // Undispatched shows the prepare step as cancelled whatever IsCanceled says.
+                // Canceled shows the prepare step as cancelled whatever IsCanceled says.
                 case DeliveryState.Canceled:    return CANCEL_IMAGE;
                 case DeliveryState.Pending:
-                    // NotApplicable is cancelled only if the order itself is cancelled.
+                    // Pending is cancelled only if the order itself is cancelled.
                     return (viewModel.IsCanceled) ? CANCEL_IMAGE : COMPLETED_IMAGE;
                 case DeliveryState.PickupInProgress:
                 case DeliveryState.DeliveryInProgress:
@@ -43,7 +43,7 @@ namespace AppCore.Converters
             {
                 case DeliveryState.Pending:
                 case DeliveryState.Canceled:        return INACTIVE_IMAGE;
-                // Awaiting makes pickup the current step.
+                // PickupInProgress makes pickup the current step.
                 case DeliveryState.PickupInProgress: return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
                 case DeliveryState.DeliveryInProgress:
                 case DeliveryState.Delivered:       return COMPLETED_IMAGE;
@@ -60,7 +60,7 @@ namespace AppCore.Converters
                 case DeliveryState.Canceled:
                 case DeliveryState.Pending:
                 case DeliveryState.PickupInProgress: return INACTIVE_IMAGE;
-                // Pending makes delivery the current step.
+                // DeliveryInProgress makes delivery the current step.
                 case DeliveryState.DeliveryInProgress: return (viewModel.IsCanceled) ? CANCEL_IMAGE : CURRENT_IMAGE;
                 case DeliveryState.Delivered:       return COMPLETED_IMAGE;
                 default:                            return INACTIVE_IMAGE;

@@ -24,7 +24,7 @@ namespace AppCore.Converters
         protected override object ConvertForPrepareStep(DispatchStatusViewModel viewModel)
         {
             var timeMode = viewModel.Order.TimeMode;
-            // A missing delivery is treated as NotApplicable, so the prepare step still gets text.
+            // A missing delivery is treated as Pending, so the prepare step still gets text.
             var status = DeliveryState.Pending;
             if (viewModel.Delivery != null)
                 status = viewModel.Delivery.Status;

@@ -19,8 +19,8 @@ namespace AppCore.Converters
         }
 
         /// <summary>
-        /// Pickup is active from ItemsInPickup onward. Ready, Error and unlisted states stay
-        /// inactive.
+        /// Pickup is active from PickupInProgress onward. Pending, Canceled and unlisted states
+        /// stay inactive.
         /// </summary>
         protected override object ConvertForPickupStep(DispatchStatusViewModel viewModel)
         {
@@ -42,7 +42,7 @@ namespace AppCore.Converters
         }
 
         /// <summary>
-        /// Delivery is active only for ItemsInProgress and Complete, one stage after pickup lights
+        /// Delivery is active only for DeliveryInProgress and Delivered, one stage after pickup lights
         /// up.
         /// </summary>
         protected override object ConvertForDeliveryStep(DispatchStatusViewModel viewModel)

@@ -27,7 +27,7 @@ namespace AppCore.Converters
 
             switch (viewModel.Delivery.Status)
             {
-                // An Error status puts the error title only on this first step; the later steps
+                // A Canceled status puts the error title only on this first step; the later steps
                 // keep their normal titles.
                 case DeliveryState.Canceled:
                     return viewModel.Language.GetText(ERROR_KEY);
@@ -68,7 +68,7 @@ namespace AppCore.Converters
                     return viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
                 case DeliveryState.DeliveryInProgress:
                     return viewModel.IsCanceled ? viewModel.Language.GetText(ERROR_KEY) : viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
-                // Complete ignores cancellation and always reads as finished.
+                // Delivered ignores cancellation and always reads as finished.
                 case DeliveryState.Delivered:
                     return viewModel.Language.GetText(DELIVERY_FINISHED_KEY);
                 default:

@@ -36,7 +36,7 @@ namespace AppCore.Converters
         }
 
         /// <summary>
-        /// The prepare-to-pickup link completes for every status except Ready and Error, including
+        /// The prepare-to-pickup link completes for every status except Pending and Canceled, including
         /// unlisted ones.
         /// </summary>
         private object GetColorForPickupTransition(Delivery delivery)
@@ -52,7 +52,7 @@ namespace AppCore.Converters
         }
 
         /// <summary>
-        /// The pickup-to-delivery link completes only for ItemsInProgress and Complete, the same
+        /// The pickup-to-delivery link completes only for DeliveryInProgress and Delivered, the same
         /// states that make the delivery label active.
         /// </summary>
         private object GetColorForDeliveryTransition(Delivery delivery)

@@ -187,7 +187,7 @@ namespace AppCore.Extensions
                 case OrderState.Canceled:
                     return language.GetText("DisplayExtension_OrderState_Canceled");
                 case OrderState.PendingManualFire:
-					// Saved orders are shown under the manual fire label. A null prefix counts as
+					// Orders pending manual fire are shown under the manual fire label. A null prefix counts as
 					// empty, and the space is added only after a non-empty prefix.
 					var prefix = language.GetText("ManualFire_NamePrefix") ?? string.Empty;
 					if (!string.IsNullOrEmpty(prefix)) prefix += " ";

@@ -53,8 +53,8 @@ namespace AppCore.Extensions
         /// </summary>
         public static IEnumerable<CustomField> ApplicableForDeliveryMode(this IEnumerable<CustomField> customFields, DeliveryMode mode)
         {
-            // Basket-scoped fields always apply. Other scopes apply only on an exact mode match,
-            // so MultiDelivery and Dispatch get only basket fields. A null input gives an empty
+            // AllOrders fields always apply. Other scopes apply only on an exact mode match,
+            // so MultiDelivery and Dispatch get only AllOrders fields. A null input gives an empty
             // sequence.
             return customFields?.Where(field =>
                     field.Scope == CustomFieldScope.AllOrders || (field.Scope == CustomFieldScope.DeliveryOrdersOnly && mode == DeliveryMode.Delivery) ||
@@ -161,7 +161,7 @@ namespace AppCore.Extensions
                 case DeliveryMode.DriveThru:
                     return CalendarType.DriveThru;
                 // The case order matters here. Curbside and DriveThru are matched before the mask
-                // test, but DineIn comes after it. Everything else maps to Pickup.
+                // test, but DineIn comes after it. Everything else maps to Business.
                 case var multi when mode.InMultiDelivery():
                     return CalendarType.Delivery;
                 case DeliveryMode.DineIn:

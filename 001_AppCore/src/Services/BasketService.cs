@@ -165,12 +165,12 @@ namespace AppCore.Services
 
 		private async Task ProcessBasketWarnings()
 		{
-			// Returns before touching the semaphore when there are no BasketItem messages, so
+			// Returns before touching the semaphore when there are no Warning messages, so
 			// calls without item warnings never wait on a pending warning.
 			if (_stateManager.CurrentBasket.ValidationMessages == null || !_stateManager.CurrentBasket.ValidationMessages.Any(vm => vm.Category == ValidationCategory.Warning))
 				return;
 
-			// Joins only the BasketItem messages, with a blank line between each. For example, two
+			// Joins only the Warning messages, with a blank line between each. For example, two
 			// warnings become "A\n\nB".
 			var message = string.Join("\n\n", (_stateManager.CurrentBasket.ValidationMessages
 					.Where(vm => vm.Category == ValidationCategory.Warning)
@@ -526,7 +526,7 @@ namespace AppCore.Services
 			if (mode == DeliveryMode.MultiDelivery)
 			{
 				var restaurant = await Mvx.Resolve<ISearchService>().GetRestaurant(restaurantId);
-				// Multiple is resolved to the restaurant's first supported mode that
+				// MultiDelivery is resolved to the restaurant's first supported mode that
 				// InMultiDelivery accepts. First throws if the restaurant has none.
 				mode = restaurant.GetSupportedDeliveryModes().Where(m => m.InMultiDelivery()).ToList().First();
 			}

@@ -192,9 +192,9 @@ namespace AppCore.ViewModels
         protected override async Task UpdateMostRecentOrder()
         {
             // Groups are checked in priority order and only the first non-empty group counts:
-            // orders ready for curbside check-in, then orders in Preparing, then (FlyBuy only,
-            // with location permission denied) open orders still pending check-in. With 2 ready to
-            // check in and 3 preparing, the count is 2 and the pending item shows the first ready
+            // orders ready for curbside check-in, then orders pending manual fire, then (FlyBuy only,
+            // with location permission denied) in-progress orders still pending check-in. With 2 ready to
+            // check in and 3 pending manual fire, the count is 2 and the pending item shows the first ready
             // order.
             await SafeOperation(Task.Run(async () =>
             {
@@ -302,7 +302,7 @@ namespace AppCore.ViewModels
             _recentOrderDeliveryStatus = await UserService.GetDeliveryStatus(recentOrder.Id);
 
             // A null status or no deliveries counts as an error. The stored order is then
-            // refetched so the track-order predicate can fall back on a current Open or InProgress
+            // refetched so the track-order predicate can fall back on a current InProgress
             // status.
             _deliveryStatusError = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries.IsNullOrEmpty();
 

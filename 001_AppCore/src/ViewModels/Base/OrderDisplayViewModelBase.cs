@@ -104,7 +104,7 @@ namespace AppCore.ViewModels.Base
             public string VehicleColor { get; set; }
             public string ContactNumber { get; set; }
             /// <summary>
-            /// This is only used when the order is not TimeMode.Now. For Now orders, Init takes the
+            /// This is only used when the order is not TimeMode.ASAP. For ASAP orders, Init takes the
             /// order's ReadyTime instead.
             /// </summary>
             public DateTime TimeWanted { get; set; }
@@ -154,8 +154,8 @@ namespace AppCore.ViewModels.Base
                 VehicleModel = parameters.VehicleModel;
                 VehicleLicensePlate = parameters.VehicleLicensePlate;
                 VehicleColor = parameters.VehicleColor;
-                // A Now order shows its ReadyTime, or the current time if ReadyTime is missing.
-                // Scheduled orders keep the time passed in by the caller.
+                // An ASAP order shows its ReadyTime, or the current time if ReadyTime is missing.
+                // Advance orders keep the time passed in by the caller.
                 TimeWanted = Order?.TimeMode == TimeMode.ASAP ? Order?.ReadyTime ?? DateTime.Now : parameters.TimeWanted;
 
                 // With FlyBuy, a guest order is recorded as the most recent order straight away,
@@ -239,7 +239,7 @@ namespace AppCore.ViewModels.Base
 
         /// <summary>
         /// Manual-fire instructions give way to the Olo check-in flow while the arrival status is
-        /// still Unknown.
+        /// still OrderPlaced.
         /// </summary>
         public bool DisplayManualFireInstructions => Order?.Status == OrderState.PendingManualFire && !OrderNeedsOloCheckin;
         /// <summary>
@@ -929,7 +929,7 @@ namespace AppCore.ViewModels.Base
         #region OloCurbside
 
         /// <summary>
-        /// Unknown arrival status means the customer has not yet told Olo they arrived. A null
+        /// An OrderPlaced arrival status means the customer has not yet told Olo they arrived. A null
         /// Order gives false.
         /// </summary>
         public bool OrderNeedsOloCheckin => Order?.ArrivalStatus == ArrivalStatus.OrderPlaced;

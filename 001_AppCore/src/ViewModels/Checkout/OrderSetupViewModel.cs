@@ -76,7 +76,7 @@ namespace AppCore.ViewModels.Checkout
 			=> DateTime.Now.ToNearestMinuteInterval(WantedTimeIntervalMinutes, RoundingMode.Up);
 
 		/// <summary>
-		/// Changing the time is allowed when there is a choice, or when the only mode is Scheduled,
+		/// Changing the time is allowed when there is a choice, or when the only mode is Advance,
 		/// because a date still has to be picked. Zero supported modes also counts as changeable.
 		/// </summary>
 		public bool SupportsTimeModeChange => SupportedTimeModes.Count != 1 || SupportedTimeModes.SingleOrDefault() == TimeMode.Advance;
@@ -152,7 +152,7 @@ namespace AppCore.ViewModels.Checkout
 				if (DeliveryIsSelected
 				) _contactlessDeliveryRules.RegisterBannerViewed();
 				// After a delivery mode change, the current time mode may no longer be offered,
-				// for example ManualFire after switching to delivery. In that case NextAvailable
+				// for example ManualFire after switching to delivery. In that case ASAP
 				// is preferred, then the first supported mode. This throws if the filtered list is
 				// empty.
 				if (!SupportedTimeModes.Contains(CurrentTimeMode))
@@ -561,7 +561,7 @@ namespace AppCore.ViewModels.Checkout
 					continueToTimeSelection = false;
 			}
 
-			// Only Scheduled needs an explicit date and time.
+			// Only Advance needs an explicit date and time.
 			if (CurrentTimeMode != TimeMode.Advance || !continueToTimeSelection)
 			{
 				PublishCommandFinishedMessage(0);
@@ -729,7 +729,7 @@ namespace AppCore.ViewModels.Checkout
 		if (!DeliveryIsSelected && Vendor != null && CurrentTimeMode != TimeMode.ManualFire)
 		{
 
-			// NextAvailable, or a missing time, is checked against the current time.
+			// ASAP, or a missing time, is checked against the current time.
 			var timeToCheck = CurrentTimeMode != TimeMode.ASAP && CurrentTimeWanted.HasValue ? CurrentTimeWanted.Value : DateTime.Now;
 
 			var isAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck);

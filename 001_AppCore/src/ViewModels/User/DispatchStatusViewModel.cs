@@ -313,7 +313,7 @@ namespace AppCore.ViewModels.User
 				AccessibilityManager.Announcement(Language.GetText("DispatchStatus_Ada_DeliveryStatusUpdated"));
 			}
 
-			// Once a delivery is shown, a Cancelled result does not replace it. IsCanceled carries
+			// Once a delivery is shown, a Canceled result does not replace it. IsCanceled carries
 			// the cancellation instead. A cancelled delivery is stored only when nothing was shown
 			// yet.
 			if (delivery == null || Delivery == null || delivery.Status != DeliveryState.Canceled)

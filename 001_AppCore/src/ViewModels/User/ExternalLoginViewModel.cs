@@ -40,7 +40,6 @@ namespace AppCore.ViewModels.User
             Title = parameters.Title;
             _authProvider = parameters.Provider;
 
-            // allowMultipleCalls is false, so this setup may not run more than once at a time.
             await SafeOperation(SetExternalAuthData(_authProvider), 
                             errorHandler: InitResultError, 
                             onSuccess: InitResultSuccess);

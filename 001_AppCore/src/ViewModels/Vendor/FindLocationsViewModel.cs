@@ -180,7 +180,7 @@ namespace AppCore.ViewModels.Vendor
                         ShowPopupViewModel<VendorInfoViewModel>(new VendorInfoViewModel.NavigationParameters(restaurant.Id, _firedFromLocationsMenu));
                     else
                     {
-                        // Only OrderMode.None opens the regular menu. Any other order mode goes to
+                        // Only OrderMode.OrderAhead opens the regular menu. Any other order mode goes to
                         // the external product scan screen instead.
                         if (_orderMode == OrderMode.OrderAhead)
                             ShowViewModel<VendorMenuViewModel>(new VendorMenuViewModel.NavigationParameters(restaurant.Id));
@@ -212,7 +212,7 @@ namespace AppCore.ViewModels.Vendor
 
             if (currentMode.InMultiDelivery())
             {
-                // The coverage check runs through SafeOperation with showErrorMessage false, so a
+                // The coverage check runs through SafeOperation with suppressUserError true, so a
                 // failed call shows no error of its own. In that case availability stays null,
                 // errorMessage stays empty and the selection is accepted.
                 await SafeOperation(Task.Run(async () =>

@@ -8,8 +8,8 @@ namespace AppCoreUI.Droid.Services
 {
     /// <summary>
     /// Speaks announcements and reports layout changes through the system accessibility manager,
-    /// only while a screen reader runs. The stand-in has no views, so no element is ever in focus
-    /// to save or restore.
+    /// only while a screen reader runs. The app keeps no element in focus across screens, so
+    /// saving and restoring focus do nothing.
     /// </summary>
     public class DroidAccessibilityManager : IAccessibilityManager
     {
