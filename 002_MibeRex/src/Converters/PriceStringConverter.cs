@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace MibeRex.Converters
@@ -10,13 +11,16 @@ namespace MibeRex.Converters
     {
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Every "$" is removed before parsing, so "$12.99" becomes 12.99.
-            return Decimal.Parse(reader.Value.ToString().Replace("$", ""));
+            // A null price reads as 0. Every "$" is removed before parsing, so "$12.99" becomes
+            // 12.99 whatever the device's culture.
+            if (reader.Value == null)
+                return 0m;
+            return Decimal.Parse(reader.Value.ToString().Replace("$", ""), CultureInfo.InvariantCulture);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            serializer.Serialize(writer, value.ToString());
+            serializer.Serialize(writer, Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public override bool CanConvert(Type objectType)

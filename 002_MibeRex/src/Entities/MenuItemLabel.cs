@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 
 namespace MibeRex.Entities
 {
+	[DataContract]
 	public class MenuItemLabel
 	{
 		internal static List<string> SodiumCodes = new List<string> { "nychighsodium", "PHLSodiumWarning" };

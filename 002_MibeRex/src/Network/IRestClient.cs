@@ -12,14 +12,14 @@ namespace MibeRex.Network
         /// HTTP GET 
         /// </summary>
         /// <typeparam name="TResponsePayload">The type of the expected response contents</typeparam>
-        /// <param name="url">Relative path to the resource</param>
+        /// <param name="url">Absolute address of the resource, built on the client's base URL</param>
         Task<Response<TResponsePayload>> GetAsync<TResponsePayload>(string url);
 
         /// <summary>
         /// HTTP POST
         /// </summary>
         /// <typeparam name="TResponsePayload">The type of the expected response contents</typeparam>
-        /// <param name="url">Relative path to the resource</param>
+        /// <param name="url">Absolute address of the resource, built on the client's base URL</param>
         /// <param name="payload">POST body</param>
         Task<Response<TResponsePayload>> PostAsync<TResponsePayload>(string url, object payload);
 
@@ -27,14 +27,14 @@ namespace MibeRex.Network
         /// HTTP DELETE
         /// </summary>
         /// <typeparam name="TResponsePayload">The type of the expected response contents</typeparam>
-        /// <param name="url">Relative path to the resource</param>
+        /// <param name="url">Absolute address of the resource, built on the client's base URL</param>
         Task<Response<TResponsePayload>> DeleteAsync<TResponsePayload>(string url);
 
         /// <summary>
         /// HTTP PUT 
         /// </summary>
         /// <typeparam name="TResponsePayload">The type of the expected response contents</typeparam>
-        /// <param name="url">Relative path to the resource</param>
+        /// <param name="url">Absolute address of the resource, built on the client's base URL</param>
         /// <param name="payload">PUT body</param>
         Task<Response<TResponsePayload>> PutAsync<TResponsePayload>(string url, object payload);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -80,7 +81,7 @@ namespace QualeVel.Tests.MibeRex
         }
 
         [Fact]
-        public async Task DatesAreReadInTheApiFormat()
+        public async Task DatesAndPricesAreReadInTheApiFormat()
         {
             var handler = new ServerHandler(HttpStatusCode.OK,
                 "{\"id\":\"b1\",\"timewanted\":\"20240131 18:45\",\"earliestreadytime\":\"20240131 18:30\"}");
@@ -89,6 +90,20 @@ namespace QualeVel.Tests.MibeRex
 
             Assert.Equal(new DateTime(2024, 1, 31, 18, 45, 0), basket.TimeWanted);
             Assert.Equal(new DateTime(2024, 1, 31, 18, 30, 0), basket.EarliestReadyTime);
+
+            // A price reads the same on a device whose decimal separator is a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                handler = new ServerHandler(HttpStatusCode.OK, "{\"upsellgroups\":[{\"items\":[{\"id\":1,\"cost\":\"$1.50\"}]}]}");
+                var validation = await Client(handler).ValidateBasketAsync("b1");
+                Assert.Equal(1.50m, validation.UpsellGroups.Single().Items.Single().Cost);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
