@@ -46,7 +46,7 @@ namespace AppCore
                 parameters = new Dictionary<string, string>();
 
             // Only values are escaped; keys go in as written.
-            var paramString = string.Join("&", parameters.Select((par) => string.Format("{0}={1}", par.Key, System.Uri.EscapeUriString(par.Value))));
+            var paramString = string.Join("&", parameters.Select((par) => string.Format("{0}={1}", par.Key, System.Uri.EscapeDataString(par.Value))));
 
             // Leading slashes are removed from the base URL before the query is appended.
             return url.TrimStart('/') + "?" + paramString;

@@ -103,7 +103,7 @@ namespace AppCore.Extensions
             // Built from the enum name, e.g. "handoffmode_DriveThru", and compared
             // case-insensitively.
             var key = $"handoffmode_{deliveryMode}";
-            var customLabel = vendor?.Labels?.FirstOrDefault(label => label.Key.ToLowerInvariant() == key.ToLowerInvariant());
+            var customLabel = vendor?.Labels?.FirstOrDefault(label => label.Key?.ToLowerInvariant() == key.ToLowerInvariant());
             if (customLabel != null) return customLabel.Value;
 
             // Only the two delivery-type modes get a literal fallback. All others give null.
@@ -118,7 +118,7 @@ namespace AppCore.Extensions
             var minSelects = optionGroup?.MinSelects ?? 0;
             var maxSelects = optionGroup?.MaxSelects ?? 0; 
             // Mandatory with min equal to max at 0 or 1, e.g. 1/1 is true and 2/2 is false.
-            return optionGroup.Mandatory && minSelects == maxSelects && minSelects.In(0, 1);
+            return optionGroup?.Mandatory == true && minSelects == maxSelects && minSelects.In(0, 1);
         }
 
         public static bool InMultiDelivery(this DeliveryMode mode)

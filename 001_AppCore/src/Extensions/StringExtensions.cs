@@ -54,11 +54,11 @@ namespace AppCore.Extensions
             return digitsOnly.Replace(number, "");
         }
         /// <summary>
-        /// Requires at least 14 characters, separators included, and a Luhn sum divisible by 10.
+        /// Requires at least 14 digits, separators not counted, and a Luhn sum divisible by 10.
         /// </summary>
         public static bool IsValidCreditCardNumber(this string input)
         {
-            return !string.IsNullOrEmpty(input) && input.Length >= 14 && GetLuhnScore(input)%10 == 0;
+            return !string.IsNullOrEmpty(input) && input.Count(char.IsDigit) >= 14 && GetLuhnScore(input)%10 == 0;
         }
 
         public static bool IsValidZipCode(this string input)

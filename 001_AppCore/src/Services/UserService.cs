@@ -320,6 +320,7 @@ namespace AppCore.Services
         public async Task<OrderStatus> CancelOrder(string orderId)
         {
             var order = await _client.CancelOrderAsync(orderId);
+            order.ProcessRestaurantName(_configuration, o => o.VendorName);
 			_orderCache[orderId] = order;
             var mostRecentOrder = _keyValueStore.GetMostRecentOrder();
 

@@ -307,7 +307,10 @@ namespace AppCore.ViewModels
             _deliveryStatusError = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries.IsNullOrEmpty();
 
             if (_deliveryStatusError)
-                _keyValueStore.UpdateMostRecentOrder(await UserService.GetOrder(recentOrder.Id), Messenger, updateMostRecentOrder: false);
+            {
+                _localCachedStatus = await UserService.GetOrder(recentOrder.Id);
+                _keyValueStore.UpdateMostRecentOrder(_localCachedStatus, Messenger, updateMostRecentOrder: false);
+            }
             else
                 UpdateVisibleMenuItems(updateMostRecentOrders: false);
         }

@@ -320,9 +320,10 @@ namespace AppCore.ViewModels.Checkout
             Action<Action> failsafe = operation => { try { operation(); } catch { } };
             failsafe(() => AnalyticsEngine.LogTransaction(orderStatus, CurrentBasket, Restaurant));
             failsafe(() => _keyValueStore.UpdateMostRecentOrder(orderStatus, Messenger));
-            // For a signed-in user _guestUserDetails is never loaded in Init, so this stores null
-            // under the guest key.
-            failsafe(() => _keyValueStore.Store(KeyValuePair.StoreKey.GuestUserDetails, _guestUserDetails));
+            // For a signed-in user _guestUserDetails is never loaded in Init, so the stored guest
+            // details are kept as they are.
+            if (_guestUserDetails != null)
+                failsafe(() => _keyValueStore.Store(KeyValuePair.StoreKey.GuestUserDetails, _guestUserDetails));
 
             var navigationParams = new OrderPlacedViewModel.NavigationParameters(
                 orderStatus.Id,

@@ -110,9 +110,10 @@ namespace AppCore.ViewModels.User
         // be matched to this command.
         CurrentCommand = ToggleEditModeCommand;
         IsEditing = !IsEditing;
-        // EditModeText is derived from IsEditing, so it needs its own change notification.
-        // EditModeAdaText gets no notification here.
+        // EditModeText and EditModeAdaText are derived from IsEditing, so they need their own
+        // change notifications.
         RaisePropertyChanged(() => EditModeText);
+        RaisePropertyChanged(() => EditModeAdaText);
         PublishCommandFinishedMessage(0);
       }));
     }

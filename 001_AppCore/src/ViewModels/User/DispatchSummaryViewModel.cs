@@ -155,7 +155,10 @@ namespace AppCore.ViewModels.User
 				var deliveryStatus = await UserService.GetDeliveryStatus(_orderId);
 				if (deliveryStatus != null && deliveryStatus.Deliveries != null)
 				{
-					AddNewDeliveries(deliveryStatus, isBackgroundUpdate);
+					// A timer tick and a refresh may overlap, so deliveries are matched and added
+					// one update at a time.
+					lock (_lockObject)
+						AddNewDeliveries(deliveryStatus, isBackgroundUpdate);
 				
 
 					SetTimePlaced();

@@ -87,9 +87,9 @@ namespace AppCore.ViewModels.User
             // command.
             CurrentCommand = ToggleEditModeCommand;
             IsEditing = !IsEditing;
-            // Only EditModeText is raised here; EditModeAdaText also depends on IsEditing but is
-            // not refreshed by this command.
+            // EditModeText and EditModeAdaText both depend on IsEditing.
             RaisePropertyChanged(() => EditModeText);
+            RaisePropertyChanged(() => EditModeAdaText);
             PublishCommandFinishedMessage(0);
         }));
 
