@@ -101,7 +101,7 @@ namespace AppCore
 					// Every type other than Info is delivered as an error.
 					_messageCourier.DeliverError(error.Message,
 						i => error.Payload?.AfterCloseAction(i),
-						error.Payload.UsePresentingViewControllerForAlerts);
+						error.Payload?.UsePresentingViewControllerForAlerts ?? false);
 				}
 			});
 			_metricService = Mvx.Resolve<IMetricService>();

@@ -90,6 +90,11 @@ namespace QualeVel.Tests
         public Task RunAsync(string commandName, object parameter = null) => Presenter.RunCommandAsync(commandName, parameter);
 
         /// <summary>
+        /// The server goes away, so every call the app makes from now on fails.
+        /// </summary>
+        public Task StopServerAsync() => _server.StopAsync();
+
+        /// <summary>
         /// Signs in the seed's user through the app's own user service, as a setup step of the jobs
         /// that need a user.
         /// </summary>

@@ -12,7 +12,7 @@ namespace AppCore.Converters
         public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // strip all non-digits
-            string stripped = Regex.Replace(value.ToString(), @"\D", "").Trim();
+            string stripped = Regex.Replace(value?.ToString() ?? string.Empty, @"\D", "").Trim();
             IEnumerable<int> amexIndices = new List<int> { 4, 10 };
             IEnumerable<int> otherIndices = new List<int> { 4, 8, 12 };
             // Numbers starting with 34 or 37 are grouped 4-6-5; all others are grouped 4-4-4-4.

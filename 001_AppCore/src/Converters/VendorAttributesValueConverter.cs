@@ -25,13 +25,16 @@ namespace AppCore.Converters
 
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A BindableRestaurant is used as is. A plain Restaurant is wrapped first.
+            // A BindableRestaurant is used as is. A plain Restaurant is wrapped first. Anything
+            // else, such as null before the data loads, gives no text.
             BindableRestaurant vendor = null;
 
             if (value is BindableRestaurant)
                 vendor = (BindableRestaurant)value;
             else if (value is Restaurant)
                 vendor = new BindableRestaurant((Restaurant)value, false);
+            else
+                return string.Empty;
 
             var text = new List<string>();
 

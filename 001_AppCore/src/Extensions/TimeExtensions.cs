@@ -119,10 +119,8 @@ namespace AppCore.Extensions
         public static DateTime ToDateTime(this long milliseconds)
         {
             var start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // The result is in local time.
-            start = start.ToLocalTime();
-
-            var returnValue = start.AddMilliseconds(milliseconds);
+            // The result is in local time, at the offset the moment itself has.
+            var returnValue = start.AddMilliseconds(milliseconds).ToLocalTime();
 
             return returnValue;
         }

@@ -20,10 +20,12 @@ namespace AppCore.Extensions
             if (string.IsNullOrWhiteSpace(queryString))
                 return new Dictionary<string, string>();
 
-            // Keys are not unescaped. A part with no '=' throws, and so does a repeated key.
+            // Keys are not unescaped. A part with no '=' has an empty value, and a repeated key
+            // keeps its first value.
             return queryString.Split('&')
                 .Select(part => part.Split('='))
-                .ToDictionary(pair => pair[0], pair => Uri.UnescapeDataString(pair[1]));
+                .GroupBy(pair => pair[0])
+                .ToDictionary(group => group.Key, group => Uri.UnescapeDataString(group.First().ElementAtOrDefault(1) ?? string.Empty));
         }
     }
 }

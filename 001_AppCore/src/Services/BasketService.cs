@@ -409,13 +409,12 @@ namespace AppCore.Services
 
 			if (rewardsUnapplyTask.Any())
 			{
-				// WhenAll returns results in the order the tasks were added, not the order they
-				// finished. CurrentBasket therefore becomes the server's reply for the last reward
-				// in rewardsToUnapply.
+				// Each reply may predate the other unapplies, so once all have finished the basket
+				// is fetched again.
 				var results = await Task.WhenAll(rewardsUnapplyTask);
 
 				if (results.Any())
-					_stateManager.CurrentBasket = results.Last();
+					_stateManager.CurrentBasket = await _client.GetBasketAsync(results.Last().Id);
 			}
 
 			// Apply all rewards (async)
@@ -455,10 +454,11 @@ namespace AppCore.Services
 				var result = await Task.WhenAll(rewardUnapplyTask);
 
 				// Warnings are processed only after something was unapplied. The empty case
-				// returns earlier without them.
+				// returns earlier without them. As above, the basket is fetched again once every
+				// unapply has finished.
 				if (result.Any())
 				{
-					_stateManager.CurrentBasket = result.Last();
+					_stateManager.CurrentBasket = await _client.GetBasketAsync(result.Last().Id);
 					await ProcessBasketWarnings();
 				}
 			}

@@ -371,8 +371,9 @@ namespace AppCore.ViewModels
                     var url = StateManager.DeepLinkUrl;
                     if (string.IsNullOrEmpty(url))
                         return;
-                    // Uri throws UriFormatException when the stored link is not an absolute URI.
-                    var uri = new Uri(url);
+                    // A stored link that is not an absolute URI is ignored.
+                    if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
+                        return;
                     var uriHost = uri.Host.ToLowerInvariant();
 
                     // The host is lowercased before the compare, so the configured AppLinks value

@@ -51,6 +51,22 @@ namespace QualeVel.Tests.Jobs
             Assert.Equal(new[] { "Start new order", "Your recent orders", "Your favorites" }, home.MenuItems.Select(item => item.Text));
         }
 
+        // J25: the sign-in link an outside provider sends back, here with no external token.
+        [Fact]
+        public async Task AnExternalSignInLinkSignsTheUserInOnTheSignInScreen()
+        {
+            await using var app = await AppSession.StartAsync();
+            app.WaitFor<HomeViewModel>();
+            var menu = ShowMainMenu(app);
+            await SelectAsync(app, menu, "Sign in");
+            app.WaitFor<LoginViewModel>();
+            app.Server.Users.Single(u => u.EmailAddress == Email).Tokens.Add("external-sign-in");
+
+            new LinkActivity().OnNewIntent(new Intent(Intent.ActionView, "qualevel://externalauth?authtoken=external-sign-in&externaltoken"));
+            Assert.Same(menu, app.WaitFor<MainMenuViewModel>());
+            Assert.Equal("external-sign-in", Mvx.Resolve<IUserService>().CurrentUser.AuthToken);
+        }
+
         [Fact]
         public async Task J17_CreateAnAccountFromTheSignInScreen()
         {
@@ -292,6 +308,14 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(CreateAccountViewModel.CreateAccountCommand));
             Answer("The passwords do not match.");
             Assert.Single(app.Server.Users);
+
+            // The server's refusal is shown, and the form can be sent again.
+            create.Email = "jordan@example.com";
+            create.ConfirmPassword = "Maple-Leaf1";
+            await app.RunAsync(nameof(CreateAccountViewModel.CreateAccountCommand));
+            Answer("An account with this email address already exists.");
+            await AppSession.Until(() => !create.IsCreatingAccount, "the refusal");
+            create.Email = "avery@example.com";
 
             // Outside the US, the rewards opt-in starts switched off.
             Assert.True(create.OptInRewardsAndDeals);

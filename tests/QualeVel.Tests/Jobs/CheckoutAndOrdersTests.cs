@@ -265,6 +265,7 @@ namespace QualeVel.Tests.Jobs
 
             await app.RunAsync(nameof(OrderPlacedViewModel.ManualFireOrderCommand));
             var choices = await Loaded<ManualFireHandoffChoicesViewModel>(app);
+            Assert.Equal("Choose how to get your order", choices.HeaderText);
             await app.RunAsync(nameof(ManualFireHandoffChoicesViewModel.SelectHandoffModeCommand), choices.HandoffModes.Single(mode => mode.Mode == DeliveryMode.Pickup));
             Assert.Equal("Your order has been sent to the kitchen.", AppSession.Dialog().Message);
             AppSession.Dialog().Click(DialogButtonType.Positive);

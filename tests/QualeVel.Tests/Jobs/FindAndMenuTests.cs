@@ -229,6 +229,23 @@ namespace QualeVel.Tests.Jobs
         }
 
         [Fact]
+        public async Task OrderSetupShowsAFailedAvailabilityCheckAndStaysOnTheScreen()
+        {
+            await using var app = await AppSession.StartAsync();
+            var setup = await OpenOrderSetupAtClosestAsync(app);
+            await app.StopServerAsync();
+
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+            Answer(dialog =>
+            {
+                Assert.Equal("Something went wrong. Please try again.", dialog.Message);
+                dialog.Click(DialogButtonType.Positive);
+            });
+            await AppSession.Until(() => !setup.IsUpdatingOrderSetup, "the failed check");
+            Assert.Same(setup, app.Presenter.CurrentViewModel);
+        }
+
+        [Fact]
         public async Task OrderSetupRefusesADeliveryAddressThatIsIncompleteOrOutsideTheDeliveryArea()
         {
             await using var app = await AppSession.StartAsync();
@@ -340,6 +357,20 @@ namespace QualeVel.Tests.Jobs
         }
 
         [Fact]
+        public async Task FindLocationsFarFromEveryRestaurantFinishesItsSearchWithNothingListed()
+        {
+            // Los Angeles: no restaurant is within reach.
+            await using var app = await AppSession.StartAsync(34.0522, -118.2437);
+            await StartNewOrderAsync(app);
+            await app.RunAsync(nameof(OrderSetupViewModel.ContinueCommand));
+
+            var find = app.WaitFor<FindLocationsViewModel>();
+            await AppSession.Until(() => !find.IsLoading, "the first search");
+            Assert.False(find.IsSearchingInBackground);
+            Assert.Null(find.FilteredRestaurants);
+        }
+
+        [Fact]
         public async Task FindLocationsFilterKeepsOnlyRestaurantsWithAChosenOption()
         {
             await using var app = await AppSession.StartAsync();
@@ -380,6 +411,12 @@ namespace QualeVel.Tests.Jobs
             await app.RunAsync(nameof(VendorInfoViewModel.CloseCommand));
             await app.RunAsync(nameof(VendorMenuViewModel.CloseCommand));
 
+            Assert.Same(find, app.WaitFor<FindLocationsViewModel>());
+            Assert.True(find.FilteredRestaurants.Single(r => r.Id == 1002).IsFavorite);
+            // The filter runs again on the same results, which keep the favourite.
+            await app.RunAsync(nameof(FindLocationsViewModel.FilterResultsCommand));
+            app.WaitFor<LocationFilterViewModel>();
+            await app.RunAsync(nameof(LocationFilterViewModel.ContinueCommand));
             Assert.Same(find, app.WaitFor<FindLocationsViewModel>());
             Assert.True(find.FilteredRestaurants.Single(r => r.Id == 1002).IsFavorite);
             await app.RunAsync(nameof(FindLocationsViewModel.SearchByAddressCommand));

@@ -71,7 +71,7 @@ namespace AppCore.Data.Logic
 
         public string BannerMessage
         {
-            get => ShowCheckbox
+            get => ShowCheckbox && !string.IsNullOrEmpty(CheckboxBannerMessage)
                 ? CheckboxBannerMessage
                 : ManualBannerMessage;
         }

@@ -474,8 +474,9 @@ namespace AppCore.ViewModels.Checkout
 			OperationResult SuccessCallback()
 			{
 				// The first returned scheme replaces the current one. An empty or null result
-				// clears LoyaltyScheme, which makes the label show the link prompt again.
-				LoyaltyScheme = schemes != null && schemes.Any() ? schemes.First() : null;
+				// keeps the current scheme, still without a membership, so the label shows the
+				// link prompt again and a second try asks for that scheme's number.
+				LoyaltyScheme = schemes != null && schemes.Any() ? schemes.First() : LoyaltyScheme;
 				return OperationResult.NoMessage();
 			}
 

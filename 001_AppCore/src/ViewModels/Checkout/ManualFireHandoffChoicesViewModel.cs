@@ -51,7 +51,7 @@ namespace AppCore.ViewModels.Checkout
             {
                 var HandoffHeader = Language.GetText("ManualFire_HandoffHeader");
                 var HandoffPrompt = Language.GetText("ManualFire_HandoffPrompt");
-                return string.IsNullOrWhiteSpace(HandoffHeader) ? HandoffPrompt : string.Empty;
+                return string.IsNullOrWhiteSpace(HandoffHeader) ? HandoffPrompt : HandoffHeader;
             } }
 
         public async Task Init(NavigationParameters parameters)

@@ -732,9 +732,13 @@ namespace AppCore.ViewModels.Checkout
 			// ASAP, or a missing time, is checked against the current time.
 			var timeToCheck = CurrentTimeMode != TimeMode.ASAP && CurrentTimeWanted.HasValue ? CurrentTimeWanted.Value : DateTime.Now;
 
-			var isAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck);
+			// A failed check shows its error and keeps the user on this screen.
+			bool? isAvailable = null;
+			await SafeOperation(Task.Run(async () => isAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck)));
+			if (isAvailable == null)
+				return false;
 
-			if (!isAvailable)
+			if (isAvailable == false)
 			{
 				var mode = CurrentDeliveryMode.GetFriendlyDescription(Vendor);
 				var parameters = new DialogParameters

@@ -179,9 +179,9 @@ namespace AppCore.ViewModels.User
 
         public ICommand CreateAccountCommand => _createAccountCommand ?? (_createAccountCommand = ValidatedCommand(async () =>
             {
-                // IsCreatingAccount is passed as the busy flag for this operation. The third
-                // argument blocks the command while it is true, which stops double submits. Errors
-                // are not shown as messages here.
+                // IsCreatingAccount is passed as the busy flag for this operation. The command's
+                // last argument blocks it while that flag is true, which stops double submits. A
+                // refusal, such as an e-mail already registered, is shown to the user.
                 await SafeOperation(Task.Run(async () =>
                     {
                         await UserService.CreateAccount(FirstName, LastName, Email, Password);
@@ -199,7 +199,6 @@ namespace AppCore.ViewModels.User
                         }
                     }),
                     () => IsCreatingAccount,
-                    suppressUserError: true,
                     onSuccess: OnCreateAccountSuccess);
             },
             ValidateForm,

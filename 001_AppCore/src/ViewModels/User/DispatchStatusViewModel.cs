@@ -234,7 +234,9 @@ namespace AppCore.ViewModels.User
 
 		public ICommand CallLocationCommand => _callLocationCommand ?? (_callLocationCommand = new MvxCommand(() =>
 		{
-			// Requires Restaurant, which is loaded by Init.
+			// Does nothing until Init has loaded Restaurant.
+			if (Restaurant == null)
+				return;
 			_phoneCallTask.MakePhoneCall(Restaurant.Name, Restaurant.Telephone.CleanPhoneNumber());
 			LogEvent("Location", "Call",
 				$"Restaurant Id: {Restaurant.Id}, Restaurant Name: {Restaurant.Name}");

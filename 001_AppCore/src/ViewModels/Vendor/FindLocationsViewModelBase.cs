@@ -261,9 +261,15 @@ namespace AppCore.ViewModels.Vendor
 		protected async Task SearchByAddressCache()
 		{
 			IsSearchingByAddress = true;
-			// The saved address is searched by ZIP code alone.
-			Restaurants = await SearchByAddress(StateManager.CurrentHandoffSelection.Address.ZipCode);
-			IsSearchingByAddress = false;
+			try
+			{
+				// The saved address is searched by ZIP code alone.
+				Restaurants = await SearchByAddress(StateManager.CurrentHandoffSelection.Address.ZipCode);
+			}
+			finally
+			{
+				IsSearchingByAddress = false;
+			}
 		}
 
 		private async Task<IEnumerable<BindableRestaurant>> SearchByAddress(string address)
@@ -351,13 +357,14 @@ namespace AppCore.ViewModels.Vendor
 			var favoriteLocations = CurrentUser != null ? (await UserService.ListFavoriteLocations()).ToList() : new List<FaveLocation>();
 
 			// Online ordering first, then favourites, then nearest: an ordering restaurant 5 km
-			// away comes before a non-ordering one 1 km away. The query is deferred and builds new
-			// BindableRestaurant objects on each enumeration.
+			// away comes before a non-ordering one 1 km away. The list is built once, so a
+			// favourite change made to an item stays when the filter runs again.
 			return restaurants
 				.Select(restaurant => new BindableRestaurant(restaurant, favoriteLocations.Any(fave => fave.VendorId == restaurant.Id)))
 				.OrderByDescending(r => r.SupportsOnlineOrdering)
 				.ThenByDescending(r => r.IsFavorite)
-				.ThenBy(r => r.Distance);
+				.ThenBy(r => r.Distance)
+				.ToList();
 		}
 
 		public ICommand SelectRestaurantCommand => _selectRestaurantCommand ?? (_selectRestaurantCommand = new MvxCommand<BindableRestaurant>(async restaurant => await OnRestaurantSelected(restaurant)));
@@ -429,9 +436,10 @@ namespace AppCore.ViewModels.Vendor
 
 		private void UpdateFilteredRestaurants()
 		{
-			IEnumerable<string> selectedFilters = FilterOptions.Where(filterOption => filterOption.IsSelected)
+			// Before any options are built, both lists are null and the full list is shown.
+			IEnumerable<string> selectedFilters = FilterOptions?.Where(filterOption => filterOption.IsSelected)
 			                                                   .Select(filterOption => filterOption.Name);
-			IEnumerable<string> unselectedFilters = FilterOptions.Where(filterOption => !filterOption.IsSelected)
+			IEnumerable<string> unselectedFilters = FilterOptions?.Where(filterOption => !filterOption.IsSelected)
 			                                                     .Select(filterOption => filterOption.Name);
 
 			// Nothing selected, or everything selected, means no filter, so the full list is

@@ -58,7 +58,7 @@ namespace AppCore.ViewModels.Vendor
                                                                 await AddToBasket();
                                                             }
                                                         }, ValidateSelections,
-                                                        () => Restaurant.SupportsOnlineOrdering && !IsAddingToBasket));
+                                                        () => Restaurant?.SupportsOnlineOrdering == true && !IsAddingToBasket));
 
         /// <summary>
         /// Unlike ContinueCommand, this one always binds the loading indicator and does not check
@@ -70,7 +70,7 @@ namespace AppCore.ViewModels.Vendor
                                                                 BindLoadingIndicator();
                                                                 await AddToBasket();
                                                             }, ValidateSelections,
-                                                            () => Restaurant.SupportsOnlineOrdering && !IsAddingToBasket));
+                                                            () => Restaurant?.SupportsOnlineOrdering == true && !IsAddingToBasket));
 
         /// <summary>
         /// This constant exists as a simple fix to set focus on the 

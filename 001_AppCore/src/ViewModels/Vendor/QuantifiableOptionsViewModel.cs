@@ -208,8 +208,9 @@ namespace AppCore.ViewModels.Vendor
 			}
 
 			// When every option at the per-choice minimum already reaches the group minimum, each
-			// starts at that minimum; otherwise the group total is spread evenly instead.
-			if (_minimumQuantity <= _options.Count * _minimumChoiceQuantity)
+			// starts at that minimum; otherwise the group total is spread evenly instead. With no
+			// options there is nothing to spread.
+			if (_options.Count == 0 || _minimumQuantity <= _options.Count * _minimumChoiceQuantity)
 			{
 				foreach (var option in _options)
 				{
