@@ -458,8 +458,7 @@ namespace AppCore.Services
 				// unapply has finished.
 				if (result.Any())
 				{
-					_stateManager.CurrentBasket = await _client.GetBasketAsync(result.Last().Id);
-					await ProcessBasketWarnings();
+					await RefreshBasket();
 				}
 			}
 		}
