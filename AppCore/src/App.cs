@@ -90,18 +90,18 @@ namespace AppCore
 					-1,
 					false))
 			);
-			_messageToken = _messenger.Subscribe<UserMessage>(error =>
+			_messageToken = _messenger.Subscribe<UserMessage>(userMessage =>
 			{
-				if (error.Type == UserMessageType.Info)
+				if (userMessage.Type == UserMessageType.Info)
 				{
-					_messageCourier.DeliverInfo(error.Payload);
+					_messageCourier.DeliverInfo(userMessage.Payload);
 				}
 				else
 				{
 					// Every type other than Info is delivered as an error.
-					_messageCourier.DeliverError(error.Message,
-						i => error.Payload?.AfterCloseAction(i),
-						error.Payload?.UsePresentingViewControllerForAlerts ?? false);
+					_messageCourier.DeliverError(userMessage.Message,
+						i => userMessage.Payload?.AfterCloseAction(i),
+						userMessage.Payload?.UsePresentingViewControllerForAlerts ?? false);
 				}
 			});
 			_metricService = Mvx.Resolve<IMetricService>();
