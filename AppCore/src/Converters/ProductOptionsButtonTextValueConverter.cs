@@ -22,16 +22,16 @@ namespace AppCore.Converters
 
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var invalidSectionCount = value as int?;
+            var completeSectionCount = value as int?;
             var groups = parameter as IList<IMenuOptionGroup>;
             // Missing or non-int values, missing or empty groups, or a value equal to the group
             // count keep the normal text.
-            if (invalidSectionCount == null || groups == null || groups.Count == 0 || invalidSectionCount == groups.Count)
+            if (completeSectionCount == null || groups == null || groups.Count == 0 || completeSectionCount == groups.Count)
                 return ValidText;
 
             // The group total minus the value: 5 groups and value 3 give 2. Anything above 1
             // pluralizes the descriptor through Humanizer.
-            var incompleteSections = groups.Count - invalidSectionCount;
+            var incompleteSections = groups.Count - completeSectionCount;
             var descriptor = Language.GetText("ProductOptions_InvalidSections_SubmitButtonText_Parameter");
             if (incompleteSections > 1)
                 descriptor = descriptor.Pluralize();
