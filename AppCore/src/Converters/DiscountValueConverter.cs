@@ -11,11 +11,11 @@ namespace AppCore.Converters
 
         public override object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
-            var retVal = base.Convert(value, targetType, parameter, culture) as string;
+            var priceText = base.Convert(value, targetType, parameter, culture) as string;
 
             // A null price text stays null so no bare minus sign is shown. For example, "2.00"
             // becomes "-2.00".
-            return retVal == null ? retVal : "-" + retVal;
+            return priceText == null ? priceText : "-" + priceText;
         }
     }
 }

@@ -17,13 +17,13 @@ namespace AppCore.Converters
         protected override string Convert(BindableLoyaltyReward reward, Type targetType, object parameter, CultureInfo culture)
         {
             if (reward == null) return string.Empty;
-            var val = reward.Label;
+            var label = reward.Label;
             // With a known quantity, the localized format gets the quantity as {0} and the label
             // as {1}. Otherwise the bare label is shown.
             if (reward.QuantityAvailable != null)
-                val = string.Format(_language.GetText("Converter_LoyaltyRewardsLabel"), reward.QuantityAvailable.Value, val);
+                label = string.Format(_language.GetText("Converter_LoyaltyRewardsLabel"), reward.QuantityAvailable.Value, label);
 
-            return val;
+            return label;
         }
     }
 }
