@@ -19,8 +19,8 @@ namespace AppCore.Extensions
         {
             // A null restaurant stays null, so the BindableRestaurant overload falls back to the
             // localized labels.
-            var r = restaurant != null ? new BindableRestaurant(restaurant, false) : null;
-            return GetFriendlyDescription(mode, language, r);      
+            var bindableRestaurant = restaurant != null ? new BindableRestaurant(restaurant, false) : null;
+            return GetFriendlyDescription(mode, language, bindableRestaurant);      
         }
 
         public static string GetFriendlyDescription(this TimeMode mode, IMvxLanguageBinder language, BindableRestaurant restaurant)
@@ -82,8 +82,8 @@ namespace AppCore.Extensions
 
         public static string GetManualFireLabel(this Restaurant vendor, IMvxLanguageBinder language)
         {
-            var r = vendor != null ? new BindableRestaurant(vendor, false) : null;
-            return GetManualFireLabel(r, language);
+            var bindableVendor = vendor != null ? new BindableRestaurant(vendor, false) : null;
+            return GetManualFireLabel(bindableVendor, language);
         }
 
         public static string GetManualFireLabel(this BindableRestaurant vendor, IMvxLanguageBinder language)
@@ -125,8 +125,8 @@ namespace AppCore.Extensions
 
         public static string GetFriendlyDescription(this DeliveryMode mode, Restaurant vendor)
         {
-            var r = vendor != null ? new BindableRestaurant(vendor, false) : null;
-            return GetFriendlyDescription(mode, r);
+            var bindableVendor = vendor != null ? new BindableRestaurant(vendor, false) : null;
+            return GetFriendlyDescription(mode, bindableVendor);
         }
 
         public static string GetFriendlyDescription(this DeliveryMode mode, Brand brand, IMvxLanguageBinder language)
