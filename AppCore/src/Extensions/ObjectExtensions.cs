@@ -67,7 +67,7 @@ namespace AppCore.Extensions
                 .OrderByDescending(i => string.IsNullOrWhiteSpace(keySelector(i)))
                 .ToLookup(i => (keySelector(i) ?? string.Empty).Trim());
         }
-        public static IEnumerable<T> GroupWithEmptyKeysFirst2<T>(this IEnumerable<T> items, Func<T, string> keySelector)
+        public static IEnumerable<T> OrderWithEmptyKeysFirst<T>(this IEnumerable<T> items, Func<T, string> keySelector)
         {
             return (items ?? Enumerable.Empty<T>())
                 .OrderByDescending(i => string.IsNullOrWhiteSpace(keySelector(i)));
