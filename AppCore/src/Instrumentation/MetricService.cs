@@ -20,10 +20,9 @@ namespace AppCore.Instrumentation
         const int MillisecondsPerSecond = 1000;
         const int FlushWindowMinutes = 5;
         /// <summary>
-        /// Despite the name this is in milliseconds: 30 × 1000 = 30000, the value Task.Delay
-        /// expects.
+        /// 30 × 1000 = 30000 milliseconds, the unit Task.Delay expects.
         /// </summary>
-        const int FlushIntervalSeconds = 30 * MillisecondsPerSecond;
+        const int FlushIntervalMilliseconds = 30 * MillisecondsPerSecond;
         const string MetricSource = "apps";
 
         private readonly IClock _clock;
@@ -59,7 +58,7 @@ namespace AppCore.Instrumentation
             {
                 while(_isSyncing)
                 {
-                    await Task.Delay(FlushIntervalSeconds);
+                    await Task.Delay(FlushIntervalMilliseconds);
                     await Flush();
                 }
             });
