@@ -16,7 +16,7 @@ namespace AppCore.Data.Entities
             Type = calendar.Type;
             // Ranges are grouped per weekday and ordered by start, then end. A null Ranges gives
             // an empty dictionary, so every day becomes closed.
-            Days = calendar.Ranges?.GroupBy(range => range.Weekday).Select(days => new { Weekday = days.Key, Ranges =  days.OrderBy(day => day.Start).ThenBy(day => day.End).Select(day => day.GetRangeSummary()).ToList() }).ToDictionary(day => day.Weekday, day => day.Ranges) ?? new Dictionary<DayOfWeek, List<string>>();
+            Days = calendar.Ranges?.GroupBy(range => range.Weekday).Select(days => new { Weekday = days.Key, Ranges =  days.OrderBy(range => range.Start).ThenBy(range => range.End).Select(range => range.GetRangeSummary()).ToList() }).ToDictionary(day => day.Weekday, day => day.Ranges) ?? new Dictionary<DayOfWeek, List<string>>();
             // Each weekday without a range gets "Closed", so Days always holds all seven days.
             foreach (DayOfWeek day in Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>().Except(Days.Keys))
                 Days[day] = new List<string> { "Closed" };
