@@ -66,8 +66,8 @@ namespace AppCore.Logging
             var index = 1;
             foreach(var basketProduct in basket.Products)
             {
-                var productDictionary = JsonConvert.SerializeObject(CreateProductDictionary(basketProduct));
-                properties.Add(string.Format("Item{0}", index), productDictionary);
+                var productJson = JsonConvert.SerializeObject(CreateProductDictionary(basketProduct));
+                properties.Add(string.Format("Item{0}", index), productJson);
                 index++;
             }
 
