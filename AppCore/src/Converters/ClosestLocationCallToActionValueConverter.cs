@@ -21,11 +21,10 @@ namespace AppCore.Converters
         /// </summary>
         protected override string Convert(Restaurant value, Type targetType, object parameter, CultureInfo culture)
         {
-            var resturant = value as Restaurant;
-            if (resturant == null) return Language.GetText(AvailableKeys[DETAILS_INDEX]);
+            if (value == null) return Language.GetText(AvailableKeys[DETAILS_INDEX]);
             
-            if (resturant.SupportsOnlineOrdering) return Language.GetText(AvailableKeys[ORDER_INDEX]);
-            else if (resturant.SupportsNationalMenu) return Language.GetText(AvailableKeys[MENU_INDEX]);
+            if (value.SupportsOnlineOrdering) return Language.GetText(AvailableKeys[ORDER_INDEX]);
+            else if (value.SupportsNationalMenu) return Language.GetText(AvailableKeys[MENU_INDEX]);
             else return Language.GetText(AvailableKeys[DETAILS_INDEX]);
         }
 

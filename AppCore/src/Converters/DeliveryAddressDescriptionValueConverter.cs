@@ -21,8 +21,7 @@ namespace AppCore.Converters
             else return string.Empty;
             // Two lines, e.g. "12 Main St Apt 4" then "Springfield, 12345". A null part leaves
             // only its separator.
-            string deliveryAddressDescription = deliveryAddress.StreetAddress + " " + deliveryAddress.Building + Environment.NewLine + deliveryAddress.City + ", " + deliveryAddress.ZipCode;
-            return deliveryAddressDescription;
+            return deliveryAddress.StreetAddress + " " + deliveryAddress.Building + Environment.NewLine + deliveryAddress.City + ", " + deliveryAddress.ZipCode;
         }
     }
 }
