@@ -35,9 +35,7 @@ namespace AppCore
             // Signed-out users send 1 and signed-in users send 2.
             parameters.Add("isguest", viewModel.CurrentUser == null ? "1" : "2");
 
-            var feedbackUrl = createUrl(viewModel.Configuration.FeedbackUrl, parameters);
-
-            return feedbackUrl;
+            return createUrl(viewModel.Configuration.FeedbackUrl, parameters);
         }
 
         private static string createUrl(string url, IDictionary<string, string> parameters = null)

@@ -104,9 +104,7 @@ namespace AppCore.Extensions
             // inclusive.
             var compareTo = new DateTime(range.Start.Year, range.Start.Month, range.Start.Day, timeWanted.Hour, timeWanted.Minute, timeWanted.Second);
 
-            var result = compareTo >= range.Start && compareTo <= range.End;
-
-            return result;
+            return compareTo >= range.Start && compareTo <= range.End;
         }
 
         public static long ToUnixMilliseconds(this DateTime dateTime)
@@ -120,9 +118,7 @@ namespace AppCore.Extensions
         {
             var start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The result is in local time, at the offset the moment itself has.
-            var returnValue = start.AddMilliseconds(milliseconds).ToLocalTime();
-
-            return returnValue;
+            return start.AddMilliseconds(milliseconds).ToLocalTime();
         }
     }
 }
