@@ -113,7 +113,7 @@ namespace AppCore.Logging
         /// </summary>
         private IDictionary<string, string> CreateProductDictionary(BasketProduct basketProduct)
         {
-            var dict = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { ItemNameKey, basketProduct.Name },
                 { ItemIdKey, basketProduct.Id.ToString() },
@@ -121,7 +121,6 @@ namespace AppCore.Logging
                 { CurrencyKey, CurrencyValue },
                 { QuantityKey, basketProduct.Quantity.ToString() }
             };
-            return dict;
         }
     }
 }
