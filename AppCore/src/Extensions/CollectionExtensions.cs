@@ -100,7 +100,7 @@ namespace AppCore.Extensions
 		public static int SafeIndexOf<T>(this IList<T> items, T item)
 		{
 			// An empty or null list returns -1 without calling IndexOf.
-			return items.IsNullOrEmpty() ? -1 : items.IndexOf(item);
+			return items.IsNullOrEmpty() ? Constants.InvalidIndex : items.IndexOf(item);
 		}
 	}
 }

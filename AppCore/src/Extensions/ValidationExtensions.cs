@@ -47,7 +47,7 @@ namespace AppCore.Extensions
                 erroredFieldIndex++;
             }
             
-            return Tuple.Create(CommandValidationResult.Success(), -1);
+            return Tuple.Create(CommandValidationResult.Success(), Constants.InvalidIndex);
         }
     }
 }
