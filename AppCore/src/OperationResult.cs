@@ -1,4 +1,5 @@
 using System;
+using AppCore.ViewModels.Base;
 
 namespace AppCore {
     public class OperationResult {
@@ -37,7 +38,7 @@ namespace AppCore {
         /// <summary>
         /// Info results default to code 0.
         /// </summary>
-        public static OperationResult ShowInfo(string message, Action afterClose = null) => ShowInfo(message, 0,
+        public static OperationResult ShowInfo(string message, Action afterClose = null) => ShowInfo(message, ViewModelBase.NoError,
             afterClose);
 
         public static OperationResult ShowInfo(string message, int resultCode, Action afterClose = null)
@@ -47,13 +48,13 @@ namespace AppCore {
         /// Error results default to code -1 unless a code is supplied.
         /// </summary>
         public static OperationResult ShowError(string message, Action afterClose = null) => ShowError(message,
-            -1, afterClose);
+            ViewModelBase.GeneralError, afterClose);
 
         public static OperationResult ShowError(string message, int resultCode, Action afterClose = null)
             => new OperationResult(message, true, resultCode, afterClose);
 
         public static OperationResult ShowError(Exception exception, Action afterClose = null) => ShowError(exception,
-            -1, afterClose);
+            ViewModelBase.GeneralError, afterClose);
 
         public static OperationResult ShowError(Exception exception, int resultCode, Action afterClose = null)
             => new OperationResult(exception, resultCode, afterClose);
@@ -61,6 +62,6 @@ namespace AppCore {
         /// <summary>
         /// Empty text and no exception, so DisplayMessage is false and nothing is shown.
         /// </summary>
-        public static OperationResult NoMessage() => new OperationResult(string.Empty, false, 0);
+        public static OperationResult NoMessage() => new OperationResult(string.Empty, false, ViewModelBase.NoError);
     }
 }
