@@ -5,8 +5,7 @@ namespace AppCore.Data.Logic
     public interface IContactlessDeliveryRules: IMvxNotifyPropertyChanged
     {
         /// <summary>
-        /// The threshold to show the checkbox when tip is greater than 0,
-        /// and the delivery instruction is empty
+        /// The smallest API length of the delivery instructions at which the checkbox is shown
         /// </summary>
         int CheckboxContactlessDeliveryThreshold { get; }
 
@@ -27,9 +26,8 @@ namespace AppCore.Data.Logic
         bool ShowDeliveryInstructionsInput { get; }
 
         /// <summary>
-        /// Checkbox shouldn't show when the tip is less than 0.01 or more than the
-        /// threshold value. This is to avoid the checkbox from "showing" / "hiding" as the user
-        /// is inputting their tip amount using the keyboard.
+        /// The checkbox shows only when DeliveryInstructionsMaxApiLength is at least
+        /// CheckboxContactlessDeliveryThreshold.
         /// </summary>
         bool ShowCheckbox { get; }
 
