@@ -193,7 +193,7 @@ namespace AppCore.Extensions
 					if (!string.IsNullOrEmpty(prefix)) prefix += " ";
 					return prefix + restaurant.GetManualFireLabel(language);
 				default:
-                    // Every state other than completed, canceled or saved reads as in progress.
+                    // Every state other than completed, canceled or pending manual fire reads as in progress.
                     return language.GetText("DisplayExtension_OrderState_InProgress");
             }
         }
