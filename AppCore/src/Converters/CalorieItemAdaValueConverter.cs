@@ -7,7 +7,7 @@ using MvvmCross.Localization;
 namespace AppCore.Converters
 {
     /// <summary>
-    /// A computed value used to convert a <see cref="MenuItem" /> into a calorie text string.
+    /// A computed value used to convert an <see cref="ICalorieItem" /> into a calorie text string.
     /// Ada friendly version
     /// </summary>
     public class CalorieItemAdaValueConverter : CalorieItemValueConverter

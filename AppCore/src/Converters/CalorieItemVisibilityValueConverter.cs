@@ -21,7 +21,7 @@ namespace AppCore.Converters
         }
 
         /// <summary>
-        /// If the value is not a visibility or boolean, it is assumed to be a <see cref="MenuItem"/>
+        /// If the value is not a visibility or boolean, it is assumed to be an <see cref="ICalorieItem"/>
         /// This method uses the calorie range <see cref="CalorieItemValueConverter"/> to determine if the
         /// calorie range has any content
         /// </summary>

@@ -17,7 +17,6 @@ namespace AppCore.Data.Entities
             
             /// <remarks>
             /// May be null, this is expected if the user has chosen not to place a location-based order.
-            /// See <see cref="AppCore.ViewModels.Adapters.DeliveryDestination.IsValidChoice(AppCore.ViewModels.Adapters.IRestaurant)"/>.
             /// </remarks>
             CurrentRestaurant,
             
