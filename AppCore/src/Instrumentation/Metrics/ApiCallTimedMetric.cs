@@ -20,7 +20,7 @@ namespace AppCore.Instrumentation.Metrics
             _sourceType = sourceType;
             _method = method;
             _successful = successful;
-            // For example, a successful call yields tags "call:OloClient_LogMetrics" and
+            // For example, a successful call yields tags "call:MellaniaClient_LogMetrics" and
             // "successful:True".
             _tags = new List<string>
             {
