@@ -27,7 +27,7 @@ namespace AppCore.Extensions
 
             var indexOfDot = input.IndexOf('.', indexOfAt + 1);
 
-            if (indexOfDot <= indexOfAt + 1 || indexOfDot > input.Length - (2))
+            if (indexOfDot <= indexOfAt + 1 || indexOfDot > input.Length - 2)
                 return false;
 
             return input.IndexOfAny(new [] { ',', ' ', ';' }) >= 0 ? false : true;
