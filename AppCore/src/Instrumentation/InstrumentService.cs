@@ -41,8 +41,7 @@ namespace AppCore.Instrumentation
         }
 
         /// <summary>
-        /// Calling this without a prior Begin, or without a handler set, throws a
-        /// NullReferenceException.
+        /// Calling this without a prior Begin throws a NullReferenceException.
         /// </summary>
         public void EndRecordingMetric(bool success)
         {
