@@ -3,9 +3,6 @@ using System.Threading.Tasks;
 using MvvmCross.Plugins.Location;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
-using AccuracyLevel = MvvmCross.Plugins.Location.MvxLocationAccuracy;
-using GeoLocation = MvvmCross.Plugins.Location.MvxGeoLocation;
-using GpsOptions = MvvmCross.Plugins.Location.MvxLocationOptions;
 
 namespace AppCore.Services
 {
@@ -33,7 +30,7 @@ namespace AppCore.Services
         /// </summary>
         public bool LocationServiceStarted => _locationWatcher != null && _locationWatcher.Started;
 
-        public GeoLocation CurrentLocation
+        public MvxGeoLocation CurrentLocation
         {
             get
             {
@@ -65,9 +62,9 @@ namespace AppCore.Services
             {
                 return false;
             }
-            var options = new GpsOptions
+            var options = new MvxLocationOptions
             {
-                Accuracy = AccuracyLevel.Coarse,
+                Accuracy = MvxLocationAccuracy.Coarse,
                 TimeBetweenUpdates = TimeSpan.FromMinutes(10),
                 TrackingMode = TracksInBackground
                     ? MvxLocationTrackingMode.Background
@@ -84,7 +81,7 @@ namespace AppCore.Services
             _locationWatcher.Stop();
         }
 
-        private void OnLocationChanged(GeoLocation location)
+        private void OnLocationChanged(MvxGeoLocation location)
         {
             // Carries no position; handlers read CurrentLocation to get the new value.
             CurrentLocationChanged?.Invoke(this, EventArgs.Empty);
