@@ -23,9 +23,9 @@ namespace AppCore.Services
 
         /// <summary>
         /// Selected choices preload existing selections when a basket item is edited.
-        /// allowOptionSelection and parentOptionGroupId apply to nested option groups.
+        /// allowOptionSelection and parentOptionId apply to nested option groups.
         /// </summary>
-        void SetOptionGroups(IList<OptionGroup> optionGroups, OptionGroupViewModelBase viewModel, IList<BasketChoice> selectedChoices = null, bool allowOptionSelection = true, long? parentOptionGroupId = null);
+        void SetOptionGroups(IList<OptionGroup> optionGroups, OptionGroupViewModelBase viewModel, IList<BasketChoice> selectedChoices = null, bool allowOptionSelection = true, long? parentOptionId = null);
         /// <summary>
         /// Without a parent option ID, top-level selections are returned.
         /// </summary>

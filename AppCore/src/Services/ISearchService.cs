@@ -14,7 +14,7 @@ namespace AppCore.Services
     {
         Task<Restaurant> GetRestaurant(long restaurantId);
 
-        Task<Restaurant> GetRestaurantBySlug(string restaurant);
+        Task<Restaurant> GetRestaurantBySlug(string slug);
 
         /// <summary>
         /// Resolves nearby restaurants from a free-text address rather than coordinates.
