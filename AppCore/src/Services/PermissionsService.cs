@@ -127,11 +127,11 @@ namespace AppCore.Services
             _permissionRequestPromptCount.TryGetValue(permission, out int requestPermissionPromptCount);
 
             // && binds tighter than ||. Below the limit, the platform rationale query is skipped.
-            var hasMetPermissionPromptLimit = requestPermissionPromptCount < PromptLimit ||
+            var canPromptAgain = requestPermissionPromptCount < PromptLimit ||
                     _platformPermissionRationaleEnabled && await _platformPermissionsService.ShouldShowRequestPermissionRationaleAsync(permission);            
             
             // Unknown still allows a request after the stored count has reached the limit.
-            return hasMetPermissionPromptLimit || await GetPermissionStatusAsync(permission) == PermissionStatus.Unknown;
+            return canPromptAgain || await GetPermissionStatusAsync(permission) == PermissionStatus.Unknown;
         }
 
         /// <summary>
