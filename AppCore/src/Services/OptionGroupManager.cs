@@ -220,7 +220,7 @@ namespace AppCore.Services
                 else
                 {
                     selectedOptionPair.Option.IsSelected = true;
-                    ((IQuantifiable)selectedOptionPair.Option).Quantity = selectedOptionPair.BasketChoice.Quantity;
+                    selectedOptionPair.Option.Quantity = selectedOptionPair.BasketChoice.Quantity;
                 }
 
                 // Sub-choices are the run of later choices indented deeper than this one. For
@@ -264,7 +264,7 @@ namespace AppCore.Services
                 // which of its three inline slots is chosen.
                 var list = new List<OptionSelectionItem>
                 {
-                    new OptionSelectionItem {Id = ((IMenuOption)selection.Container).Id},
+                    new OptionSelectionItem {Id = selection.Container.Id},
                     new OptionSelectionItem {Id = selection.Option.Id, Name = selection.Option.Name, Quantity = selection.BasketChoice.Quantity}
                 };
                 SelectCachedSubOptions(viewModel, list);
@@ -402,7 +402,7 @@ namespace AppCore.Services
                     .Select(option => new OptionSelectionItem
                     {
                         Id = option.Id,
-                        Quantity = ((IQuantifiable) option).Quantity,
+                        Quantity = option.Quantity,
                         Name = option.Name
                     })
                     .Union(_selectedSubOptionIds.Values.Where(suboptions => suboptions != null).SelectMany(suboptions => suboptions))
@@ -721,7 +721,7 @@ namespace AppCore.Services
             }
 
             option.IsSelected = true;
-            ((IQuantifiable) option).Quantity = quantity;
+            option.Quantity = quantity;
 
             if (optionSelectionItems != null)
             {
@@ -751,7 +751,7 @@ namespace AppCore.Services
             _selectedSubOptionIds.Remove(option.Id);
             _selectedSubCustomFields.Remove(option.Id);
             option.IsSelected = false;
-            ((IQuantifiable) option).Quantity = 0;
+            option.Quantity = 0;
 
             // Inform vendor viewmodel of any suboption changes
             if (!option.SelectedSubOptions.IsNullOrEmpty())
