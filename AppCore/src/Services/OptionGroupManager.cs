@@ -383,8 +383,7 @@ namespace AppCore.Services
                 .Union(_selectedSubCustomFields.SelectMany(pair => pair.Value ?? new List<CustomFieldValue>()))
                 .ToList();
 
-            var result = new OptionSelection { ParentOptionId = parentOptionId, Options = selectedOptions.ToList(), CustomFieldValues = customFieldValues };
-            return result;
+            return new OptionSelection { ParentOptionId = parentOptionId, Options = selectedOptions.ToList(), CustomFieldValues = customFieldValues };
         }
 
         private IList<OptionSelectionItem> GetCurrentOptionSelections()

@@ -210,8 +210,7 @@ namespace AppCore.Services
 
         public async Task<IEnumerable<FaveLocation>> ListFavoriteLocations()
         {
-            var favorites = (await _client.ListUserFaveLocationsAsync(_stateManager.CurrentUser.AuthToken)).ToList();
-            return favorites;
+            return (await _client.ListUserFaveLocationsAsync(_stateManager.CurrentUser.AuthToken)).ToList();
         }
 
         public Task DeleteFavoriteLocation(long vendorId)

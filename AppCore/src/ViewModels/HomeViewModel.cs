@@ -183,9 +183,7 @@ namespace AppCore.ViewModels
             {
                 // A missing status or missing delivery list counts as finished, and All is true
                 // for an empty list.
-                var areOrdersDelivered = _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries == null || _recentOrderDeliveryStatus.Deliveries.All(delivery => delivery.Status.In(DeliveryState.Canceled, DeliveryState.Delivered));
-
-                return areOrdersDelivered;
+                return _recentOrderDeliveryStatus == null || _recentOrderDeliveryStatus.Deliveries == null || _recentOrderDeliveryStatus.Deliveries.All(delivery => delivery.Status.In(DeliveryState.Canceled, DeliveryState.Delivered));
             }
         }
 
