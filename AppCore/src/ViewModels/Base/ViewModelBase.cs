@@ -722,8 +722,7 @@ namespace AppCore.ViewModels.Base
             // Dialogs must be shown on the main thread, and the awaits above may resume elsewhere.
             // This method returns without waiting for the dialog. When redemption succeeds with
             // location allowed, only the title is set.
-            var _uiThreadDispatcher = new Lazy<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>(() => Mvx.Resolve<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>());
-            _uiThreadDispatcher.Value.RequestMainThreadAction(
+            Mvx.Resolve<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>().RequestMainThreadAction(
                 async () =>
                 {
                     await InputService.GetChoiceAsync(new DialogParameters
