@@ -355,7 +355,7 @@ namespace AppCore.ViewModels
                         }
 
                         CurrentCommand = StartLocationServiceCommand;
-                        PublishCommandFinishedMessage(0);
+                        PublishCommandFinishedMessage(NoError);
                     }));
             }
         }

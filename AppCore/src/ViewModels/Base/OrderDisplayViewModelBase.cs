@@ -524,7 +524,7 @@ namespace AppCore.ViewModels.Base
                 // always get a completion.
                 if (!CanEditCancelOrder)
                 {
-                    PublishCommandFinishedMessage(0);
+                    PublishCommandFinishedMessage(NoError);
                     return;
                 }
 
@@ -543,7 +543,7 @@ namespace AppCore.ViewModels.Base
                 // positive -> do not cancel order;  cancel operation
                 if (button == ButtonType.Positive)
                 {
-                    PublishCommandFinishedMessage(0);
+                    PublishCommandFinishedMessage(NoError);
                     return;
                 }
 
@@ -610,7 +610,7 @@ namespace AppCore.ViewModels.Base
             // command just reports finished.
             if (!SupportsOloAuthentication)
             {
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -629,7 +629,7 @@ namespace AppCore.ViewModels.Base
             var password = await _inputService.GetStringAsync(inputParameters, input => input.IsValidPassword());
             if (string.IsNullOrWhiteSpace(password))
             {
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -694,7 +694,7 @@ namespace AppCore.ViewModels.Base
                 };
 
                 await _inputService.GetChoiceAsync(choiceParameters);
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -711,7 +711,7 @@ namespace AppCore.ViewModels.Base
 
             if (string.IsNullOrWhiteSpace(FavoriteName))
             {
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -784,7 +784,7 @@ namespace AppCore.ViewModels.Base
         {
             if (!canShowInfo())
             {
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -796,7 +796,7 @@ namespace AppCore.ViewModels.Base
             };
 
             await _inputService.GetChoiceAsync(dialogParameters);
-            PublishCommandFinishedMessage(0);
+            PublishCommandFinishedMessage(NoError);
         }
 
         /// <summary>
