@@ -450,8 +450,8 @@ namespace AppCore.Services
 
         private CommandValidationResult ValidateGroup(IMenuOptionGroup optionGroup)
         {
-            // The && means IsValid runs only for rules that apply, which the MaxLength rule relies
-            // on before calling Trim.
+            // The && means IsValid runs only for rules that apply, which the MinSelects and
+            // MaxSelects rules rely on when the group sets no such bound.
             var groupValidationRule = _groupValidationRules
                 .Where(rule => rule.AppliesTo(optionGroup) && !rule.IsValid(optionGroup))
                 .FirstOrDefault();
@@ -463,7 +463,7 @@ namespace AppCore.Services
 
         private CommandValidationResult ValidateCustomFields(IList<IMenuOptionGroup> optionGroups)
         {
-            // Perform group validation only on selected options (optimization)
+            // Perform custom field validation only on selected options (optimization)
             var selectedOptionIds = GetCurrentOptionSelections().Select(option => option.Id).ToList();
 
             // This scans every group's fields, limited to options currently selected.

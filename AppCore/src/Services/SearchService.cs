@@ -39,7 +39,7 @@ namespace AppCore.Services
             _client = client;
             _configuration = configuration;
 
-            // Menus live 15 minutes with maxSize 1. The other caches take lifetime and size
+            // Menus live 15 minutes and hold a single entry. The other caches take lifetime and size
             // positionally.
             _menuCache = new MemoryCache<long, IEnumerable<Category>>(clock, TimeSpan.FromMinutes(15), entryLimit:1);
             _restaurantCache = new MemoryCache<long, Restaurant>(clock, TimeSpan.FromMinutes(60), 25);

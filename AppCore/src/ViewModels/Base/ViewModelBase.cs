@@ -324,7 +324,7 @@ namespace AppCore.ViewModels.Base
 
         private bool IsUserFriendlyException(Exception exception)
         {
-            // An OloApiException counts only when the API flagged it as customer-friendly.
+            // A MellaniaApiException counts only when the API flagged it as customer-friendly.
             return exception is UserFacingException || exception is NetworkCircuitBreakerException || (exception as MellaniaApiException)?.IsCustomerFriendlyError == true;
         }
 
