@@ -349,9 +349,9 @@ namespace AppCore.ViewModels.Checkout
         {
             switch (exception)
             {
-                case MellaniaApiException loginException:
+                case MellaniaApiException apiException:
 
-                    switch (loginException.Error.Code)
+                    switch (apiException.Error.Code)
                     {
                         case ErrorCode.AuthDeclined:
                         case ErrorCode.InvalidAvs:
