@@ -521,11 +521,11 @@ namespace AppCore.ViewModels.Checkout
 						NeutralButton = Language.GetText("Basket_DialogCancelPrompt")
 					};
 
-					var deliveryMode = await InputService.GetChoiceListAsync(parameters);
+					var deliveryModeIndex = await InputService.GetChoiceListAsync(parameters);
 
-					if (deliveryMode.HasValue)
+					if (deliveryModeIndex.HasValue)
 					{
-						CurrentDeliveryMode = SupportedDeliveryModes[deliveryMode.Value];
+						CurrentDeliveryMode = SupportedDeliveryModes[deliveryModeIndex.Value];
 
 						// Maps the selection back to its dialog label. The choices list was built
 						// in the same order as SupportedDeliveryModes.
@@ -552,11 +552,11 @@ namespace AppCore.ViewModels.Checkout
 					NeutralButton = Language.GetText("Basket_DialogCancelPrompt")
 				};
 
-				var timeMode = await InputService.GetChoiceListAsync(timeModeParameters);
+				var timeModeIndex = await InputService.GetChoiceListAsync(timeModeParameters);
 
 				// A cancelled time-mode dialog also skips the date picker.
-				if (timeMode.HasValue)
-					CurrentTimeMode = SupportedTimeModes[timeMode.Value];
+				if (timeModeIndex.HasValue)
+					CurrentTimeMode = SupportedTimeModes[timeModeIndex.Value];
 				else
 					continueToTimeSelection = false;
 			}
