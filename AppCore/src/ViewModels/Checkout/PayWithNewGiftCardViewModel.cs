@@ -241,7 +241,7 @@ namespace AppCore.ViewModels.Checkout
                            bool pinIsMandatory = PinIsMandatory;
                            bool needsValidAccountCheck = false;
 
-                           OperationResult OnInitResultSuccess()
+                           OperationResult SuccessCallback()
                            {
                                // PinIsMandatory is set only after the check, so validation on this
                                // first submit does not demand a PIN before the server has said it
@@ -302,7 +302,7 @@ namespace AppCore.ViewModels.Checkout
                                OnAddPaymentCommandFinished?.Invoke(this, EventArgs.Empty);
                            }),
                            () => IsAddingGiftCard,
-                           onSuccess: OnInitResultSuccess);
+                           onSuccess: SuccessCallback);
                        },
                        ValidateForSubmission,
                        () => !IsAddingGiftCard));
