@@ -367,7 +367,7 @@ namespace AppCore.ViewModels.Checkout
 		{
 			// Only rewards that carry a RewardId can be removed. Entries without an id are skipped
 			// and stay applied.
-			var appliedOffer = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(wid => wid.RewardId.Value).ToList();
+			var appliedOfferIds = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(reward => reward.RewardId.Value).ToList();
 
 			OperationResult SuccessCallback()
 			{
@@ -381,7 +381,7 @@ namespace AppCore.ViewModels.Checkout
 				CurrentCommand = LoyaltyCommand;
 				// Nothing is added and every offer with an id is removed, which clears the
 				// basket's applied offers.
-				await BasketService.ModifyRewards(LoyaltyScheme.Membership.Id, new List<string>(), appliedOffer);
+				await BasketService.ModifyRewards(LoyaltyScheme.Membership.Id, new List<string>(), appliedOfferIds);
 			}), () => BasketUpdateInProgress, false, null, SuccessCallback);
 		}
 
