@@ -269,41 +269,41 @@ namespace AppCore.ViewModels.Checkout
 
             switch (paymentOption)
             {
-                case PayInStoreOption pios:
+                case PayInStoreOption _:
                     ShowSubViewModel<PayWithPayInStoreViewModel, decimal>(
                         new PayWithPayInStoreViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance),
 						amount => ProcessPaymentOption(amount, processAmountChange));
                     break;
-				case PayWithExternalOption pwe:
+				case PayWithExternalOption _:
 					ShowSubViewModel<PayWithExternalViewModel, decimal>(
 						new PayWithExternalViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance),
 						amount => ProcessPaymentOption(amount, processAmountChange));
 					break;
-                case PayWithBillingAccountOption pwba:
+                case PayWithBillingAccountOption billingAccountOption:
                     ShowSubViewModel<PayWithBillingAccountViewModel, decimal>(
-                        new PayWithBillingAccountViewModel.NavigationParameters(pwba.Account.Description, paymentOption.Amount, RemainingBalance),
+                        new PayWithBillingAccountViewModel.NavigationParameters(billingAccountOption.Account.Description, paymentOption.Amount, RemainingBalance),
 						amount => ProcessPaymentOption(amount, processAmountChange));
                     break;
-				case PayWithNewCreditCardOption pwnccn:
+				case PayWithNewCreditCardOption _:
                     ShowSubViewModel<PayWithNewCreditCardViewModel, CreditCardAccount>(
                         new PayWithNewCreditCardViewModel.NavigationParameters(paymentOption.Description, decimal.Zero, RemainingBalance, null, _restaurant.Country),
                         account => ProcessPaymentOption<IPaymentOption>(new PayWithNewCreditCardAccountOption(account, Language), processNewOption));
                     break;
-                case PayWithNewGiftCardOption pwngcn:
+                case PayWithNewGiftCardOption newGiftCardOption:
                     ShowSubViewModel<PayWithNewGiftCardViewModel, GiftCardAccount>(
-                        new PayWithNewGiftCardViewModel.NavigationParameters(pwngcn.Description, decimal.Zero, RemainingBalance, pwngcn.Scheme.Id, null),
+                        new PayWithNewGiftCardViewModel.NavigationParameters(newGiftCardOption.Description, decimal.Zero, RemainingBalance, newGiftCardOption.Scheme.Id, null),
                         account => ProcessPaymentOption<IPaymentOption>(new PayWithNewGiftCardAccountOption(account, Language), processNewOption));
                     break;
-				case PayWithNewCreditCardAccountOption pwnccao:
-					var pwnccaoJson = _jsonConverter.SerializeObject(pwnccao.Account);
+				case PayWithNewCreditCardAccountOption creditCardAccountOption:
+					var creditCardAccountJson = _jsonConverter.SerializeObject(creditCardAccountOption.Account);
 					ShowSubViewModel<PayWithNewCreditCardViewModel, CreditCardAccount>(
-						new PayWithNewCreditCardViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance, pwnccaoJson, Restaurant.Country),
+						new PayWithNewCreditCardViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance, creditCardAccountJson, Restaurant.Country),
 						account => ProcessPaymentOption<IPaymentOption>(new PayWithNewCreditCardAccountOption(account, Language), processEditedNewOption));
 					break;
-				case PayWithNewGiftCardAccountOption pwngcao:
-					var pwngcaoJson = _jsonConverter.SerializeObject(pwngcao.Account);
+				case PayWithNewGiftCardAccountOption giftCardAccountOption:
+					var giftCardAccountJson = _jsonConverter.SerializeObject(giftCardAccountOption.Account);
 					ShowSubViewModel<PayWithNewGiftCardViewModel, GiftCardAccount>(
-						new PayWithNewGiftCardViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance, pwngcao.Account.BillingSchemeId, pwngcaoJson),
+						new PayWithNewGiftCardViewModel.NavigationParameters(paymentOption.Description, paymentOption.Amount, RemainingBalance, giftCardAccountOption.Account.BillingSchemeId, giftCardAccountJson),
 						account => ProcessPaymentOption<IPaymentOption>(new PayWithNewGiftCardAccountOption(account, Language), processEditedNewOption));
 					break;
             }
@@ -445,9 +445,9 @@ namespace AppCore.ViewModels.Checkout
 
 		public override LoadingIndicatorBindings GetLoadingIndicatorBindings()
 		{
-			var lib = new LoadingIndicatorBindings();
-			lib.Add(vm => ((PaymentOptionsViewModel)vm).IsDeletingBillingAccount, Language.GetText("PaymentOptions_DeleteCard"));
-			return lib;
+			var bindings = new LoadingIndicatorBindings();
+			bindings.Add(vm => ((PaymentOptionsViewModel)vm).IsDeletingBillingAccount, Language.GetText("PaymentOptions_DeleteCard"));
+			return bindings;
 		}
 
 		protected override void OnDispose()
