@@ -105,7 +105,7 @@ namespace AppCore.ViewModels.Checkout
 				// day. For example, a minimum of 14:15 gives midnight of the next day minus 15
 				// minutes, which is 23:45 today.
 				if (AdvancedOrderDays == ForceCurrentDay)
-					return LocalAdvanceOrderTimeMinimum.Date.AddDays(1).AddMinutes(0 - WantedTimeIntervalMinutes);
+					return LocalAdvanceOrderTimeMinimum.Date.AddDays(1).AddMinutes(-WantedTimeIntervalMinutes);
 				else
 					return LocalAdvanceOrderTimeMinimum.AddDays(AdvancedOrderDays);
 			}
@@ -282,9 +282,7 @@ namespace AppCore.ViewModels.Checkout
 
 					if (parameters.VendorId != 0)
 					{
-						Restaurant vendor = await _searchService.GetRestaurant(parameters.VendorId);
-
-						Vendor = vendor;
+						Vendor = await _searchService.GetRestaurant(parameters.VendorId);
 						SupportedDeliveryModes = Vendor.GetSupportedDeliveryModes().ToList();
 						SupportedTimeModes = Vendor.SupportedTimeModes;
 						AdvancedOrderDays = Vendor.AdvanceOrderDays;
