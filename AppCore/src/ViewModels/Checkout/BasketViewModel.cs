@@ -842,9 +842,9 @@ namespace AppCore.ViewModels.Checkout
 
 					if (!Restaurant.SupportsBasketTransfers)
 					{
-						// An unsupported transfer ends the command with a -1 result and opens no
-						// picker.
-						PublishCommandFinishedMessage(-1);
+						// An unsupported transfer ends the command with a GeneralError result and
+						// opens no picker.
+						PublishCommandFinishedMessage(GeneralError);
 					}
 					else
 					{
@@ -903,7 +903,7 @@ namespace AppCore.ViewModels.Checkout
 			if (!(exception is MellaniaApiException))
 				return false;
 
-			ReportError(exception, false, true, -1);
+			ReportError(exception, false, true, GeneralError);
 			return true;
 		}
 

@@ -473,7 +473,7 @@ namespace AppCore.ViewModels.Checkout
 						// This early return has to clear the busy flag and publish completion
 						// itself, because it skips the shared exit below.
 						IsUpdatingOrderSetup = false;
-						PublishCommandFinishedMessage(0);
+						PublishCommandFinishedMessage(NoError);
 						return;
 					}
 
@@ -486,7 +486,7 @@ namespace AppCore.ViewModels.Checkout
 					ShowViewModel<FindLocationsViewModel>(FindLocationsViewModel.NavigationParameters.CreateMenuNavigation(OrderMode, false));
 			}
 			IsUpdatingOrderSetup = false;
-			PublishCommandFinishedMessage(0);
+			PublishCommandFinishedMessage(NoError);
 		}
 
 		public ICommand ToggleContactlessDeliveryCommand => new MvxCommand(() => ContactlessDelivery = !ContactlessDelivery);
@@ -532,7 +532,7 @@ namespace AppCore.ViewModels.Checkout
 						StateManager.CurrentHandoffSelection.DeliveryModeLabel = choices[index];
 					}
 				}
-				PublishCommandFinishedMessage(0);
+				PublishCommandFinishedMessage(NoError);
 			}));
 
 		public ICommand SetTimeWantedCommand => _setTimeWantedCommand ?? (_setTimeWantedCommand = new MvxCommand(async () =>
@@ -562,7 +562,7 @@ namespace AppCore.ViewModels.Checkout
 			// Only Advance needs an explicit date and time.
 			if (CurrentTimeMode != TimeMode.Advance || !continueToTimeSelection)
 			{
-				PublishCommandFinishedMessage(0);
+				PublishCommandFinishedMessage(NoError);
 				return;
 			}
 
@@ -581,7 +581,7 @@ namespace AppCore.ViewModels.Checkout
 			if (timeWanted.HasValue)
 				CurrentTimeWanted = timeWanted;
 
-			PublishCommandFinishedMessage(0);
+			PublishCommandFinishedMessage(NoError);
 		}));
 
 		public ICommand ManualFireTutorialCommand => _manualFireTutorialCommand ?? (_manualFireTutorialCommand = new MvxCommand(async () =>
@@ -597,7 +597,7 @@ namespace AppCore.ViewModels.Checkout
 
 			await InputService.GetChoiceAsync(parameters);
 
-			PublishCommandFinishedMessage(0);
+			PublishCommandFinishedMessage(NoError);
 		}));
 
 		public ICommand SetSavedDeliveryAddressCommand => _setSavedDeliveryAddressCommand ??
@@ -609,7 +609,7 @@ namespace AppCore.ViewModels.Checkout
 
 			DeliveryAddresses.SelectObject(address.Object);
 
-			PublishCommandFinishedMessage(0);
+			PublishCommandFinishedMessage(NoError);
 		}
 
 		public ICommand DeleteDeliveryAddressCommand => _deleteDeliveryAddressCommand ??
@@ -633,9 +633,9 @@ namespace AppCore.ViewModels.Checkout
 
 			var response = await InputService.GetChoiceAsync(inputParameters);
 
-			// 0 is the positive (Yes) button. Any other response, including dismissal, counts as
+			// Positive is the Yes button. Any other response, including dismissal, counts as
 			// No.
-			if (response != 0)
+			if (response != ButtonType.Positive)
 			{
 				// No selected
 				PublishCommandFinishedMessage(index);
@@ -686,7 +686,7 @@ namespace AppCore.ViewModels.Checkout
 		{
 			CurrentCommand = ToggleEditModeCommand;
 			IsEditing = !IsEditing;
-			PublishCommandFinishedMessage(0);
+			PublishCommandFinishedMessage(NoError);
 		}));
 
 	public override LoadingIndicatorBindings GetLoadingIndicatorBindings()

@@ -260,9 +260,9 @@ namespace AppCore.ViewModels.Checkout
             // so this constructor gets a month from 1 to 12.
             DateTime expiry = new DateTime(ExpiryYear.Value, month, DateTime.DaysInMonth(ExpiryYear.Value, month));
             // The check compares against today's date at midnight, so a card expiring today still
-            // passes. This failure uses -1 instead of one of the field error codes.
+            // passes. This failure uses GeneralError instead of one of the field error codes.
             if (expiry.Ticks < DateTime.Now.Date.Ticks)
-                return CommandValidationLocalizedFailure(LocalizableStrings.PayWithNewCreditCard_Validation_ErrorMessage_ExpirationInPast, -1);
+                return CommandValidationLocalizedFailure(LocalizableStrings.PayWithNewCreditCard_Validation_ErrorMessage_ExpirationInPast, GeneralError);
 
             return base.ValidateForSubmission();
         }

@@ -438,9 +438,9 @@ namespace AppCore.ViewModels.Checkout
 			// one option; otherwise the user is asked to choose a payment.
 			if (_restaurant.SupportsSplitPayments && PaymentOptions.Count() > 1)
 			{
-				return CommandValidationLocalizedFailure("PaymentOptions_BalanceRemaining", -1, RemainingBalance.ToString("C"));
+				return CommandValidationLocalizedFailure("PaymentOptions_BalanceRemaining", GeneralError, RemainingBalance.ToString("C"));
 			}
-			return CommandValidationLocalizedFailure("PaymentOptions_ChoosePayment", -1);
+			return CommandValidationLocalizedFailure("PaymentOptions_ChoosePayment", GeneralError);
 		}
 
 		public override LoadingIndicatorBindings GetLoadingIndicatorBindings()

@@ -246,7 +246,7 @@ namespace AppCore.ViewModels.Checkout
         {
             if (!canShowInfo())
             {
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return;
             }
                 
@@ -257,7 +257,7 @@ namespace AppCore.ViewModels.Checkout
                 PositiveButton = Language.GetText("Button_Ok")
             });
 
-            PublishCommandFinishedMessage(0);
+            PublishCommandFinishedMessage(NoError);
         }
 
         private async Task PlaceOrder()
@@ -416,7 +416,7 @@ namespace AppCore.ViewModels.Checkout
                              RaisePropertyChanged(() => ShowSuggestedTip);
                              RaisePropertyChanged(() => HasTip);
 
-                             PublishCommandFinishedMessage(0);
+                             PublishCommandFinishedMessage(NoError);
                          });
                      }
                  }, () => !IsPlacingOrder && !IsUpdatingBasket)); // do not allow multiple attempts to place an order, or modify the basket
