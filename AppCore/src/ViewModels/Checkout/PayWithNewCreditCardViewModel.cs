@@ -234,7 +234,7 @@ namespace AppCore.ViewModels.Checkout
             if (!CardNumber.IsValidCreditCardNumber())
                 return CommandValidationLocalizedFailure(LocalizableStrings.PayWithNewCreditCard_Validation_ErrorMessage_CreditCardNumber, CreditCardNumberError);
 
-            if (string.IsNullOrWhiteSpace(CVV) || CVV.Length < 3 || CVV.Length > 4)
+            if (string.IsNullOrWhiteSpace(CVV) || CVV.Length < 3 || CVV.Length > CVVMaxLength)
                 return CommandValidationLocalizedFailure(LocalizableStrings.PayWithNewCreditCard_Validation_ErrorMessage_Cvv, CvvError);
 
             if (string.IsNullOrWhiteSpace(ZipCode))
