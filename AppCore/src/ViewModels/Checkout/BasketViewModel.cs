@@ -303,8 +303,8 @@ namespace AppCore.ViewModels.Checkout
 			// These bundles act as presentation flags. Only the key matters; the value is left
 			// empty.
 			var parameters = new MvxBundle(new Dictionary<string, string> { { "__IN_PLACE__", "" } });
-			// Only pickup and dine-in open a menu. Any other mode leaves this command doing
-			// nothing.
+			// Order ahead opens the restaurant menu and scan and pay opens the product scanner.
+			// Any other mode leaves this command doing nothing.
 			switch (CurrentBasket.Mode)
 			{
 				case OrderMode.OrderAhead:
@@ -427,9 +427,9 @@ namespace AppCore.ViewModels.Checkout
 						if (loyaltyRewards == null)
 							return;
 
-						// Rewards are sent only when their state changes. Unselected rewards are
-						// applied, and rewards removed from the selection are un-applied only if
-						// they were applied and carry an id.
+						// Rewards are sent only when their state changes. Selected rewards that are
+						// not applied yet are applied, and rewards left out of the selection are
+						// un-applied only if they were applied and carry an id.
 						var rewardsToApply = loyaltyRewards.AppliedLoyaltyRewards.Where(reward => !reward.Applied).Select(reward => reward.Reference).ToList();
 						var rewardsToUnApply = loyaltyRewards.UnAppliedLoyaltyRewards.Where(reward => reward.Applied && reward.RewardId.HasValue).Select(reward => reward.RewardId.Value).ToList();
 
@@ -973,8 +973,8 @@ namespace AppCore.ViewModels.Checkout
 		{
 			var bindings = new LoadingIndicatorBindings();
 
-			// The views are cast to BasketViewModel because the bindings are built against the
-			// base type.
+			// The view models are cast to BasketViewModel because the bindings are built against
+			// the base type.
 			bindings.Add(vm => ((BasketViewModel)vm).BasketUpdateInProgress, Language.GetText("Basket_Update_Loading"));
 			bindings.Add(vm => ((BasketViewModel)vm).IsValidatingBasket, Language.GetText("Basket_Validate_Loading"));
 
