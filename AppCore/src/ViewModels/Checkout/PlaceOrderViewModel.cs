@@ -148,9 +148,9 @@ namespace AppCore.ViewModels.Checkout
         {
             await SafeOperation(Task.Run(async () =>
             {
-                    // A basket with a nonzero total needs at least one payment option. A zero
-                    // total, or a null basket (null != 0 is true, so it also throws), is the only
-                    // case allowed through with no options.
+                    // A basket with a nonzero total needs at least one payment option. A null
+                    // basket also throws, as null != 0 is true, so a zero total is the only case
+                    // allowed through with no options.
                     if (_stateManager.CurrentPaymentOptions.IsNullOrEmpty() && _stateManager.CurrentBasket?.Total != 0)
                         throw new Exception($"Attempted to load {nameof(PlaceOrderViewModel)} but no Payment Options were found.");
 
