@@ -95,8 +95,8 @@ namespace AppCore.ViewModels.Checkout
 
         protected async override Task Continue()
         {
-            // The default result carries no message. If the finishing call throws, this default is
-            // what the success callback returns.
+            // The default result carries no message. If the finishing call throws, the success
+            // callback is not run, so this default is never returned.
             var result = OperationResult.NoMessage();
             // The lambda reads the result when it is called, so it returns the value assigned
             // inside the task rather than this default.
