@@ -168,7 +168,7 @@ namespace AppCore.ViewModels.Checkout
                         throw new Exception($"Billing scheme with id {schemeId} is not a gift card billing scheme");
 
                     // First throws when no field is named "number", so the null check below never
-                    // runs; the caught exception still fails Init.
+                    // fails; the caught exception still fails Init.
                     var cardValueField = billingScheme.Fields.First(f => f.Name == "number");
                     if (cardValueField == null)
                         throw new Exception($"Required stored value field 'number' not found for scheme with id {schemeId}");
