@@ -165,7 +165,7 @@ namespace AppCore.ViewModels.User
 
 					// All() is true on an empty list, so a response with no deliveries also stops
 					// the timer.
-					if (deliveryStatus.Deliveries.All(wid => wid.Status == DeliveryState.Delivered || wid.Status == DeliveryState.Canceled))
+					if (deliveryStatus.Deliveries.All(delivery => delivery.Status == DeliveryState.Delivered || delivery.Status == DeliveryState.Canceled))
 						_updateTimer.Stop();
 				}
 			}

@@ -110,7 +110,7 @@ namespace AppCore.ViewModels.User
                     // goes straight to the menu.
                     if (!CurrentBasket.AppliedRewards.Select(reward => reward.Reference).Contains(Offer.Reference))
                     {
-                        var appliedOffer = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(wid => wid.RewardId.Value).ToList();
+                        var appliedOffer = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(reward => reward.RewardId.Value).ToList();
                         await BasketService.ModifyRewards(Offer.MembershipId, new List<string> {Offer.Reference}, appliedOffer);
                     }
                 }

@@ -153,7 +153,7 @@ namespace AppCore.ViewModels.Vendor
 
                 // Only the first saved favourite with this vendor id is kept; with none,
                 // FavoriteLocation stays null and the location shows as not favourite.
-                FavoriteLocation = CurrentUser != null ? (await UserService.ListFavoriteLocations()).FirstOrDefault(wid => wid.VendorId == parameters.VendorId) : null;
+                FavoriteLocation = CurrentUser != null ? (await UserService.ListFavoriteLocations()).FirstOrDefault(location => location.VendorId == parameters.VendorId) : null;
             }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
         }
 

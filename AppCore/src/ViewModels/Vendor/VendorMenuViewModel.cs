@@ -126,7 +126,7 @@ namespace AppCore.ViewModels.Vendor
                 var categories = (await _searchService.GetMenu(Restaurant.Id, CurrentBasket?.Id)).ToList();
                 // Images are shown for every category if at least one category has a "mobile-app"
                 // image, so the list stays uniform; with no categories this is false.
-                IncludeCategoryImages = categories.Any(wid => wid.Images?.GetImageUrl("mobile-app") != null);
+                IncludeCategoryImages = categories.Any(category => category.Images?.GetImageUrl("mobile-app") != null);
                 Categories = categories.Select(category => new BindableCategory(category, IncludeCategoryImages)).ToList();
                 // Set after Categories so the style applies to a list that is already populated.
                 CategoryDisplayStyle = Restaurant.GetDisplayStyle();
