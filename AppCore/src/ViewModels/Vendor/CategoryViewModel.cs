@@ -69,18 +69,18 @@ namespace AppCore.ViewModels.Vendor
             // SafeOperation picks the success or error handler once the work ends.
             await SafeOperation(Task.Run(async () =>
                 {
-                    var catService = _searchService.GetCategory(parameters.Id,
+                    var categoryTask = _searchService.GetCategory(parameters.Id,
                                                      parameters.VendorId,
                                                      CurrentBasket?.Id);
-                    var disclaimerService = _searchService.GetMenuItemLabelDisclaimers(
+                    var disclaimersTask = _searchService.GetMenuItemLabelDisclaimers(
                         parameters.VendorId);
 
-                    await Task.WhenAll(catService, disclaimerService);
+                    await Task.WhenAll(categoryTask, disclaimersTask);
 
-                    Category = catService.Result;
+                    Category = categoryTask.Result;
                     // Disclaimers with no text are dropped; a null result leaves Disclaimers null,
                     // which HasDisclaimers treats as none.
-                    Disclaimers = disclaimerService.Result?.Where(d => d.Disclaimer != null).ToList();
+                    Disclaimers = disclaimersTask.Result?.Where(d => d.Disclaimer != null).ToList();
                 })
                 , errorHandler: InitResultError
                 , onSuccess: InitResultSuccess);

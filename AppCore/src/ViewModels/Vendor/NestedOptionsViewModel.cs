@@ -114,10 +114,10 @@ namespace AppCore.ViewModels.Vendor
             {
                 // Started before awaiting so the option group fetch runs alongside vendor
                 // initialisation.
-                var products = _searchService.GetNestedOptionGroups(parameters.OptionId, CurrentBasket?.Id);
-                await Task.WhenAll(Initialize(parameters.VendorId), products);
+                var optionGroupsTask = _searchService.GetNestedOptionGroups(parameters.OptionId, CurrentBasket?.Id);
+                await Task.WhenAll(Initialize(parameters.VendorId), optionGroupsTask);
                 // A null result becomes null rather than an empty list.
-                SetOptionGroups((await products)?.ToList(), null, true);
+                SetOptionGroups((await optionGroupsTask)?.ToList(), null, true);
             }
 
             // Runs off the calling thread; a failure reports an init error instead of throwing to
