@@ -110,8 +110,8 @@ namespace AppCore.ViewModels.User
                     // goes straight to the menu.
                     if (!CurrentBasket.AppliedRewards.Select(reward => reward.Reference).Contains(Offer.Reference))
                     {
-                        var appliedOffer = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(reward => reward.RewardId.Value).ToList();
-                        await BasketService.ModifyRewards(Offer.MembershipId, new List<string> {Offer.Reference}, appliedOffer);
+                        var appliedRewardIds = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId.HasValue).Select(reward => reward.RewardId.Value).ToList();
+                        await BasketService.ModifyRewards(Offer.MembershipId, new List<string> {Offer.Reference}, appliedRewardIds);
                     }
                 }
                 else
