@@ -146,18 +146,18 @@ namespace AppCore.ViewModels.Vendor
                 == NavigationStyle.Inline))
             {
                 //Deep Get Product Request
-                var deep = await _searchService.GetProductOptionGroupsDeep(productId);
+                var deepOptionGroups = await _searchService.GetProductOptionGroupsDeep(productId);
 
                 // ToDictionary throws if the deep result holds duplicate group ids. The lookups
                 // below throw if a group or option is missing from it.
-                var subOptionGroup = deep.ToDictionary(og => og.Id, og => og
+                var deepOptionGroupsById = deepOptionGroups.ToDictionary(og => og.Id, og => og
                 );
 
                 foreach (var optionGroup in optionGroups)
                 {
                     foreach (var option in optionGroup.Options)
                     {
-                        var matchedGroup = subOptionGroup[optionGroup.Id];
+                        var matchedGroup = deepOptionGroupsById[optionGroup.Id];
                         var matchedOption = matchedGroup.Options.First(o => o.Id == option.Id);
 
                         // Only the modifiers are copied from the deep result; all other option
