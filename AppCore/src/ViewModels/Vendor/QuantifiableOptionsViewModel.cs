@@ -47,7 +47,7 @@ namespace AppCore.ViewModels.Vendor
 		{
 			get
 			{
-				return _options.Sum(bo => bo.Quantifiable.Quantity);
+				return _options.Sum(option => option.Quantifiable.Quantity);
 			}
 		}
 
@@ -169,8 +169,8 @@ namespace AppCore.ViewModels.Vendor
 				}
 
 				_optionGroupManager.SetOptionGroups(new List<OptionGroup> { optionGroup }, null);
-				var maxAggregatedQuantity  = _optionGroupManager.OptionGroups.First();
-				var options = maxAggregatedQuantity.Options.Where(option => _selectedIds.Contains(option.Id)).ToArray();
+				var menuOptionGroup  = _optionGroupManager.OptionGroups.First();
+				var options = menuOptionGroup.Options.Where(option => _selectedIds.Contains(option.Id)).ToArray();
 				// A zero or negative increment is treated as 1 so the rounding and distribution
 				// below always advance.
 				_choiceQuantityIncrement = optionGroup.ChoiceQuantityIncrement <= Zero ? One : optionGroup.ChoiceQuantityIncrement;
@@ -226,7 +226,7 @@ namespace AppCore.ViewModels.Vendor
 				// rounded down to the increment = 2, leftover 10 - 6 = 4.
 				var evenlyDistributeAmount = _maximumQuantity / _options.Count;
 				var initQuantity = evenlyDistributeAmount - (evenlyDistributeAmount % _choiceQuantityIncrement);
-				var reminder = _maximumQuantity - (initQuantity * _options.Count);
+				var remainder = _maximumQuantity - (initQuantity * _options.Count);
 
 				foreach (var option in _options)
 				{
@@ -237,12 +237,12 @@ namespace AppCore.ViewModels.Vendor
 					// skipping options that would pass the per-choice cap; with the numbers above
 					// the result is 4, 4, 2. Any leftover smaller than one increment, or that no
 					// option can absorb, stays unassigned.
-					if (reminder < _choiceQuantityIncrement
+					if (remainder < _choiceQuantityIncrement
 						|| option.Quantifiable.Quantity + _choiceQuantityIncrement > _maximumChoiceQuantity)
 						continue;
 
 					option.Quantifiable.Quantity += _choiceQuantityIncrement;
-					reminder -= _choiceQuantityIncrement;
+					remainder -= _choiceQuantityIncrement;
 				}
 			}
 
