@@ -307,9 +307,7 @@ namespace AppCore.ViewModels.Vendor
 			// the range message.
 			if (sum < _minimumQuantity || sum > _maximumQuantity)
 			{
-				var validationResult = _minimumQuantity == _maximumQuantity ? CommandValidationLocalizedFailure("QuantifiableOptions_Validation_ErrorMessage_TotalQuantity", TotalQuantityError, _minimumQuantity, _maximumQuantity) : CommandValidationLocalizedFailure("QuantifiableOptions_Validation_ErrorMessage_TotalQuantity_Range", TotalQuantityError, _minimumQuantity, _maximumQuantity);
-
-				return validationResult;
+				return _minimumQuantity == _maximumQuantity ? CommandValidationLocalizedFailure("QuantifiableOptions_Validation_ErrorMessage_TotalQuantity", TotalQuantityError, _minimumQuantity, _maximumQuantity) : CommandValidationLocalizedFailure("QuantifiableOptions_Validation_ErrorMessage_TotalQuantity_Range", TotalQuantityError, _minimumQuantity, _maximumQuantity);
 			}
 
 			if (_options.Any(o => o.Quantifiable.Quantity < _minimumChoiceQuantity))
