@@ -54,11 +54,10 @@ namespace AppCore.ViewModels.Vendor
                 // instead of a null.
                 if (Restaurant == null)
                     return Enumerable.Empty<BindableRestaurant>();
-                var input = new List<BindableRestaurant>
+                return new List<BindableRestaurant>
                 {
                     new BindableRestaurant(Restaurant, false),
                 };
-                return input;
             }
         }
 
