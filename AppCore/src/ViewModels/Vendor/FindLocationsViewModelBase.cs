@@ -33,7 +33,7 @@ namespace AppCore.ViewModels.Vendor
 		private ICommand _searchByAddressCommand;
 		private ICommand _searchByLocationCommand;
 		private ICommand _selectRestaurantCommand;
-		private bool OnRestaurantSelectedInProgress;
+		private bool _onRestaurantSelectedInProgress;
 		private LocationViewType _locationViewType;
 
 		public abstract bool HideSearch { get; }
@@ -414,10 +414,10 @@ namespace AppCore.ViewModels.Vendor
 		private async Task OnRestaurantSelected(BindableRestaurant restaurant)
 		{
 			// Ignores further taps while a selection is still being validated.
-			if (OnRestaurantSelectedInProgress) return;
+			if (_onRestaurantSelectedInProgress) return;
 
 			CurrentCommand = SelectRestaurantCommand;
-			OnRestaurantSelectedInProgress = true;
+			_onRestaurantSelectedInProgress = true;
 
 			if (await ValidateRestaurantSelection(restaurant))
 			{
@@ -431,7 +431,7 @@ namespace AppCore.ViewModels.Vendor
 			else
 				PublishCommandFinishedMessage(0);
 
-			OnRestaurantSelectedInProgress = false;
+			_onRestaurantSelectedInProgress = false;
 		}
 
 		private void UpdateFilteredRestaurants()
