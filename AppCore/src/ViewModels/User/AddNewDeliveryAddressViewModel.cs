@@ -142,7 +142,7 @@ namespace AppCore.ViewModels.User
 
         /// <summary>
         /// This limit applies to what the user types. The rules object derives it from the API
-        /// limit, probably leaving room for the appended contactless text.
+        /// limit, leaving room for the appended contactless text while the checkbox is shown.
         /// </summary>
         public int DeliveryInstructionsMaxLength => _contactlessDeliveryRules.DeliveryInstructionsMaxUserLength;
 
