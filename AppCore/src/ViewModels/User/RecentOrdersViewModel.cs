@@ -49,8 +49,8 @@ namespace AppCore.ViewModels.User
         #region Initialization
         /**
          * Two possible states
-         * 1) shouldFilter is true and filterState is not null , only display orders that have the passed in state
-         * 2) shouldFilter is false and filterState is null, display all orders
+         * 1) shouldFilter is true, only display orders that have the passed in filterState
+         * 2) shouldFilter is false, display all orders whatever filterState holds
          */
         public async Task Init(NavigationParameters parameters)
         {
@@ -156,8 +156,8 @@ namespace AppCore.ViewModels.User
          *
          * No Parameters: show all orders
          * Has Parameters: Two possible states
-         *                 1) shouldFilter is true and filterState is not null , only display orders that have the passed in state
-         *                 2) shouldFilter is false and filterState is null, display all orders
+         *                 1) shouldFilter is true, only display orders that have the passed in filterState
+         *                 2) shouldFilter is false, display all orders whatever filterState holds
          *
          * See the above Init function for this logic.
          **/
