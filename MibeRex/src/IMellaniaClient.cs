@@ -38,7 +38,7 @@ namespace MibeRex
         /// The delivery mode and time mode are checked together; time is used for advance orders
         /// and may be null otherwise.
         /// </summary>
-        Task<DeliveryAvailability> CheckDeliveryCoverageAsync(long restaurantId, DeliveryAddress address, DeliveryMode deliveryModemode, TimeMode timeMode, DateTime? time = null);
+        Task<DeliveryAvailability> CheckDeliveryCoverageAsync(long restaurantId, DeliveryAddress address, DeliveryMode mode, TimeMode timeMode, DateTime? time = null);
 
         Task<Brand> GetBrand();
 
@@ -82,7 +82,7 @@ namespace MibeRex
 
         Task<IEnumerable<LoyaltyScheme>> CreateLoyaltyMembership(string basketId, string membershipNumber, long schemeId, string authToken);
 
-        Task<Basket> ApplyRewards(string basketId, long membershipId, List<string> reference);
+        Task<Basket> ApplyRewards(string basketId, long membershipId, List<string> references);
 
         Task<IEnumerable<LoyaltyReward>> GetAppliedRewards(string basketId, long membershipId);
 
