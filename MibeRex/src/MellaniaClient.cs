@@ -715,8 +715,8 @@ namespace MibeRex {
 														       // on the returned objects.
 														       var disclaimers = payload.Disclaimers.ToList();
 														       if (!string.IsNullOrWhiteSpace(payload.ImagePath)) {
-														           foreach (var category in disclaimers) {
-														               category.Images.SetImageUrls(payload.ImagePath);
+														           foreach (var disclaimer in disclaimers) {
+														               disclaimer.Images.SetImageUrls(payload.ImagePath);
 														           }
 														       }
 														       return disclaimers.AsEnumerable();
