@@ -25,8 +25,8 @@ namespace MibeRex.Network
         /// </summary>
         public static async Task<TResponse> Process<TPayload, TResponse>(this Task<Response<TPayload>> responseTask, Func<TPayload, TResponse> unwrapper)
         {
-            var response = await responseTask.Process();
-            return unwrapper(response);
+            var payload = await responseTask.Process();
+            return unwrapper(payload);
         }
     }
 }
