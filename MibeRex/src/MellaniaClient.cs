@@ -1098,7 +1098,7 @@ namespace MibeRex {
 		    string orderGuid, DeliveryMode? deliveryMode = null, IList<ManualFireCustomField> customFields = null) {
 		    var url = createUrl($"/orders/byid/{Uri.EscapeUriString(orderGuid)}/manualfire");
 		    var data = new {
-			    deliverymode = deliveryMode?.ToString().ToLowerInvariant() ?? null,
+			    deliverymode = deliveryMode?.ToString().ToLowerInvariant(),
 			    customfields = (customFields ?? Enumerable.Empty<ManualFireCustomField>()).Select(field => new {
 				    id = field.Id,
 				    value = field.Value
