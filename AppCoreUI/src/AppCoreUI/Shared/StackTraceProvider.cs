@@ -6,7 +6,7 @@ namespace AppCoreUI.Shared
     public class StackTraceProvider : IStackTraceProvider
     {
         /// <summary>
-        /// Captures the stack at the moment of the call, so the adapter's own frame is the first
+        /// Captures the stack at the moment of the call, so this method's own frame is the first
         /// entry.
         /// </summary>
         public IStackTrace GetStackTrace()
