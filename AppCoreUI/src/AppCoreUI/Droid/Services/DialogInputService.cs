@@ -11,8 +11,9 @@ using AppCore.Services;
 namespace AppCoreUI.Droid.Services
 {
     /// <summary>
-    /// Asks the user through alert dialogs; each task completes when the user answers. A button
-    /// other than the positive one cancels a list, text or date dialog, which then yields null.
+    /// Asks the user through alert dialogs; each task completes when the user answers. Any button
+    /// cancels a list dialog, and a button other than the positive one cancels a text or date
+    /// dialog; a cancelled dialog yields null.
     /// </summary>
     public class DialogInputService : IDialogInputService
     {
