@@ -114,7 +114,7 @@ namespace AppCore.ViewModels.User
         // change notifications.
         RaisePropertyChanged(() => EditModeText);
         RaisePropertyChanged(() => EditModeAdaText);
-        PublishCommandFinishedMessage(0);
+        PublishCommandFinishedMessage(NoError);
       }));
     }
     public ICommand SelectDeliveryAddressCommand

@@ -90,7 +90,7 @@ namespace AppCore.ViewModels.User
             // EditModeText and EditModeAdaText both depend on IsEditing.
             RaisePropertyChanged(() => EditModeText);
             RaisePropertyChanged(() => EditModeAdaText);
-            PublishCommandFinishedMessage(0);
+            PublishCommandFinishedMessage(NoError);
         }));
 
         private ICommand _orderFavoriteCommand;

@@ -220,10 +220,10 @@ namespace AppCore.ViewModels.Vendor
 		{
 			CurrentCommand = SearchByAddressCommand;
 
-			// An empty address ends the command with -1 and leaves current results untouched.
+			// An empty address ends the command with GeneralError and leaves current results untouched.
 			if (string.IsNullOrWhiteSpace(Address))
 			{
-				PublishCommandFinishedMessage(-1);
+				PublishCommandFinishedMessage(GeneralError);
 				return;
 			}
 			
@@ -299,11 +299,11 @@ namespace AppCore.ViewModels.Vendor
 		{
 			CurrentCommand = SearchByLocationCommand;
 
-			// Without a position fix the command ends with -1 and leaves current results
+			// Without a position fix the command ends with GeneralError and leaves current results
 			// untouched.
 			if (_locationService.CurrentLocation == null)
 			{
-				PublishCommandFinishedMessage(-1);
+				PublishCommandFinishedMessage(GeneralError);
 				return;
 			}
 

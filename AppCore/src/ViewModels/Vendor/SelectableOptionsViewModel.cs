@@ -84,13 +84,13 @@ namespace AppCore.ViewModels.Vendor
                     // This is a "selectable option and required" option that doesn't require any futher input.
                     result.Options[0].Quantity = _optionGroup.MaxAggregateQuantity.Value;
                     ReturnResult(result);
-                    PublishCommandFinishedMessage(0);    
+                    PublishCommandFinishedMessage(NoError);    
                 }
                 else if (result.Options.Count == 0 && _optionGroup.MinSelects == 0)
                 {
                     // Non-required option with no selects and no additional info needed
                     ReturnResult(result);
-                    PublishCommandFinishedMessage(0);    
+                    PublishCommandFinishedMessage(NoError);    
                 }
                 else
                 {
@@ -102,7 +102,7 @@ namespace AppCore.ViewModels.Vendor
                             if (quantifiedResult != null)
                                 ReturnResult(quantifiedResult);
                             
-                            PublishCommandFinishedMessage(0);
+                            PublishCommandFinishedMessage(NoError);
                         });
                 }
 
